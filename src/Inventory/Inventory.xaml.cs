@@ -331,8 +331,8 @@ namespace EasyInvoice.Inventory
                 RefreshPage_Click(sender, e);
                 if (duplicated > 0)
                 {
-                    mbx msgbx = new mbx { Height = 240 };
-                    msgbx.ShowMessage($"Note: {duplicated} of these items were excluded due to duplication.", "Paste from MS Excel", mbx.buttons.Ok);
+                    mbx msgDuplicated = new mbx { Height = 240 };
+                    msgDuplicated.ShowMessage($"Note: {duplicated} of these items were excluded due to duplication.", "Paste from MS Excel", mbx.buttons.Ok);
                 }
                 Mouse.OverrideCursor = null;
             }

@@ -634,6 +634,22 @@ namespace EasyInvoice.Revenue
         }
 
         /// <summary>
+        /// "Select All" sets every month box to its own state, read once before the loop, since
+        /// each month's change updates it.
+        /// </summary>
+        private void cbAllFeatures_CheckedChanged(object sender, RoutedEventArgs e)
+        {
+            bool? state = cbAllFeatures.IsChecked;
+            foreach (CheckBox month in cmbMonths.Items)
+            {
+                if (month != cbAllFeatures)
+                {
+                    month.IsChecked = state;
+                }
+            }
+        }
+
+        /// <summary>
         /// Any change first puts "Select All" into the indeterminate state. It then becomes checked
         /// only if all twelve months are checked, and unchecked only if none are.
         /// </summary>
