@@ -66,7 +66,7 @@ namespace EasyInvoice
                 {
                     // The blank page hides the working page behind the re-login dialog. GoBack
                     // restores it afterwards.
-                    ParentFrame.NavigationService.Navigate(new EmptyPage());
+                    ParentFrame.NavigationService.Navigate(new PageLocked());
                     Relogin relogin = new Relogin();
                     relogin.Owner = App.Current.MainWindow;
                     // The dialog is modal, and processLogOff is read only after it closes.

@@ -28,7 +28,7 @@ namespace EasyInvoice.Admin
 
                 if (dbSqlite.ExecuteScalar<int>($"SELECT COUNT(*) FROM tblusers WHERE Username = '{txtUsername.Text.Replace("'", "''")}';") == 1)
                 {
-                    dbSqlite.ExecuteNonQuery($"UPDATE tblusers SET UserPassword='{Base64Encode(txtPassword.Password.Replace("'", "''"))}' WHERE Username='{txtUsername.Text.Replace("'", "''")}';");
+                    dbSqlite.ExecuteNonQuery($"UPDATE tblusers SET UserPassword='{Base64Encode(txtPassword.Password)}' WHERE Username='{txtUsername.Text.Replace("'", "''")}';");
 
                     btnCancel.Content = "Close";
                     

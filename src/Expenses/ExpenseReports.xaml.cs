@@ -69,10 +69,16 @@ namespace EasyInvoice.Expenses
                     RSeek = "= 'New' OR Status='Pending' OR Status='Paid'";
                     break;
                 case 1:
-                    RSeek = "= 'New' OR Status= 'Pending'";
+                    RSeek = "= 'New'";
+                    break;
+                case 2:
+                    RSeek = "= 'Pending'";
+                    break;
+                case 3:
+                    RSeek = "= 'Paid'";
                     break;
                 default:
-                    RSeek = "= 'Pending'";
+                    RSeek = "= 'New' OR Status='Pending' OR Status='Paid'";
                     break;
             }
             if (dv != null)

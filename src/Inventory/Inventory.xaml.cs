@@ -370,6 +370,40 @@ namespace EasyInvoice.Inventory
         }
 
         /// <summary>
+        /// Opens the clicked row, or the selected one on a double-click, for editing.
+        /// </summary>
+        private void btnUpdate_Click(object sender, RoutedEventArgs e)
+        {
+            DataRowView row = (sender as FrameworkContentElement)?.DataContext as DataRowView ?? dgInventory.SelectedItem as DataRowView;
+            if (row == null)
+            {
+                return;
+            }
+            List<CurrentItems> currentItems = new List<CurrentItems>();
+            currentItems.Add(new CurrentItems
+            {
+                loadFor = "Edit",
+                ItemCode = row["ItemCode"].ToString(),
+                ItemUPC = row["ItemUPC"].ToString(),
+                ItemDescription = row["ItemDescription"].ToString(),
+                ItemAttribute = row["ItemAttribute"].ToString(),
+                ItemSize = row["ItemSize"].ToString(),
+                ItemQty = row["ItemQty"].ToString(),
+                ItemAvlQty = row["ItemAvlQty"].ToString(),
+                ItemCost = row["ItemCost"].ToString(),
+                ItemPrice = row["ItemPrice"].ToString(),
+                ItemDiscount = row["ItemDiscount"].ToString(),
+                ItemTaxCode = row["ItemTaxCode"].ToString() == "1",
+                ItemTax = row["ItemTax"].ToString(),
+                ItemNetSales = row["ItemNetSales"].ToString(),
+                ItemVendorName = row["ItemVendorName"].ToString(),
+                buttonName = "Apply",
+                title = "Edit item"
+            });
+            NavigationService.Navigate(new AddToInventory(this, currentItems));
+        }
+
+        /// <summary>
         /// Double-clicking anywhere in the grid runs the same handler as the Edit link.
         /// </summary>
         private void dgInventory_MouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -222,7 +222,7 @@ namespace EasyInvoice.Invoices
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
             // check for valid user
-            if (MainWindow.ActiveUser == "Uknown")
+            if (MainWindow.ActiveUser == "Unknown")
             {
                 return;
             }

@@ -19,6 +19,32 @@ namespace EasyInvoice.Invoices
         /// <param name="voucherAmount">Voucher amount.</param>
         public void PrintVoucher(string[] voucher, double voucherAmount = 0)
         {
+            StackPanel p = VoucherPanel(voucher, voucherAmount);
+
+            System.Windows.Controls.PrintDialog p_dialog = new System.Windows.Controls.PrintDialog();
+            // An empty UsePrinter setting leaves the dialog on the default print queue.
+            if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
+            {
+                p_dialog.PrintQueue = new System.Printing.PrintQueue(new System.Printing.PrintServer(), Properties.Settings.Default.UsePrinter);
+            }
+
+            try
+            {
+                p_dialog.PrintVisual(p, "Voucher");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// Builds the voucher's layout: logo, the four values, amount and barcode.
+        /// </summary>
+        /// <param name="voucher">Customer name, invoice number, voucher number, status.</param>
+        /// <param name="voucherAmount">Voucher amount.</param>
+        public StackPanel VoucherPanel(string[] voucher, double voucherAmount = 0)
+        {
             // Builds the same thermal-width voucher layout as the page's Print link.
             StackPanel p = new StackPanel();
             p.Width = 215.4;
@@ -109,22 +135,7 @@ namespace EasyInvoice.Invoices
             tb.Margin = new Thickness(0, 10, 0, 0);
             tb.Text = ".";
             p.Children.Add(tb);
-
-            System.Windows.Controls.PrintDialog p_dialog = new System.Windows.Controls.PrintDialog();
-            // An empty UsePrinter setting leaves the dialog on the default print queue.
-            if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
-            {
-                p_dialog.PrintQueue = new System.Printing.PrintQueue(new System.Printing.PrintServer(), Properties.Settings.Default.UsePrinter);
-            }
-
-            try
-            {
-                p_dialog.PrintVisual(p, "Voucher");
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
+            return p;
         }
 
         /// <summary>

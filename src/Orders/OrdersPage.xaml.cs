@@ -136,7 +136,7 @@ namespace EasyInvoice.Orders
             string sExpr = string.IsNullOrEmpty(txtExprOrders.Text) ? ">0" : txtExprOrders.Text;
             // For example, ">20" becomes "ItemQty >20". Each "and" gets the column name inserted
             // after it so the second bound also applies to ItemQty.
-            sExpr = sExpr.Replace("and", "AND ItemQty");
+            sExpr = sExpr.Replace("and", "AND");
             sExpr = sExpr.Replace("AND", "AND ItemQty");
 
             try
@@ -269,7 +269,7 @@ namespace EasyInvoice.Orders
             // With no expression the lower bound is low enough to let every row through, including
             // negative available quantities.
             string sExpr = string.IsNullOrEmpty(txtExpr.Text) ? ">-1000000000" : txtExpr.Text;
-            sExpr = sExpr.Replace("and", "AND ItemAvlQty");
+            sExpr = sExpr.Replace("and", "AND");
             sExpr = sExpr.Replace("AND", "AND ItemAvlQty");
 
             try

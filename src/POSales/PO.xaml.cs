@@ -227,7 +227,7 @@ namespace EasyInvoice.POSales
             {
                 try
                 {
-                    if (MainWindow.ActiveUser == "Unkown") return;
+                    if (MainWindow.ActiveUser == "Unknown") return;
 
                     if (dgInvoice.Items.Count < 1) return;
 
@@ -353,7 +353,7 @@ namespace EasyInvoice.POSales
                 DateTime saved = DateTime.Now;
                 // The reference is the save time to the second, so two saves within the same
                 // second share a reference.
-                string invoiceNo = saved.ToString("ddMMyyhhmmss");
+                string invoiceNo = saved.ToString("ddMMyyHHmmss");
                 string values = "";
                 foreach (newItem item in dgInvoice.Items)
                 {
@@ -401,7 +401,7 @@ namespace EasyInvoice.POSales
         {
             try
             {
-                if (MainWindow.ActiveUser == "Unkown") return;
+                if (MainWindow.ActiveUser == "Unknown") return;
 
                 if (dgInvoice.Items.Count < 1) return;
 
