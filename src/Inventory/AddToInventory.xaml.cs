@@ -55,9 +55,14 @@ namespace EasyInvoice.Inventory
             {
                 return double.NaN;
             }
-            double itemDiscount = price * discountPercent / 100;
-            double itemTax = chkTaxable.IsChecked == true ? (price - itemDiscount) * taxPercent / 100 : 0;
-            return price - itemDiscount + itemTax;
+            Calculations calculations = new Calculations
+            {
+                Qty = 1,
+                Price = price,
+                Discount = discountPercent / 100,
+                Tax = chkTaxable.IsChecked == true ? taxPercent / 100 : 0
+            };
+            return calculations.NetPrice();
         }
 
         private void Price_TextChanged(object sender, RoutedEventArgs e)

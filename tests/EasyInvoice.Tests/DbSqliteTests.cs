@@ -77,13 +77,15 @@ namespace EasyInvoice.Tests
             Assert.IsType<double>(dt.Rows[0][0]);
             Assert.Equal(2.5, (double)dt.Rows[0]["ItemPrice"]);
 
-            // Invoices and InvoiceDetails add a column and set it on every row.
-            dt.Columns.Add("RefundQty");
-            foreach (DataRow row in dt.Rows)
+            // Invoices and InvoiceDetails add RefundQty to an invoice's lines and set it on every row.
+            dbSqlite.ExecuteNonQuery("INSERT INTO tblpos (ItemInv, ItemUPC, ItemQty) VALUES ('001-261214-00001', '1', 3);");
+            DataTable lines = dbSqlite.ExecuteReader("SELECT * FROM tblpos WHERE ItemInv = '001-261214-00001';");
+            lines.Columns.Add("RefundQty");
+            foreach (DataRow row in lines.Rows)
             {
                 row["RefundQty"] = 0;
-                row["ItemQty"] = 0;
             }
+            Assert.Equal("0", lines.Rows[0]["RefundQty"]);
         }
 
         [Fact]
