@@ -120,6 +120,14 @@ namespace EasyInvoice.Tests
         }
 
         [Fact]
+        public void SavedOrdersAreDeletedThroughTheReader()
+        {
+            dbSqlite.ExecuteNonQuery("INSERT INTO tblsavedorders (Ref, UPC, Qty) VALUES ('S-141226093000', '1', 2), ('S-141226213000', '2', 1);");
+            dbSqlite.ExecuteReader("DELETE FROM tblsavedorders WHERE Ref='S-141226093000'");
+            Assert.Equal("S-141226213000", dbSqlite.ExecuteScalar<string>("SELECT Ref FROM tblsavedorders;"));
+        }
+
+        [Fact]
         public void SqlErrorsReachTheCaller()
         {
             Assert.ThrowsAny<Exception>(() => dbSqlite.ExecuteReader("SELECT * FROM tblnothing;"));
