@@ -81,11 +81,12 @@ namespace EasyInvoice.Expenses
                 pageNo++;
             }
 
-            // The document is set before the template lookup below, so the viewer's template
-            // should be applied by then.
+            // The viewer is not shown yet, so its template is applied just before the lookup
+            // below: its parts exist only after that.
             documentViewer.Document = fixedDoc;
 
             // Hide document find toolbar
+            documentViewer.ApplyTemplate();
             (documentViewer.Template.FindName("PART_FindToolBarHost", documentViewer) as ContentControl).Visibility = Visibility.Collapsed;
 
             window.WindowState = WindowState.Maximized;

@@ -73,6 +73,7 @@ namespace EasyInvoice.Expenses
             documentViewer.Document = fixedDoc;
 
             // Hide document find toolbar
+            documentViewer.ApplyTemplate();
             (documentViewer.Template.FindName("PART_FindToolBarHost", documentViewer) as ContentControl).Visibility = Visibility.Collapsed;
 
             window.WindowState = WindowState.Maximized;

@@ -65,6 +65,7 @@ namespace EasyInvoice.Orders
                 k++;
             }
             dv.Document = fd;
+            dv.ApplyTemplate();
             (dv.Template.FindName("PART_FindToolBarHost", dv) as ContentControl).Visibility = Visibility.Collapsed;
             mwin.WindowState = WindowState.Maximized;
             mwin.Show();

@@ -187,6 +187,7 @@ namespace EasyInvoice.POSales
 
             viewer.Document = doc;
 
+            viewer.ApplyTemplate();
             (viewer.Template.FindName("PART_FindToolBarHost", viewer) as ContentControl).Visibility = Visibility.Collapsed;
             window.WindowState = WindowState.Maximized;
             window.Show();

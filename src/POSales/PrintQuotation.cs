@@ -153,6 +153,7 @@ namespace EasyInvoice.POSales
             try
             {
                 viewer.Document = document;
+                viewer.ApplyTemplate();
                 ((ContentControl)viewer.Template.FindName("PART_FindToolBarHost", viewer)).Visibility = Visibility.Collapsed;
                 window.WindowState = WindowState.Maximized;
                 window.Show();

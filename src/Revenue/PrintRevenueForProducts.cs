@@ -92,6 +92,7 @@ namespace EasyInvoice.Revenue
 
             // The search toolbar is looked up by its template part name; this relies on the
             // template having a part of that name and type.
+            dv.ApplyTemplate();
             var toolbarTray = dv.Template.FindName("PART_FindToolBarHost", dv) as ContentControl;
             toolbarTray.Visibility = Visibility.Collapsed;
             window.WindowState = WindowState.Maximized;
