@@ -82,7 +82,7 @@ namespace EasyInvoice.Revenue
                       SUM(tblposmain.InvDiscount) AS IDiscount, 
                       SUM(tblposmain.InvTax) AS ITax, 
                       SUM(tblposmain.InvNet) AS INet,
-                      ifnull(B.TTLCost,0) AS ICost
+                      ifnull(B.TTLCost,0.0) AS ICost
 
                       FROM
                       tblposmain
@@ -122,7 +122,7 @@ namespace EasyInvoice.Revenue
                       SUM(tblposmain.InvDiscount) AS IDiscount, 
                       SUM(tblposmain.InvTax) AS ITax, 
                       SUM(tblposmain.InvNet) AS INet,
-                      ifnull(B.TTLCost,0) AS ICost
+                      ifnull(B.TTLCost,0.0) AS ICost
 
                       FROM
                       tblposmain
@@ -158,7 +158,7 @@ namespace EasyInvoice.Revenue
                       SUM(tblposmain.InvDiscount) AS IDiscount, 
                       SUM(tblposmain.InvTax) AS ITax, 
                       SUM(tblposmain.InvNet) AS INet,
-                      ifnull(B.TTLCost,0) AS ICost
+                      ifnull(B.TTLCost,0.0) AS ICost
 
                       FROM
                       tblposmain

@@ -82,8 +82,8 @@ namespace EasyInvoice.Revenue
                         SUM(tblpos.ItemDiscount) AS IDiscount, 
                         SUM(tblpos.ItemTax) AS ITax,
                         SUM(tblpos.ItemNet) AS INet,
-                        ifnull(IPYTax, 0) AS IPYTax,
-                        ifnull(IPYNet,0) AS IPYNet
+                        ifnull(IPYTax, 0.0) AS IPYTax,
+                        ifnull(IPYNet,0.0) AS IPYNet
                         FROM
                         tblpos 
 
@@ -214,8 +214,8 @@ namespace EasyInvoice.Revenue
                      SUM(ItemDiscount) AS IDiscount, 
                      SUM(ItemTax) AS ITax,
                      SUM(ItemNet) AS INet,
-                     ifnull(IPTax,0) AS IPTax,
-	                 ifnull(IPNet,0) AS IPNet
+                     ifnull(IPTax,0.0) AS IPTax,
+	                 ifnull(IPNet,0.0) AS IPNet
 	
 	            FROM
 	                tblpos
