@@ -23,6 +23,11 @@ namespace EasyInvoice.Admin
         /// Tracks the grid's current DataView so totals are computed from the rows actually shown.
         /// </summary>
         DataView dv = new DataView();
+        /// <summary>
+        /// InvDate, stored as 'dd-MMM-yyyy' text, turned into yyyyMMdd text that sorts and compares
+        /// in date order, as the revenue pages cut InvDate with substr.
+        /// </summary>
+        const string InvDateKey = "(substr(InvDate,8,4) || printf('%02d', (instr('JanFebMarAprMayJunJulAugSepOctNovDec', substr(InvDate,4,3)) + 2) / 3) || substr(InvDate,1,2))";
 
         public UsersPerformance()
         {
@@ -42,8 +47,8 @@ namespace EasyInvoice.Admin
                             round(SUM(InvTax),2) as ttltaxes, 
                             round(SUM(InvNet),2) as ttlnet, 
                             round(SUM(InvRefundVoucherAmount), 2) as vouchersamount,
-                            min(InvDate) as mindate, 
-                            max(InvDate) as maxdate
+                            substr(min({InvDateKey} || InvDate), 9) as mindate, 
+                            substr(max({InvDateKey} || InvDate), 9) as maxdate
                             from tblposmain group by InvCreatedBy;";
 
             // One row per distinct InvCreatedBy. Sums are rounded to 2 places in SQL, so the
@@ -68,12 +73,12 @@ namespace EasyInvoice.Admin
         private void ApplyDates()
         {
             //Set dates
-            string sql = "SELECT MIN(InvDate) as mindate, MAX(InvDate) as maxdate from tblposmain;";
+            string sql = "SELECT substr(MIN(" + InvDateKey + " || InvDate), 9) as mindate, substr(MAX(" + InvDateKey + " || InvDate), 9) as maxdate from tblposmain;";
             try
             {
                 DataRow[] dr = dbSqlite.ExecuteReader(sql).Select();
-                // Dates are written as dd-MMM-yyyy, the same format the filter queries compare
-                // InvDate against.
+                // Dates are written as dd-MMM-yyyy, the form InvDate is stored in; the filter
+                // queries turn both into yyyyMMdd to compare them.
                 dtFrom.Text = Convert.ToDateTime(dr[0]["mindate"].ToString()).ToString("dd-MMM-yyyy");
                 dtTo.Text = Convert.ToDateTime(dr[0]["maxdate"].ToString()).ToString("dd-MMM-yyyy");
             }
@@ -130,9 +135,8 @@ namespace EasyInvoice.Admin
                 return;
             }
             // Quotes in the user name are doubled so the name stays inside the SQL string literal.
-            // InvDate is compared as text in dd-MMM-yyyy form, so the ordering depends on how
-            // InvDate is stored.
-            var sql = "select * from tblposmain where InvCreatedBy = '" + drv["InvCreatedBy"].ToString().Replace("'", "''") + "' AND InvDate >= '" + Convert.ToDateTime(dtFrom.Text).ToString("dd-MMM-yyyy") + "' AND InvDate <= '" + Convert.ToDateTime(dtTo.Text).ToString("dd-MMM-yyyy") + "';";
+            // InvDate is compared in its yyyyMMdd form, so the range follows the calendar.
+            var sql = "select * from tblposmain where InvCreatedBy = '" + drv["InvCreatedBy"].ToString().Replace("'", "''") + "' AND " + InvDateKey + " >= '" + Convert.ToDateTime(dtFrom.Text).ToString("yyyyMMdd") + "' AND " + InvDateKey + " <= '" + Convert.ToDateTime(dtTo.Text).ToString("yyyyMMdd") + "';";
             DataTable dt = dbSqlite.ExecuteReader(sql);
             dgInvDetails.ItemsSource = dt.DefaultView;
         }
@@ -202,10 +206,10 @@ namespace EasyInvoice.Admin
                             round(SUM(InvTax),2) as ttltaxes, 
                             round(SUM(InvNet),2) as ttlnet,
                             round(SUM(InvRefundVoucherAmount), 2) as vouchersamount, 
-                            min(InvDate) as mindate, 
-                            max(InvDate) as maxdate 
+                            substr(min({InvDateKey} || InvDate), 9) as mindate, 
+                            substr(max({InvDateKey} || InvDate), 9) as maxdate 
                             from tblposmain
-                            WHERE InvDate >= '" + Convert.ToDateTime(dtFrom.Text).ToString("dd-MMM-yyyy") + "' AND InvDate <= '" + Convert.ToDateTime(dtTo.Text).ToString("dd-MMM-yyyy") + "' AND InvCreatedBy like '%" + txtFind.Text.Replace("'", "''") + "%' group by InvCreatedBy;";
+                            WHERE {InvDateKey} >= '" + Convert.ToDateTime(dtFrom.Text).ToString("yyyyMMdd") + "' AND " + InvDateKey + " <= '" + Convert.ToDateTime(dtTo.Text).ToString("yyyyMMdd") + "' AND InvCreatedBy like '%" + txtFind.Text.Replace("'", "''") + "%' group by InvCreatedBy;";
 
                 dt = dbSqlite.ExecuteReader(sql);
                 dgInvoices.ItemsSource = dt.DefaultView;
