@@ -219,10 +219,14 @@ namespace EasyInvoice.Expenses
             {
                 foreach (ExpenseRecords er in listUpdate)
                 {
+                    // Items that were never saved have no ExpID; they are inserted from listAdd
+                    // with their edits, so there is no row to update for them.
+                    if (er.ExpID == null) continue;
                     DateTime expdate = Convert.ToDateTime(er.ExpDate);
                     // Each row is matched by both the expense code and the item ID.
                     _ = dbSqlite.ExecuteNonQuery(string.Format("UPDATE tblexpenseitems SET ExpenseDate='{0}', ExpenseTitle='{1}', Category='{2}', ExpenseCost={3} ", expdate.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), (er.ExpCategory ?? "").Replace("'", "''"), er.ExpCost) + "WHERE ExpenseCode= '" + (er.ExpCode ?? "").Replace("'", "''") + "' AND ID=" + er.ExpID + ";"); ;
                 }
+                listUpdate.Clear();
             }
             stackSaved.Visibility = Visibility.Visible;
             Task.Delay(2000).ContinueWith(_ => Dispatcher.Invoke(new Action(() => stackSaved.Visibility = Visibility.Collapsed)));
