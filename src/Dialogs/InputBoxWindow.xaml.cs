@@ -19,6 +19,8 @@ namespace EasyInvoice.Dialogs
 
             this.title = title;
             this.msg = msg;
+            // Starts from 0, so Cancel or closing the window reads as no quantity.
+            OrdersPage.OrderQty = 0;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -46,7 +48,7 @@ namespace EasyInvoice.Dialogs
                 return;
             }
             // The result is returned through a static property, since the window has no return
-            // value; Cancel leaves it unchanged.
+            // value; Cancel leaves it at 0.
             OrdersPage.OrderQty = qty;
             this.Close();
         }

@@ -298,8 +298,10 @@ namespace EasyInvoice.Orders
             InputBoxWindow inputBoxWindow = new InputBoxWindow("Orders", "Quantity:");
             inputBoxWindow.ShowDialog();
 
-            // Runs after the dialog whatever was entered, so the row takes the current OrderQty
-            // value.
+            // A zero quantity, or Cancel, leaves the row as it is.
+            if (OrderQty == 0)
+                return;
+
             dbSqlite.ExecuteNonQuery(string.Format("UPDATE tblorders SET ItemQty= {0} WHERE ItemUPC='{1}';", OrderQty, row["ItemUPC"].ToString().Replace("'", "''")));
             LoadOrdersList();
         }
