@@ -494,6 +494,9 @@ namespace EasyInvoice.Invoices
             // F12 is the keyboard shortcut for Apply Changes.
             if (e.Key == Key.F12)
             {
+                // Moves focus to the button first, as a click does, so a refund box still being
+                // typed in loses focus and its line's refund is worked out before applying.
+                btnApplyChanges.Focus();
                 // apply refund changes
                 btnApplyChanges_Click(sender, new RoutedEventArgs());
             }
