@@ -135,7 +135,7 @@ CREATE TABLE tblrefundvouchers (
 );
 
 CREATE TABLE tblsavedorders (                       -- one row per line of a saved order
-    Ref         TEXT NOT NULL,                      -- 'S-ddMMyyhhmmss'
+    Ref         TEXT NOT NULL,                      -- 'S-ddMMyyHHmmss'
     CompanyName TEXT,                               -- holds the customer text "name | contact"
     SavedDate   TEXT,                               -- 'dd-MMM-yyyy'
     TotalItems  INTEGER NOT NULL DEFAULT 0,
