@@ -177,7 +177,7 @@ namespace EasyInvoice.Expenses
         }
         /// <summary>
         /// Writes the header first, then applies pending removals, additions and updates, in that
-        /// order.
+        /// order, and reloads the report.
         /// </summary>
         void updateDB()
         {
@@ -228,6 +228,8 @@ namespace EasyInvoice.Expenses
                 }
                 listUpdate.Clear();
             }
+            // As on the first save, reloading gives the newly added items their database IDs.
+            readData(txtCode.Text);
             stackSaved.Visibility = Visibility.Visible;
             Task.Delay(2000).ContinueWith(_ => Dispatcher.Invoke(new Action(() => stackSaved.Visibility = Visibility.Collapsed)));
         }
