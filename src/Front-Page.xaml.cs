@@ -54,7 +54,7 @@ namespace EasyInvoice
 
             DataRow[] drSettings = dtSettings.Select();
             MainWindow.Currency = drSettings[0]["SettingValue"].ToString();
-            MainWindow.MaxDayToRefund = drSettings[1]["SettingInt"].ToString();
+            MainWindow.MaxDayToRefund = drSettings.Length > 1 ? drSettings[1]["SettingInt"].ToString() : "0";
 
             NavigationService.RemoveBackEntry();
 

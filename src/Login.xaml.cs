@@ -61,6 +61,7 @@ namespace EasyInvoice
                     return;
                 }
 
+                dt.CaseSensitive = true;
                 var rows = dt.Select("Username='" + username + "' AND UserPassword='" + Base64Encode(txtPassword.Password) + "'");
                 if (rows.Count() == 1)
                 {
@@ -146,7 +147,21 @@ namespace EasyInvoice
                 return;
             }
 
-            DataTable dt = dbSqlite.ExecuteReader("SELECT * FROM tblusers;");
+            if (System.IO.File.Exists(Properties.Settings.Default.DBFile) == false)
+            {
+                dbError();
+                return;
+            }
+            DataTable dt;
+            try
+            {
+                dt = dbSqlite.ExecuteReader("SELECT * FROM tblusers;");
+            }
+            catch (Exception)
+            {
+                dbError();
+                return;
+            }
             var rows = dt.Select("Username='" + txtUsername.Text.Replace("'", "''") + "'");
             if (rows.Count() == 1)
             {

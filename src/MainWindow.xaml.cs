@@ -45,10 +45,11 @@ namespace EasyInvoice
         }
 
         /// <summary>
-        /// Each call attaches another Tick handler, so call it once per window.
+        /// Each call attaches the Tick handler once, dropping the one an earlier login attached.
         /// </summary>
         public void CheckIdle()
         {
+            dispatcherTimer.Tick -= dispatcherTimer_Tick;
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             // The check only runs every 10 minutes. It locks when idle exceeds 1 minute at a tick,
             // so a lock can come between about 1 and 11 minutes after the last input.

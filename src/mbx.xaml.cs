@@ -66,6 +66,7 @@ namespace EasyInvoice
         }
         private void CreateOKCancelButtons()
         {
+            this.result = mbx.results.Cancel;
             System.Windows.Controls.Button button = new System.Windows.Controls.Button();
             button.Content = "Cancel";
             button.Style = (this.Resources["falseButton"] as System.Windows.Style);
@@ -79,6 +80,7 @@ namespace EasyInvoice
         }
         private void CreateYesNoButtons()
         {
+            this.result = mbx.results.No;
             System.Windows.Controls.Button button = new System.Windows.Controls.Button();
             button.Content = "No";
             button.Style = (this.Resources["falseButton"] as System.Windows.Style);
@@ -113,7 +115,8 @@ namespace EasyInvoice
         }
         private void Border_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            base.DragMove();
+            if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
+                base.DragMove();
         }
     }
 }

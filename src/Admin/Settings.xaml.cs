@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows;
@@ -116,6 +117,7 @@ namespace EasyInvoice.Admin
             discount = false;
             markup = false;
             stackSaved.Visibility = Visibility.Hidden;
+            Mouse.OverrideCursor = null;
 
         }
 
@@ -171,10 +173,9 @@ namespace EasyInvoice.Admin
             try
             {
                 double value = (double.Parse(txtTax.Text.Replace("%", "")) / 100);           
-                dbSqlite.ExecuteNonQuery("UPDATE tblsettings SET "
-                     + string.Format("SettingPercent='{0}' ", value)
-                     + "WHERE SettingsID= 3;");
-                txtTax.Text = value.ToString("0%");
+                dbSqlite.ExecuteNonQuery("UPDATE tblsettings SET SettingPercent=@value WHERE SettingsID= 3;",
+                     new Dictionary<string, object> { ["@value"] = value });
+                txtTax.Text = (value * 100).ToString() + "%";
                 UpdateInventory();
             }
             catch (Exception ex)
@@ -192,10 +193,9 @@ namespace EasyInvoice.Admin
             try
             {
                 double value = (double.Parse(txtMarkup.Text.Replace("%", "")) / 100);                
-                dbSqlite.ExecuteNonQuery("UPDATE tblsettings SET "
-                     + string.Format("SettingPercent='{0}' ", value)
-                     + "WHERE SettingsID=5;");
-                txtMarkup.Text = value.ToString("0%");
+                dbSqlite.ExecuteNonQuery("UPDATE tblsettings SET SettingPercent=@value WHERE SettingsID=5;",
+                     new Dictionary<string, object> { ["@value"] = value });
+                txtMarkup.Text = (value * 100).ToString() + "%";
                UpdateInventory();
             }
             catch (Exception ex)
@@ -212,10 +212,9 @@ namespace EasyInvoice.Admin
             try
             {
                 double value = double.Parse(txtDiscount.Text.Replace("%", "")) / 100;               
-                dbSqlite.ExecuteNonQuery("UPDATE tblsettings SET "
-                     + string.Format("SettingPercent='{0}' ", value)
-                     + "WHERE SettingsID=4;");
-                txtDiscount.Text = value.ToString("0%");
+                dbSqlite.ExecuteNonQuery("UPDATE tblsettings SET SettingPercent=@value WHERE SettingsID=4;",
+                     new Dictionary<string, object> { ["@value"] = value });
+                txtDiscount.Text = (value * 100).ToString() + "%";
                 UpdateInventory();
             }
             catch (Exception ex)
@@ -238,16 +237,11 @@ namespace EasyInvoice.Admin
         }
 
         /// <summary>
-        /// The snapshot is taken before the boxes are filled from the database. Any loaded value
-        /// therefore counts as a change until the first edit comparison.
+        /// The snapshot is taken after the boxes are filled from the database, so only an edit
+        /// counts as a change.
         /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            strMaxDay = txtMaxDaysToRefund.Text;
-            strCurrency = txtCurrency.Text;
-            strTax = txtTax.Text;
-            strDiscount = txtDiscount.Text;
-            strMarkup = txtMarkup.Text;
             #region initial settings
             try
             {
@@ -288,6 +282,11 @@ namespace EasyInvoice.Admin
                 MessageBox.Show("Error: " + ex.Message, "Admin", MessageBoxButton.OK, MessageBoxImage.Information);
             } 
             #endregion
+            strMaxDay = txtMaxDaysToRefund.Text;
+            strCurrency = txtCurrency.Text;
+            strTax = txtTax.Text;
+            strDiscount = txtDiscount.Text;
+            strMarkup = txtMarkup.Text;
 
         }
 
@@ -327,9 +326,8 @@ namespace EasyInvoice.Admin
 
                 double NetPrice = cost - itemDiscount + itemTax;
                 dbSqlite.ExecuteNonQuery(
-                    string.Format(
-                        "UPDATE tblinventory SET ItemNetSales= {0}, ItemDiscount= {1}, ItemTax={2} WHERE ItemUPC='{3}';",
-                        NetPrice, discountPercent / 100, taxPercent / 100, UPC.Replace("'", "''")));
+                        "UPDATE tblinventory SET ItemNetSales= @net, ItemDiscount= @discount, ItemTax=@tax WHERE ItemUPC=@upc;",
+                        new Dictionary<string, object> { ["@net"] = NetPrice, ["@discount"] = discountPercent / 100, ["@tax"] = taxPercent / 100, ["@upc"] = UPC });
 
                
             }
@@ -351,9 +349,8 @@ namespace EasyInvoice.Admin
                 double cost = double.Parse(row["ItemCost"].ToString());
                 double price = cost + cost * Markup / 100;
                    dbSqlite.ExecuteNonQuery(
-                    string.Format(
-                        "UPDATE tblinventory SET ItemPrice= {0} WHERE ItemUPC='{1}';",
-                        price,row["ItemUPC"].ToString().Replace("'", "''")));
+                        "UPDATE tblinventory SET ItemPrice= @price WHERE ItemUPC=@upc;",
+                        new Dictionary<string, object> { ["@price"] = price, ["@upc"] = row["ItemUPC"].ToString() });
             }
             Mouse.OverrideCursor = null;
         }

@@ -62,12 +62,13 @@ namespace EasyInvoice.Admin
 
         /// <summary>
         /// Reads the username from the grid's third column, so that column order must match the
-        /// indexes used here. If no row is selected, the lookup throws.
+        /// indexes used here. If no row is selected, nothing happens.
         /// </summary>
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
 
             object item = dgUsers.SelectedItem;
+            if (item == null) return;
             string username = (dgUsers.SelectedCells[2].Column.GetCellContent(item) as TextBlock).Text;
             // The Admin account is protected by exact, case-sensitive name.
             if (username == "Admin")

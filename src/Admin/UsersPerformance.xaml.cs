@@ -241,8 +241,9 @@ namespace EasyInvoice.Admin
             if (msg1.result == mbx.results.No) return;
 
             // Uses the selected row, so it depends on the click having selected the hyperlink's
-            // row; if no row is selected, drv is null.
+            // row; if no row is selected, nothing prints.
             DataRowView drv = dgInvDetails.SelectedItem as DataRowView;
+            if (drv == null) return;
             string invno = drv["InvNo"].ToString();
             string date = drv["InvDate"].ToString();
             string fop = drv["InvFOP"].ToString();

@@ -67,7 +67,7 @@ namespace EasyInvoice.Admin
             {
                 return;
             }
-            string NewUserID = dt.DefaultView[0]["Username"].ToString();
+            string NewUserID = dt.DefaultView[0]["UserID"].ToString();
 
             txtStatus.Text = "* User has been added under ID# " + NewUserID;
             txtStatus.Visibility = Visibility.Visible;
