@@ -51,10 +51,12 @@ namespace EasyInvoice.Customers
                     $"'{txtNote.Text.Replace("'", "''")}'";
 
                 // Page_Loaded sets "New" only when id is 0. That text, not id, picks INSERT here,
-                // and an insert leaves it unchanged.
+                // and an insert puts the new row's Id in its place, so a later save updates it.
                 if (txtID.Text == "New")
                 {
                     dbSqlite.ExecuteNonQuery($"INSERT INTO tblcustomers ({i}) VALUES ({j});");
+                    this.id = dbSqlite.ExecuteScalar<int>("SELECT last_insert_rowid();");
+                    txtID.Text = id.ToString();
                     txtSaved.Visibility = Visibility.Visible;
                 }
                 else
@@ -80,8 +82,10 @@ namespace EasyInvoice.Customers
                     Dispatcher.Invoke(new Action(() => { txtSaved.Visibility = Visibility.Hidden; }));
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                mbx msg = new mbx() { Height = 240 };
+                msg.ShowMessage(ex.Message, "Customers", mbx.buttons.Ok);
             }
         }
 

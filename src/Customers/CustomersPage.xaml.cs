@@ -86,6 +86,7 @@ namespace EasyInvoice.Customers
             {
                 // The row deleted is the grid's current selection.
                 DataRowView drv = dgCustomers.SelectedItem as DataRowView;
+                if (drv == null) return;
                 int id = int.Parse(drv[0].ToString());
                 string SQL = string.Format("DELETE FROM tblcustomers WHERE Id={0};", id);
                 try
@@ -94,7 +95,11 @@ namespace EasyInvoice.Customers
                     // The grid is reloaded so the deleted row disappears.
                     Page_Loaded(sender, e);
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    mbx error = new mbx() { Height = 240 };
+                    error.ShowMessage(ex.Message, "Delete current record", mbx.buttons.Ok);
+                }
             }
         }
 

@@ -33,9 +33,9 @@ namespace EasyInvoice.POSales
                 "SELECT * FROM tblcustomers WHERE \"" + cmbList.Text.Replace("\"", "\"\"") + "\" LIKE '%" + txtFind.Text.Trim().Replace("'", "''") + "%';";
 
             try {
-                // On a failed query the grid keeps its previous rows.
+                // On a failed query the grid keeps its previous rows, and the error is shown.
                 dgCustomers.ItemsSource = dbSqlite.ExecuteReader(query).DefaultView;
-            } catch(Exception ex) { }
+            } catch(Exception ex) { new mbx() { Height = 240 }.ShowMessage(ex.Message, "Customers", mbx.buttons.Ok); }
         }
 
         private void btnShowAll_Click(object sender, RoutedEventArgs e)

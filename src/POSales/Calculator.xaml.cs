@@ -60,6 +60,7 @@ namespace EasyInvoice.POSales
                     // A digit or dot after a result starts a new expression.
                     txtOpt.Text = "";
                     equal = false;
+                    dotCount = 0;
                 }
             }
 
@@ -102,9 +103,10 @@ namespace EasyInvoice.POSales
                     return;
                 }
 
-                // Example: "12/5" becomes "12/5f", giving 2.4 rather than the integer quotient 2.
-                // Text ending in an operator fails here and the catch leaves it unchanged.
-                double result = Eval.Execute<double>(txtOpt.Text + "f");//we should input f to let output type is double
+                // Every whole number is made a double: "7/2+1" becomes "7d/2d+1d", giving 4.5
+                // rather than 4 from the integer quotient. Text ending in an operator fails here
+                // and the catch leaves it unchanged.
+                double result = Eval.Execute<double>(Regex.Replace(txtOpt.Text, @"(?<![0-9.])[0-9]+(?![0-9.])", "$0d"));
 
                 //round to two places
                 string s = result.ToString("0.00");
@@ -176,7 +178,7 @@ namespace EasyInvoice.POSales
                     return;
                 }
 
-                double result = Eval.Execute<double>(txtOpt.Text + "f") / 100;
+                double result = Eval.Execute<double>(Regex.Replace(txtOpt.Text, @"(?<![0-9.])[0-9]+(?![0-9.])", "$0d")) / 100;
 
                 string s = result.ToString("0.0000");
                 string[] data = s.Split('.');
@@ -194,13 +196,15 @@ namespace EasyInvoice.POSales
 
         private void txtOpt_KeyDown(object sender, KeyEventArgs e)
         {
+            // A new number after a result may take its own decimal point.
+            if (equal) dotCount = 0;
             if (e.Key == Key.Return)
             {
                 txtEqual_Click(sender, e);//we add the = automatically
                 MoveCursor();//move the cursor
                 return;
             }
-            else if (e.Key == Key.Decimal)
+            else if (e.Key == Key.Decimal || e.Key == Key.OemPeriod)
             {
                 if (dotCount == 0)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -154,10 +155,10 @@ namespace EasyInvoice.POSales
                 string fields = "InvNo, InvDate, InvTime, InvPrice, InvTTLPrice, InvDiscount, InvTax, InvNet, InvCustomerName, InvCustomerContact, InvCreatedBy, InvRefundVoucher," +
                                 " InvRefundVoucherAmount, InvFOP";
                 // Values go into the SQL as text. Strings have single quotes doubled; numbers are
-                // written in the current culture's format.
-                string value = string.Format("'{0}', '{1}', '{2}', {3}, {4}, ", EscapeSql(m.InvNo), now.ToString("dd-MMM-yyyy"), EscapeSql(m.InvTime), double.Parse(m.InvPrice), double.Parse(m.InvTTLPrice.Replace(MainWindow.Currency, "").Trim()));
-                value += string.Format("{0}, {1}, {2}, ", double.Parse(m.InvDiscount), double.Parse(m.InvTax), double.Parse(m.InvNet.Replace(MainWindow.Currency, "")));
-                value += "'" + m.InvCustomerName.Replace("'", "''") + "', '" + m.InvCustomerContact.Replace("'", "''") + "', '" + EscapeSql(m.InvCreatedBy) + "', '" + txtVoucher.Text.Replace("'", "''") + "', " + txtVoucherAmount.Text.Replace(MainWindow.Currency, "").Trim() + ", '" + EscapeSql(FopString) + "'";
+                // read in the current culture's format and written in the invariant one SQL reads.
+                string value = string.Format(CultureInfo.InvariantCulture, "'{0}', '{1}', '{2}', {3}, {4}, ", EscapeSql(m.InvNo), now.ToString("dd-MMM-yyyy"), EscapeSql(m.InvTime), double.Parse(m.InvPrice), double.Parse(m.InvTTLPrice.Replace(MainWindow.Currency, "").Trim()));
+                value += string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, ", double.Parse(m.InvDiscount), double.Parse(m.InvTax), double.Parse(m.InvNet.Replace(MainWindow.Currency, "")));
+                value += "'" + m.InvCustomerName.Replace("'", "''") + "', '" + m.InvCustomerContact.Replace("'", "''") + "', '" + EscapeSql(m.InvCreatedBy) + "', '" + txtVoucher.Text.Replace("'", "''") + "', " + double.Parse(txtVoucherAmount.Text.Replace(MainWindow.Currency, "").Trim()).ToString(CultureInfo.InvariantCulture) + ", '" + EscapeSql(FopString) + "'";
 
                 // The header, the lines and the voucher updates are separate statements with no
                 // transaction around them. A failure partway leaves the earlier rows already
@@ -179,8 +180,8 @@ namespace EasyInvoice.POSales
 
                     string fValue = "'" + EscapeSql(m.InvNo) + "', '" + now.ToString("dd-MMM-yyyy") + "', '" + EscapeSql(item.ItemCode) + "', '" + EscapeSql(item.ItemUPC) + "', '" + kind + "', ";
 
-                    fValue += string.Format("'{0}', '{1}', {2}, {3}, {4}, {5}, {6}, {7}, ", category, brand, item.ItemQty, item.ItemRefundedQty, item.ItemCost, item.ItemPrice, item.ItemTTLPrice, item.ItemDiscount);
-                    fValue += string.Format("{0}, {1}, {2}, '{3}', '{4}', '{5}'", item.ItemTaxCode, item.ItemTax, item.ItemNetSales, EscapeSql(item.ItemCustomerID), customerName, vendorName);
+                    fValue += string.Format(CultureInfo.InvariantCulture, "'{0}', '{1}', {2}, {3}, {4}, {5}, {6}, {7}, ", category, brand, item.ItemQty, item.ItemRefundedQty, item.ItemCost, item.ItemPrice, item.ItemTTLPrice, item.ItemDiscount);
+                    fValue += string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, '{3}', '{4}', '{5}'", item.ItemTaxCode, item.ItemTax, item.ItemNetSales, EscapeSql(item.ItemCustomerID), customerName, vendorName);
 
                     dbSqlite.ExecuteNonQuery("INSERT INTO tblpos (" + field + ") VALUES (" + fValue + ");");
                 }
@@ -220,7 +221,7 @@ namespace EasyInvoice.POSales
                     // own amount, because vAmount minus a negative residual is larger than
                     // vAmount.
                     ResidualNet -= list.vAmount;
-                    dbSqlite.ExecuteNonQuery($"UPDATE tblrefundvouchers SET AvlAmount = {list.vAvlAmount}, Status = '{EscapeSql(list.vStatus)}', ChangedBy = '{EscapeSql(MainWindow.ActiveUser)}', NewInvNo = '{EscapeSql(m.InvNo)}'," +
+                    dbSqlite.ExecuteNonQuery($"UPDATE tblrefundvouchers SET AvlAmount = {list.vAvlAmount.ToString(CultureInfo.InvariantCulture)}, Status = '{EscapeSql(list.vStatus)}', ChangedBy = '{EscapeSql(MainWindow.ActiveUser)}', NewInvNo = '{EscapeSql(m.InvNo)}'," +
                                         " NewDate= '" + now.ToString("dd-MMM-yyyy") + "' WHERE RefundVoucher = '" + EscapeSql(list.vNo) + "';");
                 }
 
@@ -343,23 +344,24 @@ namespace EasyInvoice.POSales
             }
 
             // The search is a suffix LIKE match on the entered text. When several rows match, the
-            // check below uses any open row, but the data is read from the first row only.
+            // first open one is applied.
             DataTable data = dbSqlite.ExecuteReader("SELECT * FROM tblrefundvouchers WHERE RefundVoucher LIKE '%" + txtVoucher.Text.Replace("'", "''") + "';");
-            if (data.Select("[Status] = 'O'").Length > 0)
+            DataRow[] openRows = data.Select("[Status] = 'O'");
+            if (openRows.Length > 0)
             {
                 // Applying the same voucher twice is ignored silently.
-                if (vList.Any(p => p.vNo == data.Rows[0]["RefundVoucher"].ToString()))
+                if (vList.Any(p => p.vNo == openRows[0]["RefundVoucher"].ToString()))
                 {
                     txtVoucher.Clear();
                     return;
                 }
                 vList.Add(new VoucherList
                 {
-                    vCustomerName = data.Rows[0]["CustomerName"].ToString(),
-                    vNo = data.Rows[0]["RefundVoucher"].ToString(),
-                    invNo = data.Rows[0]["InvoiceNo"].ToString(),
-                    vAmount = double.Parse(data.Rows[0]["AvlAmount"].ToString()),
-                    vAvlAmount = double.Parse(data.Rows[0]["AvlAmount"].ToString())
+                    vCustomerName = openRows[0]["CustomerName"].ToString(),
+                    vNo = openRows[0]["RefundVoucher"].ToString(),
+                    invNo = openRows[0]["InvoiceNo"].ToString(),
+                    vAmount = double.Parse(openRows[0]["AvlAmount"].ToString()),
+                    vAvlAmount = double.Parse(openRows[0]["AvlAmount"].ToString())
                 });
 
                 // The list is re-bound because List<T> raises no change notifications. Without the

@@ -63,8 +63,8 @@ namespace EasyInvoice.POSales
             if (txtUPC.Text == "")
                 return;
 
-            // Zero passes this check; a quantity text that is not a whole number throws here.
-            if (string.IsNullOrEmpty(txtQty.Text) || int.Parse(txtQty.Text) < 0)
+            // Zero passes this check; a quantity text that is not a whole number fails it.
+            if (string.IsNullOrEmpty(txtQty.Text) || int.TryParse(txtQty.Text, out int enteredQty) == false || enteredQty < 0)
             {
                 MessageBox.Show("Quantity Error.", "Easy Invoice", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -261,8 +261,10 @@ namespace EasyInvoice.POSales
                     cii.ShowDialog();
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    mbx m2 = new mbx() { Height = 240 };
+                    m2.ShowMessage(ex.Message, "Issue Invoice", mbx.buttons.Ok);
                 }
             }
         }

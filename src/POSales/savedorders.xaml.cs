@@ -185,7 +185,8 @@ namespace EasyInvoice.POSales
         {
             var drv = this.dgSavedOrders.SelectedItem as System.Data.DataRowView;
 
-            // drv is null when no row is selected, and this line then throws.
+            // drv is null when no row is selected, and nothing is deleted.
+            if (drv == null) return;
             var Ref = drv["Ref"].ToString();
 
             var msg = new mbx();
@@ -198,9 +199,10 @@ namespace EasyInvoice.POSales
                     dbSqlite.ExecuteReader("DELETE FROM tblsavedorders WHERE Ref='" + Quote(Ref) + "';");
                     Window_Loaded(sender, e);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    return;
+                    msg = new mbx() { Height = 240 };
+                    msg.ShowMessage(ex.Message, "Saved Orders", mbx.buttons.Ok);
                 }
 
             }
