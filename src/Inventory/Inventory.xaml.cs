@@ -75,7 +75,8 @@ namespace EasyInvoice.Inventory
             if (msgbx.result == mbx.results.Yes)
             {
                 // Rows are removed by UPC, so every inventory row sharing this UPC goes, not only
-                // the selected one.
+                // the selected one. With no row selected nothing is removed.
+                if (dgInventory.SelectedItem == null) return;
                 string UPC = (dgInventory.SelectedItem as DataRowView)["ItemUPC"].ToString();
                 // Doubling single quotes keeps the UPC a literal inside the SQL text.
                 string cmd = "DELETE FROM tblinventory WHERE ItemUPC='" + UPC.Replace("'", "''") + "';";
@@ -85,8 +86,10 @@ namespace EasyInvoice.Inventory
                     // Reload so the grid and the available quantities reflect the removal.
                     RefreshPage_Click(sender, e);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    mbx error = new mbx { Height = 240 };
+                    error.ShowMessage(ex.Message, "Delete current record", mbx.buttons.Ok);
                 }
             }
         }
@@ -266,7 +269,7 @@ namespace EasyInvoice.Inventory
                     string[] items = l.Split('\t');
                     // One short line, a blank one included, ends the whole paste before anything
                     // is inserted.
-                    if (items.Length < 13)
+                    if (items.Length < 14)
                     {
                         mbx msgboxx = new mbx { Height = 260 };
                         msgboxx.ShowMessage($"Columns don't match with the required inventory fields. Required columns: {items.Length}.", "Paste from MS Excel", mbx.buttons.Ok);
@@ -309,10 +312,10 @@ namespace EasyInvoice.Inventory
                                 taxCode = 0;
                             double tax = double.Parse(items[11].Trim().ToString().Replace("%", "")) / 100;
                             double netsales = double.Parse(items[12].Trim().ToString());
-                            // Values must stay in the same order as Columns. Each row ends with a
-                            // comma that is cut before the insert.
-                            rows += $"('{items[0].Trim().Replace("'", "''")}', '{items[1].Trim().Replace("'", "''")}', '{items[2].Trim().Replace("'", "''")}', '{items[3].Trim().Replace("'", "''")}', '{items[4].Trim().Replace("'", "''")}', {qty}, {cost}, {price}" +
-                                    $", {discount}, {taxCode}, {tax}, {netsales}, '{items[13].Trim().Replace("'", "''")}'),";
+                            // Values must stay in the same order as Columns, numbers in the invariant
+                            // form SQL reads. Each row ends with a comma that is cut before the insert.
+                            rows += FormattableString.Invariant($"('{items[0].Trim().Replace("'", "''")}', '{items[1].Trim().Replace("'", "''")}', '{items[2].Trim().Replace("'", "''")}', '{items[3].Trim().Replace("'", "''")}', '{items[4].Trim().Replace("'", "''")}', {qty}, {cost}, {price}") +
+                                    FormattableString.Invariant($", {discount}, {taxCode}, {tax}, {netsales}, '{items[13].Trim().Replace("'", "''")}'),");
                         }
                         catch (Exception err)
                         {

@@ -102,8 +102,8 @@ namespace EasyInvoice.Invoices
         {
             InitializeSums();
 
-            // listToRefund is filled in grid order, so index i in it matches row i of
-            // dgInvoice.Items. SumRefunds and Refund_Item rely on that match.
+            // listToRefund is filled in table order, so index i in it matches row i of dtSub.
+            // SumRefunds and Refund_Item find a grid row's entry through that index.
             dgInvoice.ItemsSource = dtSub.DefaultView;
             foreach (DataRowView row in dgInvoice.Items)
             {
@@ -158,6 +158,7 @@ namespace EasyInvoice.Invoices
             if ((dgInvoice.Items.Count == 0) || (dgInvoice == null))
             {
                 MessageBox.Show("Invoice has no itmes.", "Invoices", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
             }
 
             // A thermal print error drops back to the standard preview, so a preview is still
@@ -201,14 +202,14 @@ namespace EasyInvoice.Invoices
             double TotalDiscountRefund = 0;
             double TotalTaxesRefund = 0;
 
-            // Items honours the UPC row filter. With a filter set, index no longer points at the
-            // same lines as listToRefund.
+            // Items honours the UPC row filter, so each row's loaded line is found by its place in
+            // the table, not in the grid.
             foreach (DataRowView row in dgInvoice.Items)
             {
+                index = dtSub.Rows.IndexOf(row.Row);
                 TotalRefund += listToRefund[index].TotalPrice - double.Parse(row["ItemTTLPrice"].ToString());
                 TotalDiscountRefund += listToRefund[index].Discount - double.Parse(row["ItemDiscount"].ToString());
                 TotalTaxesRefund += listToRefund[index].Tax - double.Parse(row["ItemTax"].ToString());
-                index++;
             }
 
             txtTotalRefund.Text = TotalRefund.ToString("0.00");
@@ -388,8 +389,7 @@ namespace EasyInvoice.Invoices
             int index = 0;
             foreach (DataRowView row in dgInvoice.Items)
             {
-                // Selection is moved before each call because Refund_Item reads
-                // dgInvoice.SelectedIndex for the net refund it records.
+                // Selection follows each line as Refund_Item refunds it.
                 dgInvoice.SelectedIndex = index;
                 var quantity = int.Parse(row["ItemQty"].ToString());
                 txtRefundQty = quantity.ToString();
@@ -402,7 +402,8 @@ namespace EasyInvoice.Invoices
         {
             try
             {
-                // selectedRow indexes both the grid items and listToRefund.
+                // selectedRow indexes the grid items; the row's place in the table indexes
+                // listToRefund.
                 var row = dgInvoice.Items[selectedRow] as DataRowView;
 
                 var txtBox = new TextBox();
@@ -431,26 +432,25 @@ namespace EasyInvoice.Invoices
                 var refundQuantity = int.Parse(txtBox.Text);
 
                 // Earlier entries for this UPC are removed, so entering a line again replaces its
-                // refund instead of adding to it. The match uses Contains, so UPCs that contain
-                // this one are removed too.
-                while (ApplyRefund.FindIndex(r => r.UPC.Contains(UPC)) > -1)
+                // refund instead of adding to it.
+                while (ApplyRefund.FindIndex(r => r.UPC == UPC) > -1)
                 {
-                    ApplyRefund.RemoveAt(ApplyRefund.FindIndex(r => r.UPC.Contains(UPC)));
+                    ApplyRefund.RemoveAt(ApplyRefund.FindIndex(r => r.UPC == UPC));
                 }
 
                 // if requested quantity to refund is less or equal to quantity
                 if (refundQuantity <= quantity)
                 {
-                    var item = listToRefund.FirstOrDefault((x) => x.UPC == UPC);
+                    var item = listToRefund[dtSub.Rows.IndexOf(row.Row)];
                     // check item exists in list
                     if (item != null)
                     {
                         // The row goes back to its loaded amounts first, so repeated entries never
                         // compound. A refund of 0 therefore undoes the line.
-                        row["ItemTTLPrice"] = listToRefund[selectedRow].TotalPrice;
-                        row["ItemDiscount"] = listToRefund[selectedRow].Discount;
-                        row["ItemTax"] = listToRefund[selectedRow].Tax;
-                        row["ItemNet"] = listToRefund[selectedRow].NetPrice;
+                        row["ItemTTLPrice"] = item.TotalPrice;
+                        row["ItemDiscount"] = item.Discount;
+                        row["ItemTax"] = item.Tax;
+                        row["ItemNet"] = item.NetPrice;
 
                         // The amount taken off is the unit share times the refunded count. Total
                         // 30 with quantity 3 and refund 2 gives 30 - 30 / 3 * 2 = 10.
@@ -466,7 +466,7 @@ namespace EasyInvoice.Invoices
                             row["RefundQty"] = refundQuantity;
 
                             // update ApplyRefundItem
-                            ApplyRefund.Add(new ApplyRefundItem { UPC = row["ItemUPC"].ToString(), Description = row["ItemDescription"].ToString(), Attribute = row["ItemAttribute"].ToString(), Size = row["ItemSize"].ToString(), RefundQty = refundQuantity.ToString(), NetPrice = (double.Parse(listToRefund[dgInvoice.SelectedIndex].NetPrice.ToString()) - double.Parse(row["ItemNet"].ToString())).ToString() });
+                            ApplyRefund.Add(new ApplyRefundItem { UPC = row["ItemUPC"].ToString(), Description = row["ItemDescription"].ToString(), Attribute = row["ItemAttribute"].ToString(), Size = row["ItemSize"].ToString(), RefundQty = refundQuantity.ToString(), NetPrice = (double.Parse(item.NetPrice.ToString()) - double.Parse(row["ItemNet"].ToString())).ToString() });
                         }
                     }
 

@@ -189,9 +189,10 @@ namespace EasyInvoice.Invoices
                 lvVoucher.Columns.Add(gvc);
             }
 
-            for (int i = 2; i < columnNames.Count(); i++)
+            // Amount and Residual are the two money columns.
+            for (int i = 2; i < 4; i++)
             {
-                lvVoucher.Columns[i].HeaderStringFormat = "0.00";
+                lvVoucher.Columns[i].DisplayMemberBinding.StringFormat = "0.00";
             }
 
             lvVoucherView.View = lvVoucher;

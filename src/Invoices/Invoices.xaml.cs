@@ -51,7 +51,8 @@ namespace EasyInvoice.Invoices
 
             if (dataView != null)
             {
-                dataView.RowFilter = appTo + " like '%" + txtFind.Text.Replace("'", "''") + "%'";
+                // Wildcards and brackets in the text are bracketed, so they are matched as typed.
+                dataView.RowFilter = appTo + " like '%" + System.Text.RegularExpressions.Regex.Replace(txtFind.Text.Replace("'", "''"), @"[\*%\[\]]", "[$0]") + "%'";
                 if (string.IsNullOrEmpty(txtFind.Text) && !string.IsNullOrEmpty(dtFrom.Text) && !string.IsNullOrEmpty(dtTo.Text))
                 {
                     DateTime date = Convert.ToDateTime(dtFrom.Text).AddDays(-1);
@@ -116,6 +117,7 @@ namespace EasyInvoice.Invoices
         private void btnInvHistory_Click(object sender, RoutedEventArgs e)
         {
             DataRowView r = dgInvoices.SelectedItem as DataRowView;
+            invno = "";
 
             if(r != null)
             {

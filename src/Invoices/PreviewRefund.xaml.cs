@@ -3,6 +3,7 @@ namespace EasyInvoice.Invoices
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Globalization;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Documents;
@@ -175,7 +176,7 @@ namespace EasyInvoice.Invoices
             // CRefundAmt is written as both the voucher amount and the available amount, so a new
             // voucher starts fully unspent with status 'O'. Text values go through SqlText because
             // the statement is built by concatenation.
-            String valValues1 = string.Format("'{0}', '', '{1}','{2}', {3}, {4}, '{5}', 'O', '{6}', 'NA', 'NA', 'NA'", SqlText(this.inv[1]), date1.ToString("dd-MMM-yyyy"), rfdVN, CRefundAmt, CRefundAmt, SqlText(this.inv[0]), SqlText(MainWindow.ActiveUser));
+            String valValues1 = string.Format(CultureInfo.InvariantCulture, "'{0}', '', '{1}','{2}', {3}, {4}, '{5}', 'O', '{6}', 'NA', 'NA', 'NA'", SqlText(this.inv[1]), date1.ToString("dd-MMM-yyyy"), rfdVN, CRefundAmt, CRefundAmt, SqlText(this.inv[0]), SqlText(MainWindow.ActiveUser));
 
             dbSqlite.ExecuteNonQuery("INSERT INTO tblrefundvouchers (" + valFields1 + ") VALUES (" + valValues1 + ");");
 
@@ -243,12 +244,12 @@ namespace EasyInvoice.Invoices
             // invoice would both receive the last values written.
             foreach (RefundItem item in this.refundItems)
             {
-                String ref_update = string.Format(
+                String ref_update = string.Format(CultureInfo.InvariantCulture,
                     "UPDATE tblpos " + "SET ItemQty = {0}, ItemRefundedQty = {1}, ItemTTLPrice = {2}, ",
                     (int)item.Qty,
                     (int)item.RefundQty + (int)item.RefundedQty,
                     item.TotalPrice) +
-                    string.Format(" ItemDiscount = {0}, ItemTax={1}, ItemNet={2} " +
+                    string.Format(CultureInfo.InvariantCulture, " ItemDiscount = {0}, ItemTax={1}, ItemNet={2} " +
                     "WHERE ItemInv = '{3}' AND ItemUPC = '{4}';",
                     item.Discount, item.Tax, item.NetPrice,
                     SqlText(this.inv[0]), SqlText(item.UPC));
@@ -258,10 +259,10 @@ namespace EasyInvoice.Invoices
 
             // updatePOSMain must hold at least five values in this order: price, total price,
             // discount, tax, net.
-            String invmain_update = string.Format("UPDATE tblposmain " +
+            String invmain_update = string.Format(CultureInfo.InvariantCulture, "UPDATE tblposmain " +
                 "SET InvPrice = {0}, InvTTLPrice = {1}, InvDiscount={2}, ",
                 this.updatePOSMain[0], this.updatePOSMain[1], this.updatePOSMain[2]) +
-                string.Format("InvTax={0}, InvNet={1} " +
+                string.Format(CultureInfo.InvariantCulture, "InvTax={0}, InvNet={1} " +
                 "WHERE InvNo='{2}';",
                 this.updatePOSMain[3], this.updatePOSMain[4], SqlText(this.inv[0]));
 
@@ -411,6 +412,9 @@ namespace EasyInvoice.Invoices
                     p_dialog.PrintQueue = new System.Printing.PrintQueue(new System.Printing.PrintServer(), Properties.Settings.Default.UsePrinter);
                 }
 
+                // The panel is laid out before printing, as it is shown nowhere.
+                p.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                p.Arrange(new Rect(p.DesiredSize));
                 try
                 {
                     p_dialog.PrintVisual(p, "Voucher");

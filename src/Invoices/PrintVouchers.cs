@@ -28,6 +28,9 @@ namespace EasyInvoice.Invoices
                 p_dialog.PrintQueue = new System.Printing.PrintQueue(new System.Printing.PrintServer(), Properties.Settings.Default.UsePrinter);
             }
 
+            // The panel is laid out before printing, as it is shown nowhere.
+            p.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            p.Arrange(new Rect(p.DesiredSize));
             try
             {
                 p_dialog.PrintVisual(p, "Voucher");

@@ -226,10 +226,10 @@ namespace EasyInvoice.Revenue
             {
                 // Removal runs from the highest index down so the indices still to be removed do
                 // not shift; this leaves seven columns, UPC through TTL Income.
+                dg.Columns.RemoveAt(11);
                 dg.Columns.RemoveAt(10);
                 dg.Columns.RemoveAt(9);
                 dg.Columns.RemoveAt(8);
-                dg.Columns.RemoveAt(7);
                 dg.Columns.RemoveAt(0);
             }
 

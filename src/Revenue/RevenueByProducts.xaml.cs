@@ -115,7 +115,6 @@ namespace EasyInvoice.Revenue
                         IPYNet;";
 
                 LoadDGByYear(revenueSql);
-                Clipboard.SetText(revenueSql);
             }
             else
             {
@@ -168,13 +167,13 @@ namespace EasyInvoice.Revenue
         }
 
         /// <summary>
-        /// Drills down into one product month by month. The selected item can be the Grand Total
-        /// row, and its UPC then filters the query like any other value.
+        /// Drills down into one product month by month. The Grand Total row is no product, so a
+        /// double-click on it does nothing.
         /// </summary>
         private void dgRevenue_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             DgRevenueHeaders selected = dgRevenue.SelectedItem as DgRevenueHeaders;
-            if (selected == null)
+            if (selected == null || selected.UPC == "Grand Total")
                 return;
 
             int year = 0;
@@ -705,7 +704,7 @@ namespace EasyInvoice.Revenue
                         if (item.UPC.Contains(txtSearch.Text))
                             filtered.Add(item);
 
-                        if (descLower.Contains(txtSearch.Text.ToLower()))
+                        else if (descLower.Contains(txtSearch.Text.ToLower()))
                             filtered.Add(item);
                     }
 
