@@ -61,8 +61,8 @@ namespace EasyInvoice.Expenses
                     // The whole file is stored in the database as a blob. SafeFileName is the name
                     // without its folder.
                     byte[] EXpDocBinary = File.ReadAllBytes(openFileDialog.FileName);
-                    SQLiteConnection cn = new SQLiteConnection($"Data Source={DB};Version=3");
-                    SQLiteCommand cmd = new SQLiteCommand(DB, cn);
+                    using SQLiteConnection cn = new SQLiteConnection($"Data Source={DB};Version=3");
+                    using SQLiteCommand cmd = new SQLiteCommand(DB, cn);
                     // The code and the file bytes go in as parameters; only the file name is
                     // inlined, with its quotes doubled.
                     cmd.CommandText = "INSERT INTO tblexpenseattachements (ExpenseCode, ExpenseAttachment, FileName) VALUES (@code, @photo, '" 

@@ -26,9 +26,9 @@ namespace EasyInvoice.Expenses
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             // condition for checking if the textbox value is number or not.
-            Regex check = new Regex(@"^[.][0-9]+$|^[0-9]*[.]{0,1}[0-9]*$");
+            Regex check = new Regex(@"^[.][0-9]+$|^[0-9]+[.]{0,1}[0-9]*$|^$");
             // The pattern also accepts an empty string, which the required-field check below then
-            // catches. "12.", ".5" and "12.34" all pass.
+            // catches. "12.", ".5" and "12.34" all pass; a lone "." does not.
             if (!check.IsMatch(txtCost.Text))
             {
                 mbx msgmbx = new mbx();

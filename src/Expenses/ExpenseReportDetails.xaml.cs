@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -138,15 +139,15 @@ namespace EasyInvoice.Expenses
                 {
                     DateTime date = Convert.ToDateTime(txtReportDate.Text);
                     // Single quotes are doubled inside each text literal, and the amount is
-                    // written unquoted as a number.
-                    string exp = (string.Format("'{0}','{1}','{2}','{3}','{4}',{5}", txtCode.Text.Replace("'", "''"), date.ToString("dd-MMM-yyyy"), txtBusinessPurpose.Text.Replace("'", "''"), txtDescription.Text.Replace("'", "''"), cmbStatus.Text.Replace("'", "''"), amt));
+                    // written unquoted as a number in the invariant form SQL reads.
+                    string exp = (string.Format(CultureInfo.InvariantCulture, "'{0}','{1}','{2}','{3}','{4}',{5}", txtCode.Text.Replace("'", "''"), date.ToString("dd-MMM-yyyy"), txtBusinessPurpose.Text.Replace("'", "''"), txtDescription.Text.Replace("'", "''"), cmbStatus.Text.Replace("'", "''"), amt));
                     _ = dbSqlite.ExecuteNonQuery("INSERT INTO tblexpenses (ExpenseCode, ReportDate, BusinessPurpose, BusinessDescription, Status, TotalCost) VALUES (" + exp + ");");
                     string expenses = "";
                     // On a first save every grid item is inserted, whatever listAdd holds.
                     foreach (ExpenseRecords er in dgItems.Items)
                     {
                         DateTime dte = Convert.ToDateTime(er.ExpDate);
-                        expenses += string.Format("('{0}', '{1}', '{2}', '{3}', {4}),", (er.ExpCode ?? "").Replace("'", "''"), dte.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), er.ExpCategory.Replace("'", "''"), er.ExpCost);
+                        expenses += string.Format(CultureInfo.InvariantCulture, "('{0}', '{1}', '{2}', '{3}', {4}),", (er.ExpCode ?? "").Replace("'", "''"), dte.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), er.ExpCategory.Replace("'", "''"), er.ExpCost);
                     }
                     if (!string.IsNullOrEmpty(expenses))
                     {
@@ -184,7 +185,7 @@ namespace EasyInvoice.Expenses
             double amt = double.Parse(txtTotalCost.Text.Replace(MainWindow.Currency, "").Trim());
             DateTime date = Convert.ToDateTime(txtReportDate.Text);
             _ = dbSqlite.ExecuteNonQuery("UPDATE tblexpenses SET ReportDate = '" + date.ToString("dd-MMM-yyyy") + "', BusinessPurpose='" + txtBusinessPurpose.Text.Replace("'", "''") + "', " +
-                string.Format("BusinessDescription='{0}', Status = '{1}', TotalCost={2} WHERE ExpenseCode='{3}';", txtDescription.Text.Replace("'", "''"), cmbStatus.Text.Replace("'", "''"), amt, txtCode.Text.Replace("'", "''")));
+                string.Format(CultureInfo.InvariantCulture, "BusinessDescription='{0}', Status = '{1}', TotalCost={2} WHERE ExpenseCode='{3}';", txtDescription.Text.Replace("'", "''"), cmbStatus.Text.Replace("'", "''"), amt, txtCode.Text.Replace("'", "''")));
             // Remove old items
             if (listRemove.Count > 0)
             {
@@ -206,7 +207,7 @@ namespace EasyInvoice.Expenses
                 foreach (ExpenseRecords er in listAdd)
                 {
                     DateTime expdate = Convert.ToDateTime(er.ExpDate);
-                    expenses += string.Format("('{0}', '{1}', '{2}', '{3}', {4}),", (er.ExpCode ?? "").Replace("'", "''"), expdate.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), er.ExpCategory.Replace("'", "''"), er.ExpCost);
+                    expenses += string.Format(CultureInfo.InvariantCulture, "('{0}', '{1}', '{2}', '{3}', {4}),", (er.ExpCode ?? "").Replace("'", "''"), expdate.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), er.ExpCategory.Replace("'", "''"), er.ExpCost);
                 }
                 // listAdd is non-empty here, so at least one tuple exists and trimming the last
                 // character is sound.
@@ -224,7 +225,7 @@ namespace EasyInvoice.Expenses
                     if (er.ExpID == null) continue;
                     DateTime expdate = Convert.ToDateTime(er.ExpDate);
                     // Each row is matched by both the expense code and the item ID.
-                    _ = dbSqlite.ExecuteNonQuery(string.Format("UPDATE tblexpenseitems SET ExpenseDate='{0}', ExpenseTitle='{1}', Category='{2}', ExpenseCost={3} ", expdate.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), (er.ExpCategory ?? "").Replace("'", "''"), er.ExpCost) + "WHERE ExpenseCode= '" + (er.ExpCode ?? "").Replace("'", "''") + "' AND ID=" + er.ExpID + ";"); ;
+                    _ = dbSqlite.ExecuteNonQuery(string.Format(CultureInfo.InvariantCulture, "UPDATE tblexpenseitems SET ExpenseDate='{0}', ExpenseTitle='{1}', Category='{2}', ExpenseCost={3} ", expdate.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), (er.ExpCategory ?? "").Replace("'", "''"), er.ExpCost) + "WHERE ExpenseCode= '" + (er.ExpCode ?? "").Replace("'", "''") + "' AND ID=" + er.ExpID + ";"); ;
                 }
                 listUpdate.Clear();
             }

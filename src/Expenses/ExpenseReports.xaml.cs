@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -39,7 +40,9 @@ namespace EasyInvoice.Expenses
         }
         void dateFrom_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Picking any From date resets To to the last day of that date's month.
+            // Picking any From date resets To to the last day of that date's month; clearing it
+            // leaves To as it is.
+            if (string.IsNullOrEmpty(dateFrom.Text)) return;
             DateTime firstDayOfMonth = Convert.ToDateTime(dateFrom.Text);
             DateTime first = Convert.ToDateTime(new DateTime(firstDayOfMonth.Year, firstDayOfMonth.Month, 1));
             DateTime lastDayOfMonth = first.AddMonths(1).AddDays(-1);
@@ -81,7 +84,7 @@ namespace EasyInvoice.Expenses
                     RSeek = "= 'New' OR Status='Pending' OR Status='Paid'";
                     break;
             }
-            if (dv != null)
+            if (dv != null && !string.IsNullOrEmpty(dateFrom.Text) && !string.IsNullOrEmpty(dateTo.Text))
             {
                 // Each bound is widened by one day and compared strictly, so both chosen days are
                 // included. For example, the 1st to the 30th becomes greater than the day before
@@ -89,7 +92,7 @@ namespace EasyInvoice.Expenses
                 DateTime startDate = Convert.ToDateTime(dateFrom.Text).AddDays(-1);
                 DateTime endDate = Convert.ToDateTime(dateTo.Text).AddDays(1);
                 // This replaces any status or find filter already applied to the view.
-                dv.RowFilter = "(Status " + RSeek + ") AND (ReportDate > #" + startDate.ToString("dd-MMM-yyyy") + "# AND ReportDate < #" + endDate.ToString("dd-MMM-yyyy") + "#)";
+                dv.RowFilter = "(Status " + RSeek + ") AND (ReportDate > #" + startDate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "# AND ReportDate < #" + endDate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "#)";
                 CalculateItems(dv);
             }
         }
@@ -116,9 +119,10 @@ namespace EasyInvoice.Expenses
                 DataView dv = dgExpenses.ItemsSource as DataView;
                 if (dv != null)
                 {
-                    string iKey = txtFind.Text.Replace("'", "''");
+                    string iKey = System.Text.RegularExpressions.Regex.Replace(txtFind.Text.Replace("'", "''"), @"[\*%\[\]]", "[$0]");
                     // Matches the text anywhere in the code or the purpose, and an empty box
-                    // matches every row. This replaces any status or date filter.
+                    // matches every row; wildcards and brackets are matched as typed. This
+                    // replaces any status or date filter.
                     dv.RowFilter = "ExpenseCode LIKE '%" + iKey + "%' OR BusinessPurpose LIKE '%" + iKey + "%'";
                     CalculateItems(dv);
                 }

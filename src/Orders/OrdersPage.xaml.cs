@@ -46,6 +46,7 @@ namespace EasyInvoice.Orders
                 // The order list is wiped before the quantity is asked for, so cancelling or
                 // entering zero leaves the list empty.
                 dbSqlite.ExecuteNonQuery("DELETE FROM tblorders;");
+                list.Clear();
 
                 string sValueBuilder = "";
 
@@ -165,6 +166,7 @@ namespace EasyInvoice.Orders
         private void RemoveItemFromOrders()
         {
             DataRowView row = dgOrders.SelectedItem as DataRowView;
+            if (row == null) return;
 
             // Deletes by UPC, so every order row carrying that UPC is removed.
             dbSqlite.ExecuteNonQuery(string.Format("DELETE FROM tblorders WHERE ItemUPC = '{0}';", row["ItemUPC"].ToString().Replace("'", "''")));
@@ -294,6 +296,7 @@ namespace EasyInvoice.Orders
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
             DataRowView row = dgOrders.SelectedItem as DataRowView;
+            if (row == null) return;
 
             InputBoxWindow inputBoxWindow = new InputBoxWindow("Orders", "Quantity:");
             inputBoxWindow.ShowDialog();
@@ -311,6 +314,7 @@ namespace EasyInvoice.Orders
             if (MessageBox.Show("Append quantity to the inventory and remove from order list?", "Orders", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 DataRowView row = dgOrders.SelectedItem as DataRowView;
+                if (row == null) return;
                 DataTable dt = dbSqlite.ExecuteReader(
                    String.Format("SELECT ItemUPC, ItemQty FROM tblinventory WHERE ItemUPC='{0}';", row["ItemUPC"].ToString().Replace("'", "''")));
                 //Check if UPC exist in inventory
