@@ -1,8 +1,13 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
 namespace EasyInvoice
 {
-    public partial class mbx : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class mbx : Window
     {
-        public mbx.results result;
+        public results result;
         public enum buttons
         {
             Ok,
@@ -20,103 +25,103 @@ namespace EasyInvoice
         public string msxMessage { get; set; }
         public mbx()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
-        public void ShowMessage(string message, string title, mbx.buttons button)
+        public void ShowMessage(string message, string title, buttons button)
         {
             try
             {
-                this.mbxTitle.Text = title;
-                this.mbxMessage.Text = message;
-                this.CreateButtons(button);
-                base.ShowDialog();
+                mbxTitle.Text = title;
+                mbxMessage.Text = message;
+                CreateButtons(button);
+                ShowDialog();
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 
-        private void CreateButtons(mbx.buttons button)
+        private void CreateButtons(buttons button)
         {
-            if (button == mbx.buttons.Ok)
+            if (button == buttons.Ok)
             {
-                this.CreateOkButton();
+                CreateOkButton();
                 return;
             }
-            if (button == mbx.buttons.OkCancel)
+            if (button == buttons.OkCancel)
             {
-                this.CreateOKCancelButtons();
+                CreateOKCancelButtons();
                 return;
             }
-            if (button != mbx.buttons.YesNo)
+            if (button != buttons.YesNo)
             {
                 return;
             }
-            this.CreateYesNoButtons();
+            CreateYesNoButtons();
         }
         private void CreateOkButton()
         {
-            System.Windows.Controls.Button button = new System.Windows.Controls.Button();
+            Button button = new Button();
             button.Content = "OK";
             button.IsDefault = true;
-            button.Style = (this.Resources["trueButton"] as System.Windows.Style);
-            button.Click += new System.Windows.RoutedEventHandler(this.BtnOK_Click);
-            this.stackButtons.Children.Add(button);
+            button.Style = Resources["trueButton"] as Style;
+            button.Click += new RoutedEventHandler(BtnOK_Click);
+            stackButtons.Children.Add(button);
         }
         private void CreateOKCancelButtons()
         {
-            this.result = mbx.results.Cancel;
-            System.Windows.Controls.Button button = new System.Windows.Controls.Button();
+            result = results.Cancel;
+            Button button = new Button();
             button.Content = "Cancel";
-            button.Style = (this.Resources["falseButton"] as System.Windows.Style);
-            button.Click += new System.Windows.RoutedEventHandler(this.BtnOK_Click);
-            this.stackButtons.Children.Add(button);
-            System.Windows.Controls.Button button2 = new System.Windows.Controls.Button();
+            button.Style = Resources["falseButton"] as Style;
+            button.Click += new RoutedEventHandler(BtnOK_Click);
+            stackButtons.Children.Add(button);
+            Button button2 = new Button();
             button2.Content = "Ok";
-            button2.Style = (this.Resources["trueButton"] as System.Windows.Style);
-            button2.Click += new System.Windows.RoutedEventHandler(this.BtnOK_Click);
-            this.stackButtons.Children.Add(button2);
+            button2.Style = Resources["trueButton"] as Style;
+            button2.Click += new RoutedEventHandler(BtnOK_Click);
+            stackButtons.Children.Add(button2);
         }
         private void CreateYesNoButtons()
         {
-            this.result = mbx.results.No;
-            System.Windows.Controls.Button button = new System.Windows.Controls.Button();
+            result = results.No;
+            Button button = new Button();
             button.Content = "No";
-            button.Style = (this.Resources["falseButton"] as System.Windows.Style);
-            button.Click += new System.Windows.RoutedEventHandler(this.BtnOK_Click);
-            this.stackButtons.Children.Add(button);
-            System.Windows.Controls.Button button2 = new System.Windows.Controls.Button();
+            button.Style = Resources["falseButton"] as Style;
+            button.Click += new RoutedEventHandler(BtnOK_Click);
+            stackButtons.Children.Add(button);
+            Button button2 = new Button();
             button2.Content = "Yes";
-            button2.Style = (this.Resources["trueButton"] as System.Windows.Style);
-            button2.Click += new System.Windows.RoutedEventHandler(this.BtnOK_Click);
-            this.stackButtons.Children.Add(button2);
+            button2.Style = Resources["trueButton"] as Style;
+            button2.Click += new RoutedEventHandler(BtnOK_Click);
+            stackButtons.Children.Add(button2);
         }
-        private void BtnOK_Click(object sender, System.Windows.RoutedEventArgs e)
+        private void BtnOK_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.Button button = sender as System.Windows.Controls.Button;
-            if ((sender as System.Windows.Controls.Button).Content.ToString() == "Ok")
+            Button button = sender as Button;
+            if (button.Content.ToString() == "Ok")
             {
-                this.result = mbx.results.Ok;
+                result = results.Ok;
             }
             if (button.Content.ToString() == "Yes")
             {
-                this.result = mbx.results.Yes;
+                result = results.Yes;
             }
             if (button.Content.ToString() == "No")
             {
-                this.result = mbx.results.No;
+                result = results.No;
             }
             if (button.Content.ToString() == "Cancel")
             {
-                this.result = mbx.results.Cancel;
+                result = results.Cancel;
             }
-            base.Close();
+            Close();
         }
-        private void Border_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
-                base.DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+                DragMove();
         }
     }
 }
