@@ -11,16 +11,15 @@ namespace EasyInvoice.Dialogs
             InitializeComponent();
         }
 
-        private void QY_Click(object sender, RoutedEventArgs e)
+        private void btnYes_Click(object sender, RoutedEventArgs e)
         {
-            string pnmae = pageName;
             // Only "MainWindow" quits; other values close windows with that Name, and this dialog
             // only if one matched.
-            if (pnmae != "MainWindow")
+            if (pageName != "MainWindow")
             {
                 foreach (Window item in Application.Current.Windows)
                 {
-                    if (item.Name == pnmae)
+                    if (item.Name == pageName)
                     {
                         item.Close();
                         Close();
@@ -34,7 +33,7 @@ namespace EasyInvoice.Dialogs
 
         }
 
-        private void QN_Click(object sender, RoutedEventArgs e)
+        private void btnNo_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
