@@ -23,7 +23,7 @@ namespace EasyInvoice
         bool ExitApp = false;
         MainWindow m;
 
-        public  FrontPage(MainWindow mainWindow)
+        public FrontPage(MainWindow mainWindow)
         {
             InitializeComponent();
             m = mainWindow;
@@ -73,10 +73,9 @@ namespace EasyInvoice
                     return;
                 }
                 wrapPanel.Children.Clear();
-                DataTable dtUsers = new DataTable();
                 // Doubling single quotes keeps the username inside the SQL literal, and a null
                 // user is looked up as an empty name.
-                dtUsers = dbSqlite.ExecuteReader("SELECT * FROM tblusers WHERE Username = '"
+                DataTable dtUsers = dbSqlite.ExecuteReader("SELECT * FROM tblusers WHERE Username = '"
                        + (MainWindow.ActiveUser ?? string.Empty).Replace("'", "''") + "'");
                 DataRow[] drUsers = dtUsers.Select();
 

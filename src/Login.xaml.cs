@@ -46,7 +46,7 @@ namespace EasyInvoice
 
             string username = txtUsername.Text.Replace("'", "''");
             String sqlSelect = "SELECT * FROM tblusers WHERE Username = '" + username + "';";
-            Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+            Mouse.OverrideCursor = Cursors.Wait;
 
             try
             {
@@ -108,8 +108,8 @@ namespace EasyInvoice
 
         public static string Base64Encode(string plainText)
         {
-            var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
-            return System.Convert.ToBase64String(plainTextBytes);
+            var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
+            return Convert.ToBase64String(plainTextBytes);
         }
 
         private void linkExit_Click(object sender, RoutedEventArgs e)
@@ -140,7 +140,7 @@ namespace EasyInvoice
 
         private void linkForgotPassword_Click(object sender, RoutedEventArgs e)
         {
-            if (txtUsername.Text == "" || string.IsNullOrEmpty(txtUsername.Text))
+            if (string.IsNullOrEmpty(txtUsername.Text))
             {
                 txtWrongOrForgot.Text = "Please fill in the username field first.";
                 stackWrongOrForgot.Visibility = Visibility.Visible;
@@ -172,11 +172,11 @@ namespace EasyInvoice
                 string a2 = rows[0]["A2"].ToString();
                 string p = rows[0]["UserPassword"].ToString();
 
-                string[] ary = new string[] { q1, a1, q2, a2, p };
+                string[] info = new string[] { q1, a1, q2, a2, p };
 
                 MainWindow.accessMenu = 0;
                 MainWindow.ActiveUser = "Unknown";
-                NavigationService.Navigate(new User.ForgotPassword(ary));
+                NavigationService.Navigate(new User.ForgotPassword(info));
             }
             else
             {

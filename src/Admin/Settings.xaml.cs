@@ -54,7 +54,7 @@ namespace EasyInvoice.Admin
             if (txtMaxDaysToRefund.Text != strMaxDay)
             {
                 maxDays = true;
-                stackSaved.Visibility = System.Windows.Visibility.Visible;
+                stackSaved.Visibility = Visibility.Visible;
             }
         }
         private void txtCurrency_LostFocus(object sender, RoutedEventArgs e)
@@ -62,7 +62,7 @@ namespace EasyInvoice.Admin
             if (txtCurrency.Text != strCurrency)
             {
                 currency = true;
-                stackSaved.Visibility = System.Windows.Visibility.Visible;
+                stackSaved.Visibility = Visibility.Visible;
 
             }
         }
@@ -71,7 +71,7 @@ namespace EasyInvoice.Admin
             if (txtTax.Text != strTax)
             {
                 tax = true;
-                stackSaved.Visibility = System.Windows.Visibility.Visible;
+                stackSaved.Visibility = Visibility.Visible;
 
             }
         }
@@ -80,7 +80,7 @@ namespace EasyInvoice.Admin
             if (txtDiscount.Text != strDiscount)
             {
                 discount = true;
-                stackSaved.Visibility = System.Windows.Visibility.Visible;
+                stackSaved.Visibility = Visibility.Visible;
 
             }
         }
@@ -89,7 +89,7 @@ namespace EasyInvoice.Admin
             if (txtMarkup.Text != strMarkup)
             {
                 markup = true;
-                stackSaved.Visibility = System.Windows.Visibility.Visible;
+                stackSaved.Visibility = Visibility.Visible;
 
             }
         } 
@@ -245,8 +245,7 @@ namespace EasyInvoice.Admin
             #region initial settings
             try
             {
-                DataTable tbl = new DataTable();
-                tbl = dbSqlite.ExecuteReader("SELECT * FROM tblsettings;");
+                DataTable tbl = dbSqlite.ExecuteReader("SELECT * FROM tblsettings;");
                 // On an empty table, seeds the five settings rows. Row IDs 1 to 5 are the keys
                 // every writer on this page updates.
                 if (tbl.Rows.Count < 1 || tbl == null)

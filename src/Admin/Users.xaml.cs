@@ -56,8 +56,8 @@ namespace EasyInvoice.Admin
 
         private void btnResetUserPass_Click(object sender, RoutedEventArgs e)
         {
-            ResetPassword rptWindow = new ResetPassword();
-            rptWindow.ShowDialog();
+            ResetPassword resetPassword = new ResetPassword();
+            resetPassword.ShowDialog();
         }
 
         /// <summary>
@@ -98,9 +98,8 @@ namespace EasyInvoice.Admin
         {
             try
             {
-                DataTable fakeData = new DataTable();
-                fakeData = dbSqlite.ExecuteReader("SELECT * from tblusers;");
-                dgUsers.ItemsSource = fakeData.DefaultView;
+                DataTable users = dbSqlite.ExecuteReader("SELECT * from tblusers;");
+                dgUsers.ItemsSource = users.DefaultView;
                 dgUsers.Items.Refresh();
             }
             catch (Exception ex)
@@ -138,7 +137,7 @@ namespace EasyInvoice.Admin
                 int resPOSAccess = ((dgUsers.SelectedCells[4].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
                 int resInvoicesAccess = ((dgUsers.SelectedCells[5].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
                 int resInventoryAccess = ((dgUsers.SelectedCells[6].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
-                int resOrderssAccess = ((dgUsers.SelectedCells[7].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
+                int resOrdersAccess = ((dgUsers.SelectedCells[7].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
                 int resRevenueAccess = ((dgUsers.SelectedCells[8].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
                 int resExpensesAccess = ((dgUsers.SelectedCells[9].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
                 int resCustomersAccess = ((dgUsers.SelectedCells[10].Column.GetCellContent(item) as CheckBox).IsChecked == true ? 1 : 0);
@@ -148,7 +147,7 @@ namespace EasyInvoice.Admin
                                "AccessInventory={4}, AccessOrders={5}, AccessRevenue={6}, AccessExpenses={7}, AccessCustomers={8}, " +
                                "AccessAdmin={9} WHERE Username='{10}';",
                    resFullName.Replace("'", "''"), resTitle.Replace("'", "''"), resPOSAccess, resInvoicesAccess, resInventoryAccess
-                   , resOrderssAccess, resRevenueAccess, resExpensesAccess, resCustomersAccess, resAdminAccess, resUserName.Replace("'", "''")
+                   , resOrdersAccess, resRevenueAccess, resExpensesAccess, resCustomersAccess, resAdminAccess, resUserName.Replace("'", "''")
                     ));
 
                 // Runs after every update, so the Admin account keeps admin access even if that

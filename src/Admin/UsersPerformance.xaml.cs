@@ -103,14 +103,13 @@ namespace EasyInvoice.Admin
 
         private void btnMTD_Click(object sender, RoutedEventArgs e)
         {
-            DateTime mydate = DateTime.Now;
-            DateTime firstDayOfTheMonth = new DateTime(mydate.Year, mydate.Month, 1);
+            DateTime today = DateTime.Now;
+            DateTime firstDayOfTheMonth = new DateTime(today.Year, today.Month, 1);
             dtFrom.Text = firstDayOfTheMonth.ToString("dd-MMM-yyyy");
-            DateTime date1 = Convert.ToDateTime(dtFrom.Text);
             // End of month is the first day plus one month minus one day, so 01-Feb-2024 gives
             // 29-Feb-2024.
-            DateTime date2 = date1.AddMonths(1).AddDays(-1);
-            dtTo.Text = date2.ToString("dd-MMM-yyyy");
+            DateTime lastDayOfTheMonth = firstDayOfTheMonth.AddMonths(1).AddDays(-1);
+            dtTo.Text = lastDayOfTheMonth.ToString("dd-MMM-yyyy");
             // Runs after the pickers change, which may already have run FindString; this call
             // makes sure the final range is applied.
             FindString();
@@ -118,11 +117,11 @@ namespace EasyInvoice.Admin
 
         private void btnYTD_Click(object sender, RoutedEventArgs e)
         {
-            DateTime mydate = DateTime.Now;
-            DateTime firstDayOfTheyear = new DateTime(mydate.Year, 1, 1);
-            dtFrom.Text = firstDayOfTheyear.ToString("dd-MMM-yyyy");
-            DateTime mydate2 = new DateTime(mydate.Year, 12, 31);
-            dtTo.Text = mydate2.ToString("dd-MMM-yyyy");
+            DateTime today = DateTime.Now;
+            DateTime firstDayOfTheYear = new DateTime(today.Year, 1, 1);
+            dtFrom.Text = firstDayOfTheYear.ToString("dd-MMM-yyyy");
+            DateTime lastDayOfTheYear = new DateTime(today.Year, 12, 31);
+            dtTo.Text = lastDayOfTheYear.ToString("dd-MMM-yyyy");
             FindString();
         }
 

@@ -61,8 +61,7 @@ namespace EasyInvoice.Admin
 
             // retrieve and display new user ID
 
-            DataTable dt = new DataTable();
-            dt = dbSqlite.ExecuteReader("SELECT * FROM tblusers WHERE Username='" + UserName.Replace("'", "''") + "';");
+            DataTable dt = dbSqlite.ExecuteReader("SELECT * FROM tblusers WHERE Username='" + UserName.Replace("'", "''") + "';");
             if (dt == null || dt.Rows.Count < 1)
             {
                 return;
@@ -77,7 +76,7 @@ namespace EasyInvoice.Admin
 
         public static string Base64Encode(string plainText)
         {
-            var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
+            var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
             return Convert.ToBase64String(plainTextBytes);
         }
 
