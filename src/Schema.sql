@@ -31,7 +31,7 @@ CREATE TABLE tblsettings (
     SettingsID      INTEGER PRIMARY KEY,            -- rows 1..5 are read BY POSITION; keep rowid = SettingsID
     SettingName     TEXT,
     SettingInt      INTEGER NOT NULL DEFAULT 0,
-    SettingPercent  REAL    NOT NULL DEFAULT 0,     -- (double) cast in Settings.xaml.cs:280-282
+    SettingPercent  REAL    NOT NULL DEFAULT 0,     -- read with a (double) cast in Admin/Settings.xaml.cs
     SettingValue    TEXT
 );
 
@@ -153,7 +153,7 @@ CREATE TABLE tblorders (
     ItemSize        TEXT,
     ItemQty         INTEGER NOT NULL DEFAULT 0,
     ItemVendorName  TEXT DEFAULT ''                 -- never written; only keeps the "Vendor Name" RowFilter
-                                                    -- in OrdersPage.xaml.cs:131/146 from throwing
+                                                    -- in OrdersPage.xaml.cs from throwing
 );
 
 CREATE TABLE tblexpenses (
@@ -183,7 +183,7 @@ CREATE TABLE tblexpenseattachements (               -- column ORDER matters: Row
 );
 
 -- ---------------------------------------------------------------- seed rows
--- First user. 'Admin' (exact case) is the protected account (Users.xaml.cs:73,155; addusers.xaml.cs:40).
+-- First user. 'Admin' (exact case) is the protected account (Users.xaml.cs, addusers.xaml.cs).
 -- Password is Base64(UTF-8("admin")) = 'YWRtaW4=' -> log in as Admin / admin, then change it.
 INSERT INTO tblusers (UserFullName, Username, UserPassword, UserTitle,
                       AccessPOS, AccessInvoices, AccessInventory, AccessOrders, AccessRevenue,
@@ -193,13 +193,13 @@ VALUES ('Administrator', 'Admin', 'YWRtaW4=', 'Administrator',
         1, 1, 1, 1, 1, 1, 1, 1,
         'A4', '80', 1, 1, NULL, NULL, NULL, NULL);  -- no security answers until the user sets them
 
--- The five settings rows, exactly as Admin/Settings.xaml.cs:260-265 would create them, in SettingsID order.
+-- The five settings rows, exactly as Admin/Settings.xaml.cs would create them on an empty table, in SettingsID order.
 INSERT INTO tblsettings (SettingsID, SettingName, SettingInt, SettingPercent, SettingValue) VALUES (1, 'Currency',        0, 0, '$');
 INSERT INTO tblsettings (SettingsID, SettingName, SettingInt, SettingPercent, SettingValue) VALUES (2, 'MaxDaysToRefund', 0, 0, 'N');
 INSERT INTO tblsettings (SettingsID, SettingName, SettingInt, SettingPercent, SettingValue) VALUES (3, 'Tax',             0, 0, 'N');
 INSERT INTO tblsettings (SettingsID, SettingName, SettingInt, SettingPercent, SettingValue) VALUES (4, 'Discount',        0, 0, 'N');
 INSERT INTO tblsettings (SettingsID, SettingName, SettingInt, SettingPercent, SettingValue) VALUES (5, 'Markup',          0, 0, 'N');
--- NOTE: SettingInt=0 in row 2 means every refund is refused (InvoiceDetails.xaml.cs:378-385, 417-424);
+-- NOTE: SettingInt=0 in row 2 means every refund is refused (InvoiceDetails.xaml.cs);
 -- e.g. UPDATE tblsettings SET SettingInt = 30 WHERE SettingsID = 2; to allow 30 days.
 
 -- Company row 1 (and the branch row: CoID must also equal Properties.Settings.Default.DefaultBranch).
