@@ -16,7 +16,7 @@ namespace EasyInvoice.Customers
         /// Zero means the page opens in new mode; any other value is the Id of the row to update.
         /// </summary>
         int id { get; set; }
-        string[] cd { get; set; }
+        string[] customerData { get; set; }
         /// <summary>
         /// When id is non-zero, customerData must hold eight entries in the order Name, Title,
         /// Company, Address, Tel, Mobile, Email, Note. It may be null only when id is 0.
@@ -25,7 +25,7 @@ namespace EasyInvoice.Customers
         {
             InitializeComponent();
             this.id = id;
-            this.cd = customerData;
+            this.customerData = customerData;
         }
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
@@ -37,11 +37,11 @@ namespace EasyInvoice.Customers
         {
             try
             {
-                // The order of this column list must match the order of the values built in j.
-                string i = "Name, Title, Company, Address, Tel, Mobile, Email, Note";
+                // The order of this column list must match the order of the values built below.
+                string columns = "Name, Title, Company, Address, Tel, Mobile, Email, Note";
                 // Single quotes are doubled so the text stays inside the SQL literal, e.g. O'Neil
                 // becomes 'O''Neil'.
-                string j = $"'{txtName.Text.Replace("'", "''")}', " +
+                string values = $"'{txtName.Text.Replace("'", "''")}', " +
                     $"'{txtTitle.Text.Replace("'", "''")}', " +
                     $"'{txtCompany.Text.Replace("'", "''")}', " +
                     $"'{txtAddress.Text.Replace("'", "''")}', " +
@@ -54,7 +54,7 @@ namespace EasyInvoice.Customers
                 // and an insert puts the new row's Id in its place, so a later save updates it.
                 if (txtID.Text == "New")
                 {
-                    dbSqlite.ExecuteNonQuery($"INSERT INTO tblcustomers ({i}) VALUES ({j});");
+                    dbSqlite.ExecuteNonQuery($"INSERT INTO tblcustomers ({columns}) VALUES ({values});");
                     this.id = dbSqlite.ExecuteScalar<int>("SELECT last_insert_rowid();");
                     txtID.Text = id.ToString();
                     txtSaved.Visibility = Visibility.Visible;
@@ -110,14 +110,14 @@ namespace EasyInvoice.Customers
             {
                 txtID.Text = id.ToString();
                 // These indexes follow the column order used in the INSERT above.
-                txtName.Text = cd[0];
-                txtTitle.Text = cd[1];
-                txtCompany.Text = cd[2];
-                txtAddress.Text = cd[3];
-                txtTel.Text = cd[4];
-                txtMobile.Text = cd[5];
-                txtEmail.Text = cd[6];
-                txtNote.Text = cd[7];
+                txtName.Text = customerData[0];
+                txtTitle.Text = customerData[1];
+                txtCompany.Text = customerData[2];
+                txtAddress.Text = customerData[3];
+                txtTel.Text = customerData[4];
+                txtMobile.Text = customerData[5];
+                txtEmail.Text = customerData[6];
+                txtNote.Text = customerData[7];
             }
         }
     }

@@ -53,7 +53,7 @@ namespace EasyInvoice.Customers
             // bracket-quoted with ] doubled. The search text is trimmed, its quotes are doubled,
             // and it is wrapped in % so it matches anywhere in the value.
             if (string.IsNullOrEmpty(txtFind.Text))
-                SQL = $"SELECT * FROM tblcustomers";
+                SQL = "SELECT * FROM tblcustomers";
             else
                 SQL = $"SELECT * FROM tblcustomers WHERE [{cmbList.Text.Replace("]", "]]")}] LIKE '%{txtFind.Text.Trim().Replace("'", "''")}%';";
             try
@@ -79,7 +79,7 @@ namespace EasyInvoice.Customers
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            string msg = $"Selected record will be deleted.\nContinue?";
+            string msg = "Selected record will be deleted.\nContinue?";
             mbx mbx = new mbx { Height = 260 };
             mbx.ShowMessage(msg, "Delete current record", mbx.buttons.YesNo);
             if (mbx.result == mbx.results.Yes)
@@ -105,7 +105,7 @@ namespace EasyInvoice.Customers
 
         private void btnShowAll_Click(object sender, RoutedEventArgs e)
         {
-            string SQL = $"SELECT * FROM tblcustomers;";
+            string SQL = "SELECT * FROM tblcustomers;";
             try
             {
                 dgCustomers.ItemsSource = dbSqlite.ExecuteReader(SQL).DefaultView;
@@ -127,7 +127,7 @@ namespace EasyInvoice.Customers
             string msg = "All records will be completely deleted from the database. However, you will not be able to undo.\nContinue deleting all record?";
             if (MessageBox.Show(msg, "Delete all records", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
             {
-                string SQL = $"DELETE FROM tblcustomers;";
+                string SQL = "DELETE FROM tblcustomers;";
                 try
                 {
                     dbSqlite.ExecuteNonQuery(SQL);
@@ -140,7 +140,7 @@ namespace EasyInvoice.Customers
 
         private void btnPaste_Click(object sender, RoutedEventArgs e)
         {
-            string msg = $"Add copied records to database?\nIf yes, please be sure to match all columns without the header starting from Names.";
+            string msg = "Add copied records to database?\nIf yes, please be sure to match all columns without the header starting from Names.";
             mbx msg1 = new mbx();
             msg1.ShowMessage(msg, "Add records to database", mbx.buttons.YesNo);
             if (msg1.result == mbx.results.No)
@@ -164,10 +164,10 @@ namespace EasyInvoice.Customers
                     return;
                 }
 
-                string i = "Name, Title, Company, Address, Tel, Mobile, Email, Note";
+                string columns = "Name, Title, Company, Address, Tel, Mobile, Email, Note";
                 // Cells map by position to Name through Note. Each is trimmed and has its quotes
                 // doubled.
-                string j = $"'{cells[0].Trim().Replace("'", "''")}', " +
+                string values = $"'{cells[0].Trim().Replace("'", "''")}', " +
                     $"'{cells[1].Trim().Replace("'", "''")}', " +
                     $"'{cells[2].Trim().Replace("'", "''")}', " +
                     $"'{cells[3].Trim().Replace("'", "''")}', " +
@@ -176,7 +176,7 @@ namespace EasyInvoice.Customers
                     $"'{cells[6].Trim().Replace("'", "''")}', " +
                     $"'{cells[7].Trim().Replace("'", "''")}'";
 
-                dbSqlite.ExecuteNonQuery($"INSERT INTO tblcustomers ({i}) VALUES ({j});");
+                dbSqlite.ExecuteNonQuery($"INSERT INTO tblcustomers ({columns}) VALUES ({values});");
             }
             // Shows all rows, so the pasted records appear even if a search filter was active.
             btnShowAll_Click(sender, e);
