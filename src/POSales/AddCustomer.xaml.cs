@@ -44,7 +44,7 @@ namespace EasyInvoice.POSales
 
             try {
                 dgCustomers.ItemsSource = dbSqlite.ExecuteReader(query).DefaultView;
-            } catch (Exception ex) { }
+            } catch (Exception) { }
         }
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)

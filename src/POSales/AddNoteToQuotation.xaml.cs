@@ -11,7 +11,7 @@ namespace EasyInvoice.POSales
         /// <summary>
         /// Only Cancel clears this. Closing from the title bar leaves it true and note null.
         /// </summary>
-        public bool _proceed = true;
+        public bool proceed = true;
         public string note;
         public AddNoteToQuotation()
         {
@@ -21,24 +21,19 @@ namespace EasyInvoice.POSales
         private void btnNo_Click(object sender, RoutedEventArgs e)
         {
             // No leaves an empty note, unlike the null left by closing without a button.
-            note = applynote("");
+            note = "";
             this.Close();
         }
 
         private void btnYes_Click(object sender, RoutedEventArgs e)
         {
-            note = applynote(txtNote.Text);
+            note = txtNote.Text;
             this.Close();
-        }
-
-        public string applynote(string n)
-        {
-            return n;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            _proceed = false;
+            proceed = false;
             this.Close();
         }
     }

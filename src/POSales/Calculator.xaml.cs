@@ -113,7 +113,7 @@ namespace EasyInvoice.POSales
                 string[] data = s.Split('.');//we need break the data
 
                 // Example: 2.4 appends "=2.40"; 6 gives "6.00" and appends "=6".
-                txtOpt.Text += data[1] == "00" ? "=" + s.Replace(".00", "").ToString() : "=" + s;
+                txtOpt.Text += data[1] == "00" ? "=" + s.Replace(".00", "") : "=" + s;
 
                 equal = true;
             }
@@ -185,7 +185,7 @@ namespace EasyInvoice.POSales
 
                 // The text is replaced, not appended. Example: "200" gives "=2"; "50" gives
                 // "=0.5000".
-                txtOpt.Text = data[1] == "0000" ? "=" + s.Replace(".0000", "").ToString() : "=" + s;
+                txtOpt.Text = data[1] == "0000" ? "=" + s.Replace(".0000", "") : "=" + s;
 
                 equal = true;
             }

@@ -52,8 +52,8 @@ namespace EasyInvoice.POSales
                 }
             }
 
-            SelectFromInventory ssi = new SelectFromInventory(this, existingUPC);
-            ssi.ShowDialog();
+            SelectFromInventory selectFromInventory = new SelectFromInventory(this, existingUPC);
+            selectFromInventory.ShowDialog();
         }
 
         public void AddItem(string upc, int qty)
@@ -111,18 +111,18 @@ namespace EasyInvoice.POSales
             // and the new item object and serial are discarded.
             if (dgInvoice.HasItems)
             {
-                foreach (newItem newItem in dgInvoice.Items)
+                foreach (newItem line in dgInvoice.Items)
                 {
-                    if (newItem.ItemUPC == upc)
+                    if (line.ItemUPC == upc)
                     {
                         //increase the quantity
-                        newItem.ItemQty += qty;
+                        line.ItemQty += qty;
                         // Totals are recomputed from the combined quantity with the current
                         // inventory rates rather than adding the new portion to the old values.
-                        newItem.ItemTTLPrice = newItem.ItemPrice * newItem.ItemQty;
-                        newItem.ItemDiscount = newItem.ItemTTLPrice * double.Parse(foundRows[0]["ItemDiscount"].ToString());
-                        newItem.ItemTax = int.Parse(foundRows[0]["ItemTaxCode"].ToString()) == 1 ? (newItem.ItemTTLPrice - newItem.ItemDiscount) * double.Parse(foundRows[0]["ItemTax"].ToString()) : 0;
-                        newItem.ItemNetSales = (newItem.ItemTTLPrice - newItem.ItemDiscount) + newItem.ItemTax;
+                        line.ItemTTLPrice = line.ItemPrice * line.ItemQty;
+                        line.ItemDiscount = line.ItemTTLPrice * double.Parse(foundRows[0]["ItemDiscount"].ToString());
+                        line.ItemTax = int.Parse(foundRows[0]["ItemTaxCode"].ToString()) == 1 ? (line.ItemTTLPrice - line.ItemDiscount) * double.Parse(foundRows[0]["ItemTax"].ToString()) : 0;
+                        line.ItemNetSales = (line.ItemTTLPrice - line.ItemDiscount) + line.ItemTax;
                         // newItem raises no change notifications, so the grid must be refreshed to
                         // show the edited line.
                         dgInvoice.Items.Refresh();
@@ -159,22 +159,22 @@ namespace EasyInvoice.POSales
                 return;
             }
 
-            foreach (newItem newItem in dgInvoice.Items)
+            foreach (newItem line in dgInvoice.Items)
             {
                 // Total is rebuilt from price times quantity, while discount and tax are summed
                 // from the stored per-line values.
-                ttlPrice += (newItem.ItemPrice * newItem.ItemQty);
-                ttlDiscount += double.Parse(newItem.ItemDiscount.ToString());
-                ttlTaxes += double.Parse(newItem.ItemTax.ToString());
+                ttlPrice += (line.ItemPrice * line.ItemQty);
+                ttlDiscount += line.ItemDiscount;
+                ttlTaxes += line.ItemTax;
             }
 
-            txtTotal.Text = ttlPrice.ToString("0.00"); ;
-            txtTotalDiscount.Text = ttlDiscount.ToString("0.00"); ;
+            txtTotal.Text = ttlPrice.ToString("0.00");
+            txtTotalDiscount.Text = ttlDiscount.ToString("0.00");
             // Sub total and grand total are derived from the rounded text already shown, so they
             // match the displayed figures to two decimals; e.g. 20.00 - 2.00 = 18, shown without
             // forced decimals.
             txtSubTotal.Text = MainWindow.Currency + " " + (double.Parse(txtTotal.Text) - double.Parse(txtTotalDiscount.Text)).ToString();
-            txtTotalTaxes.Text = ttlTaxes.ToString("0.00"); ;
+            txtTotalTaxes.Text = ttlTaxes.ToString("0.00");
             // The currency prefix must be stripped before parsing the sub total back into a
             // number.
             txtGrandTotal.Text = MainWindow.Currency + " " + (double.Parse(txtSubTotal.Text.Replace(MainWindow.Currency + " ", "")) + double.Parse(txtTotalTaxes.Text)).ToString();
@@ -215,57 +215,55 @@ namespace EasyInvoice.POSales
         {
             DateTime date = DateTime.Now;
             // The sequence is one past the highest InvID, so an empty table yields 00001.
-            int total = 1 + dbSqlite.ExecuteScalar<int>("SELECT ifnull(MAX(InvID),0) FROM tblposmain;");
+            int sequence = 1 + dbSqlite.ExecuteScalar<int>("SELECT ifnull(MAX(InvID),0) FROM tblposmain;");
             // Format is three-digit branch, yyMMdd date and five-digit sequence, e.g. branch 2 on
             // 5 March 2024 with sequence 14 gives 002-240305-00014. DefaultBranch must parse as an
             // integer.
-            return string.Format("{0:000}-{1}-{2:00000}", int.Parse(Properties.Settings.Default.DefaultBranch), date.ToString("yyMMdd"), total);
+            return string.Format("{0:000}-{1}-{2:00000}", int.Parse(Properties.Settings.Default.DefaultBranch), date.ToString("yyMMdd"), sequence);
         }
 
         private void btnIssueInvoice_Click(object sender, RoutedEventArgs e)
         {
+            try
             {
-                try
+                if (MainWindow.ActiveUser == "Unknown") return;
+
+                if (dgInvoice.Items.Count < 1) return;
+
+                txtInvoiceNo.Text = CreateInvoiceNo();
+
+                // Customer text is expected as name|contact; with no customer both parts
+                // become "-".
+                string[] customer = txtCustomer.Text != "" ? txtCustomer.Text.Split('|') : "-|-".Split('|');
+                MainInvoice mainInv = new MainInvoice
                 {
-                    if (MainWindow.ActiveUser == "Unknown") return;
+                    InvNo = txtInvoiceNo.Text,
+                    InvDate = txtDate.Text,
+                    InvTime = DateTime.Now.ToString("HH:mm:ss"),
+                    InvCustomerName = customer[0].Trim(),
+                    InvCustomerContact = customer.Length > 1 ? customer[1].Trim() : "",
+                    InvPrice = txtTotal.Text,
+                    InvTTLPrice = txtSubTotal.Text,
+                    InvDiscount = txtTotalDiscount.Text,
+                    InvTax = txtTotalTaxes.Text,
+                    InvNet = txtGrandTotal.Text,
+                    InvCreatedBy = MainWindow.ActiveUser,
+                };
 
-                    if (dgInvoice.Items.Count < 1) return;
-
-                    txtInvoiceNo.Text = CreateInvoiceNo();
-
-                    // Customer text is expected as name|contact; with no customer both parts
-                    // become "-".
-                    string[] customer = txtCustomer.Text != "" ? txtCustomer.Text.Split('|') : "-|-".Split('|');
-                    MainInvoice mainInv = new MainInvoice
-                    {
-                        InvNo = txtInvoiceNo.Text,
-                        InvDate = txtDate.Text,
-                        InvTime = DateTime.Now.ToString("HH:mm:ss"),
-                        InvCustomerName = customer[0].ToString().Trim(),
-                        InvCustomerContact = customer.Length > 1 ? customer[1].ToString().Trim() : "",
-                        InvPrice = txtTotal.Text,
-                        InvTTLPrice = txtSubTotal.Text,
-                        InvDiscount = txtTotalDiscount.Text,
-                        InvTax = txtTotalTaxes.Text,
-                        InvNet = txtGrandTotal.Text,
-                        InvCreatedBy = MainWindow.ActiveUser,
-                    };
-
-                    List<newItem> itemsInv = new List<newItem>();
-                    foreach (newItem itm in dgInvoice.Items)
-                    {
-                        itemsInv.Add(itm);
-                    }
-
-                    ConfirmIssueInvoice cii = new ConfirmIssueInvoice(this, mainInv, itemsInv);
-                    cii.ShowDialog();
-
-                }
-                catch (Exception ex)
+                List<newItem> itemsInv = new List<newItem>();
+                foreach (newItem itm in dgInvoice.Items)
                 {
-                    mbx m2 = new mbx() { Height = 240 };
-                    m2.ShowMessage(ex.Message, "Issue Invoice", mbx.buttons.Ok);
+                    itemsInv.Add(itm);
                 }
+
+                ConfirmIssueInvoice confirmIssueInvoice = new ConfirmIssueInvoice(this, mainInv, itemsInv);
+                confirmIssueInvoice.ShowDialog();
+
+            }
+            catch (Exception ex)
+            {
+                mbx m2 = new mbx() { Height = 240 };
+                m2.ShowMessage(ex.Message, "Issue Invoice", mbx.buttons.Ok);
             }
         }
 
@@ -275,7 +273,7 @@ namespace EasyInvoice.POSales
             if (e.Key == Key.F12) btnIssueInvoice_Click(sender, new RoutedEventArgs());
         }
 
-        private void NumberValidationTextBox(object sender, System.Windows.Input.TextCompositionEventArgs e)
+        private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
         {
             // Rejects any typed text containing a non-digit, so a minus sign or decimal point
             // cannot be entered; pasted text is not checked here.
@@ -297,14 +295,14 @@ namespace EasyInvoice.POSales
         {
             newItem item = dgInvoice.SelectedItem as newItem;
             if (item == null) return;
-            UpdateItem Ui = new UpdateItem(this, item.ItemUPC, item.ItemQty);
-            Ui.ShowDialog();
+            UpdateItem updateItem = new UpdateItem(this, item.ItemUPC, item.ItemQty);
+            updateItem.ShowDialog();
         }
 
         private void btnSelectCustomer_Click(object sender, RoutedEventArgs e)
         {
-            AddCustomer ac = new AddCustomer(this);
-            ac.Show();
+            AddCustomer addCustomer = new AddCustomer(this);
+            addCustomer.Show();
         }
 
         private void btnClearInvoice_Click(object sender, RoutedEventArgs e)
@@ -355,7 +353,7 @@ namespace EasyInvoice.POSales
                 DateTime saved = DateTime.Now;
                 // The reference is the save time to the second, so two saves within the same
                 // second share a reference.
-                string invoiceNo = saved.ToString("ddMMyyHHmmss");
+                string reference = saved.ToString("ddMMyyHHmmss");
                 string values = "";
                 foreach (newItem item in dgInvoice.Items)
                 {
@@ -366,7 +364,7 @@ namespace EasyInvoice.POSales
                 // total alongside that line's UPC and quantity.
                 foreach (newItem item in dgInvoice.Items)
                 {
-                    values += string.Format("('S-{0}', '{1}', '{2}', {3}, {4}, '{5}', {6}, '{7}'),", invoiceNo, txtCustomer.Text.Replace("'", "''"), txtDate.Text.Replace("'", "''"), TotalItems, NetPrice, (item.ItemUPC ?? "").Replace("'", "''"), item.ItemQty, (MainWindow.ActiveUser ?? "").Replace("'", "''"));
+                    values += string.Format("('S-{0}', '{1}', '{2}', {3}, {4}, '{5}', {6}, '{7}'),", reference, txtCustomer.Text.Replace("'", "''"), txtDate.Text.Replace("'", "''"), TotalItems, NetPrice, (item.ItemUPC ?? "").Replace("'", "''"), item.ItemQty, (MainWindow.ActiveUser ?? "").Replace("'", "''"));
                 }
                 // An empty grid produces no rows, so nothing is inserted.
                 if (values == "") return;
@@ -395,8 +393,8 @@ namespace EasyInvoice.POSales
 
         private void btnRetrieveOrder_Click(object sender, RoutedEventArgs e)
         {
-            SavedOrders so = new SavedOrders(this);
-            so.ShowDialog();
+            SavedOrders savedOrders = new SavedOrders(this);
+            savedOrders.ShowDialog();
         }
 
         private void btnQuotation_Click(object sender, RoutedEventArgs e)
@@ -407,12 +405,12 @@ namespace EasyInvoice.POSales
 
                 if (dgInvoice.Items.Count < 1) return;
 
-                AddNoteToQuotation ac = new AddNoteToQuotation();
-                ac.ShowDialog();
+                AddNoteToQuotation addNote = new AddNoteToQuotation();
+                addNote.ShowDialog();
 
-                if (!ac._proceed) return;
+                if (!addNote.proceed) return;
 
-                string note = ac.note;
+                string note = addNote.note;
                 string quotationTo = txtCustomer.Text;
                 // The order of these four values is positional for PrintQuotation.Print.
                 string[] TotalAmounts = new string[] { txtTotalDiscount.Text, txtTotalTaxes.Text, txtGrandTotal.Text, note };
@@ -437,11 +435,11 @@ namespace EasyInvoice.POSales
                     OrderDetails details = new OrderDetails(new List<string>
                         {
                             item.ItemSN.ToString(),
-                            item.ItemCode.ToString(),
-                            item.ItemUPC.ToString(),
-                            item.ItemDescription.ToString(),
-                            item.ItemSize.ToString(),
-                            item.ItemAttribute.ToString(),
+                            item.ItemCode,
+                            item.ItemUPC,
+                            item.ItemDescription,
+                            item.ItemSize,
+                            item.ItemAttribute,
                             item.ItemQty.ToString(),
                             item.ItemPrice.ToString(),
                             item.ItemTTLPrice.ToString(),
