@@ -4,7 +4,10 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Text.RegularExpressions;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Threading;
 
 using EasyInvoice.Invoices;
@@ -30,7 +33,7 @@ namespace EasyInvoice.POSales
         #endregion
 
         #region Properties
-        List<newItem> Item { get; set; }
+        List<newItem> Items { get; set; }
         #endregion
 
         public ConfirmIssueInvoice(PO po, MainInvoice mainInvoice, List<newItem> items)
@@ -38,7 +41,7 @@ namespace EasyInvoice.POSales
             InitializeComponent();
             this.po = po;
             m = mainInvoice;
-            Item = items;
+            Items = items;
         }
 
         private void btnNo_Click(object sender, RoutedEventArgs e)
@@ -62,7 +65,7 @@ namespace EasyInvoice.POSales
                 txtNet.Text = $"{MainWindow.Currency} {double.Parse(m.InvNet.Replace(MainWindow.Currency, "").Trim()).ToString("0.00")}";
                 lstFOP.SelectedIndex = int.Parse(Settings.Default.Fop);
                 txtUserName.Text = "Created by: " + m.InvCreatedBy + ".";
-                txtNote.Text = m.InvCustomerName == "-".Trim() ? "Note: Customer name is missing!" : "Ok to issue.";
+                txtNote.Text = m.InvCustomerName == "-" ? "Note: Customer name is missing!" : "Ok to issue.";
                 FopString = lstFOP.Text;
 
                 SumOfFOP();
@@ -165,22 +168,22 @@ namespace EasyInvoice.POSales
                 // written.
                 dbSqlite.ExecuteNonQuery("INSERT INTO tblposmain (" + fields + ") VALUES (" + value + ");");
 
-                foreach (newItem item in Item)
+                foreach (newItem item in Items)
                 {
                     string field = "ItemInv, ItemDate, ItemCode, ItemUPC, ItemDescription, ItemAttribute, ItemSize, ItemQty, ItemRefundedQty, ItemCost, ItemPrice, ";
                     field += "ItemTTLPrice, ItemDiscount, ItemTaxCode, ItemTax, ItemNet, ItemCustomerID, ItemCustomerName, ItemVendorName";
 
-                    string kind = item.ItemDescription.Replace("'", "''");
-                    string category = item.ItemAttribute.Replace("'", "''");
-                    string brand = item.ItemSize.Replace("'", "''");
+                    string description = item.ItemDescription.Replace("'", "''");
+                    string attribute = item.ItemAttribute.Replace("'", "''");
+                    string size = item.ItemSize.Replace("'", "''");
                     // The customer name on an item may be null. The other fields are assumed to be
                     // set, since Replace on null would throw.
                     string customerName = item.ItemCustomerName?.Replace("'", "''");
                     string vendorName = item.ItemVendor.Replace("'", "''");
 
-                    string fValue = "'" + EscapeSql(m.InvNo) + "', '" + now.ToString("dd-MMM-yyyy") + "', '" + EscapeSql(item.ItemCode) + "', '" + EscapeSql(item.ItemUPC) + "', '" + kind + "', ";
+                    string fValue = "'" + EscapeSql(m.InvNo) + "', '" + now.ToString("dd-MMM-yyyy") + "', '" + EscapeSql(item.ItemCode) + "', '" + EscapeSql(item.ItemUPC) + "', '" + description + "', ";
 
-                    fValue += string.Format(CultureInfo.InvariantCulture, "'{0}', '{1}', {2}, {3}, {4}, {5}, {6}, {7}, ", category, brand, item.ItemQty, item.ItemRefundedQty, item.ItemCost, item.ItemPrice, item.ItemTTLPrice, item.ItemDiscount);
+                    fValue += string.Format(CultureInfo.InvariantCulture, "'{0}', '{1}', {2}, {3}, {4}, {5}, {6}, {7}, ", attribute, size, item.ItemQty, item.ItemRefundedQty, item.ItemCost, item.ItemPrice, item.ItemTTLPrice, item.ItemDiscount);
                     fValue += string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, '{3}', '{4}', '{5}'", item.ItemTaxCode, item.ItemTax, item.ItemNetSales, EscapeSql(item.ItemCustomerID), customerName, vendorName);
 
                     dbSqlite.ExecuteNonQuery("INSERT INTO tblpos (" + field + ") VALUES (" + fValue + ");");
@@ -205,24 +208,24 @@ namespace EasyInvoice.POSales
                 // first one that doesn't keeps the difference open ("O"). Example: net 30,
                 // vouchers 20 and 25 with no pay-back gives 20 redeemed (residual 10), then 25
                 // open with 15 left.
-                foreach (VoucherList list in vList)
+                foreach (VoucherList voucher in vList)
                 {
-                    if (ResidualNet >= list.vAmount)
+                    if (ResidualNet >= voucher.vAmount)
                     {
-                        list.vAvlAmount = 0;
-                        list.vStatus = "R";
+                        voucher.vAvlAmount = 0;
+                        voucher.vStatus = "R";
                     }
                     else
                     {
-                        list.vAvlAmount = list.vAmount - ResidualNet;
-                        list.vStatus = "O";
+                        voucher.vAvlAmount = voucher.vAmount - ResidualNet;
+                        voucher.vStatus = "O";
                     }
                     // ResidualNet may go negative here. Any later voucher then keeps more than its
                     // own amount, because vAmount minus a negative residual is larger than
                     // vAmount.
-                    ResidualNet -= list.vAmount;
-                    dbSqlite.ExecuteNonQuery($"UPDATE tblrefundvouchers SET AvlAmount = {list.vAvlAmount.ToString(CultureInfo.InvariantCulture)}, Status = '{EscapeSql(list.vStatus)}', ChangedBy = '{EscapeSql(MainWindow.ActiveUser)}', NewInvNo = '{EscapeSql(m.InvNo)}'," +
-                                        " NewDate= '" + now.ToString("dd-MMM-yyyy") + "' WHERE RefundVoucher = '" + EscapeSql(list.vNo) + "';");
+                    ResidualNet -= voucher.vAmount;
+                    dbSqlite.ExecuteNonQuery($"UPDATE tblrefundvouchers SET AvlAmount = {voucher.vAvlAmount.ToString(CultureInfo.InvariantCulture)}, Status = '{EscapeSql(voucher.vStatus)}', ChangedBy = '{EscapeSql(MainWindow.ActiveUser)}', NewInvNo = '{EscapeSql(m.InvNo)}'," +
+                                        " NewDate= '" + now.ToString("dd-MMM-yyyy") + "' WHERE RefundVoucher = '" + EscapeSql(voucher.vNo) + "';");
                 }
 
                 executeNonQuery = true;
@@ -241,7 +244,6 @@ namespace EasyInvoice.POSales
                 txtVoucher.IsEnabled = false;
                 btnApply.IsEnabled = false;
                 btnRemove.IsEnabled = false;
-                dgVouchers.IsEnabled = false;
                 dgVouchers.IsEnabled = false;
                 btnYes.Content = "Re-Print Invoice";
                 btnNo.Content = "Close";
@@ -266,17 +268,17 @@ namespace EasyInvoice.POSales
                 }
 
                 // Only vouchers still holding a balance after this sale get a new printed voucher.
-                foreach (VoucherList list in vList)
+                foreach (VoucherList voucher in vList)
                 {
-                    if (list.vStatus == "O")
+                    if (voucher.vStatus == "O")
                     {
                         string[] vouchers = new string[]
                         {
-                            list.vCustomerName, list.invNo, list.vNo, list.vStatus
+                            voucher.vCustomerName, voucher.invNo, voucher.vNo, voucher.vStatus
                         };
 
                         PrintVouchers pv = new PrintVouchers();
-                        pv.PrintVoucher(vouchers, list.vAvlAmount);
+                        pv.PrintVoucher(vouchers, voucher.vAvlAmount);
                     }
                 }
             }
@@ -300,9 +302,7 @@ namespace EasyInvoice.POSales
         /// </summary>
         private void StartCloseTimer()
         {
-            DispatcherTimer
-
-            closeTimer = new DispatcherTimer
+            DispatcherTimer closeTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(300)
             };
@@ -370,22 +370,13 @@ namespace EasyInvoice.POSales
                 dgVouchers.ItemsSource = vList;
                 voucherAmount = 0;
 
-                foreach (VoucherList list in vList)
+                foreach (VoucherList voucher in vList)
                 {
-                    voucherAmount += list.vAmount;
+                    voucherAmount += voucher.vAmount;
                 }
 
                 txtVoucher.Clear();
                 txtVoucherAmount.Text = $"{MainWindow.Currency} {voucherAmount}";
-
-                double amount = 0;
-                if (dgFOP.Items.Count > 0)
-                {
-                    foreach (FOP list in dgFOP.Items)
-                    {
-                        amount += list.amount;
-                    }
-                }
 
                 double Net = double.Parse(txtTotalNet.Text.Replace(MainWindow.Currency, "")) - voucherAmount;
                 txtNet.Text = $"{MainWindow.Currency} {Net}";
@@ -420,22 +411,22 @@ namespace EasyInvoice.POSales
             txtTotalFOPResidual.Text = (TTLNet - TTLVoucher - TTLFOP).ToString("N2");
         }
 
-        private void txtVoucher_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void txtVoucher_KeyDown(object sender, KeyEventArgs e)
         {
             if (string.IsNullOrEmpty(txtVoucher.Text))
             {
                 return;
             }
 
-            if (e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == Key.Return)
             {
                 btnApply_Click(sender, e);
             }
         }
 
-        private void Window_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void Window_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.F12)
+            if (e.Key == Key.F12)
             {
                 btnYes_Click(sender, e);
             }
@@ -456,9 +447,9 @@ namespace EasyInvoice.POSales
             dgVouchers.ItemsSource = vList;
             voucherAmount = 0;
 
-            foreach (VoucherList list in vList)
+            foreach (VoucherList voucher in vList)
             {
-                voucherAmount += list.vAmount;
+                voucherAmount += voucher.vAmount;
             }
 
             txtVoucherAmount.Text = $"{MainWindow.Currency} {voucherAmount}";
@@ -482,7 +473,7 @@ namespace EasyInvoice.POSales
             CalResidual();
         }
 
-        private void dgVouchers_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        private void dgVouchers_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             VoucherList selectedItem = dgVouchers.SelectedItem as VoucherList;
             if (selectedItem != null)
@@ -491,17 +482,17 @@ namespace EasyInvoice.POSales
             }
         }
 
-        private void dgVouchers_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void dgVouchers_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Delete)
+            if (e.Key == Key.Delete)
             {
                 btnRemove_Click(sender, e);
             }
         }
 
-        private void txtPayBack_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void txtPayBack_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == Key.Return)
             {
                 RecalculateNet(true);
             }
@@ -558,7 +549,7 @@ namespace EasyInvoice.POSales
             }
         }
 
-        private void txtPayBack_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
+        private void txtPayBack_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Typing over a selection clears the whole box and drops that keystroke.
             if (txtPayBack.SelectionLength > 0)
@@ -570,8 +561,8 @@ namespace EasyInvoice.POSales
             // Allows digits with at most one decimal point, checked against the text as it would
             // be after this input. Minus signs are blocked, so pay-back can only be negative
             // through its starting value.
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^[.][0-9]+$|^[0-9]*[.]{0,1}[0-9]*$");
-            e.Handled = !regex.IsMatch((((System.Windows.Controls.TextBox)sender).Text).Insert(((System.Windows.Controls.TextBox)sender).SelectionStart, e.Text));
+            Regex regex = new Regex("^[.][0-9]+$|^[0-9]*[.]{0,1}[0-9]*$");
+            e.Handled = !regex.IsMatch(((TextBox)sender).Text.Insert(((TextBox)sender).SelectionStart, e.Text));
         }
 
         private void btnSetDefault_Click(object sender, RoutedEventArgs e)
@@ -603,9 +594,9 @@ namespace EasyInvoice.POSales
                 {
                     // Each method can appear only once in the split. To change an amount, remove
                     // that line and add it again.
-                    foreach (var x in dgFOP.Items)
+                    foreach (FOP x in dgFOP.Items)
                     {
-                        if (((FOP)x).fop == lstMultiFOP.Text)
+                        if (x.fop == lstMultiFOP.Text)
                         {
                             mbx mcbx = new mbx();
                             mcbx.ShowMessage("FOP " + lstMultiFOP.Text + " is already added.", "Form of Payments", mbx.buttons.Ok);
@@ -664,9 +655,9 @@ namespace EasyInvoice.POSales
             }
         }
 
-        private void txtFOPAmount_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void txtFOPAmount_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == Key.Return)
             {
                 AddFOPAmount();
                 SumOfFOP();
@@ -707,7 +698,7 @@ namespace EasyInvoice.POSales
             dgExpander.IsExpanded = false;
         }
 
-        private void txtFOPAmount_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
+        private void txtFOPAmount_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             if (txtFOPAmount.SelectionLength > 0)
             {
@@ -715,8 +706,8 @@ namespace EasyInvoice.POSales
                 return;
             }
 
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("^[.][0-9]+$|^[0-9]*[.]{0,1}[0-9]*$");
-            e.Handled = !regex.IsMatch((((System.Windows.Controls.TextBox)sender).Text).Insert(((System.Windows.Controls.TextBox)sender).SelectionStart, e.Text));
+            Regex regex = new Regex("^[.][0-9]+$|^[0-9]*[.]{0,1}[0-9]*$");
+            e.Handled = !regex.IsMatch(((TextBox)sender).Text.Insert(((TextBox)sender).SelectionStart, e.Text));
         }
     }
 

@@ -1,8 +1,10 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace EasyInvoice.POSales
 {
@@ -72,7 +74,7 @@ namespace EasyInvoice.POSales
 
         private void btnFind_Click(object sender, RoutedEventArgs e)
         {
-            var dgView = this.dgSavedOrders.ItemsSource as System.Data.DataView;
+            var dgView = this.dgSavedOrders.ItemsSource as DataView;
 
             if (dgView != null)
             {
@@ -85,7 +87,7 @@ namespace EasyInvoice.POSales
 
         private void btnShowAll_Click(object sender, RoutedEventArgs e)
         {
-            var dgView = this.dgSavedOrders.ItemsSource as System.Data.DataView;
+            var dgView = this.dgSavedOrders.ItemsSource as DataView;
 
             if (dgView != null)
             {
@@ -99,7 +101,7 @@ namespace EasyInvoice.POSales
         {
             // Both the button and a double-click go through here, so nothing happens without a
             // selected row.
-            if (!(this.dgSavedOrders.SelectedItem is System.Data.DataRowView))
+            if (!(this.dgSavedOrders.SelectedItem is DataRowView))
             {
                 return;
             }
@@ -118,20 +120,20 @@ namespace EasyInvoice.POSales
             // instead of being added to them.
             po.ClearInvoice();
 
-            var drv = this.dgSavedOrders.SelectedItem as System.Data.DataRowView;
+            var drv = this.dgSavedOrders.SelectedItem as DataRowView;
 
             var dtSavedOrders = dbSqlite.ExecuteReader(string.Format("SELECT * FROM tblsavedorders WHERE Ref='{0}'", Quote(drv["Ref"])));
 
             po.txtCustomer.Text = drv["CompanyName"].ToString();
 
-            foreach (System.Data.DataRow rw in dtSavedOrders.Rows)
+            foreach (DataRow rw in dtSavedOrders.Rows)
             {
-                    // The UPC and Qty boxes are filled before each AddItem call, matching what the
-                    // invoice shows for a manual entry. int.Parse throws if a stored Qty is not a
-                    // whole number.
-                    po.txtUPC.Text = rw["UPC"].ToString();
-                    po.txtQty.Text = rw["Qty"].ToString();
-                    po.AddItem(rw["UPC"].ToString(), int.Parse(rw["Qty"].ToString()));
+                // The UPC and Qty boxes are filled before each AddItem call, matching what the
+                // invoice shows for a manual entry. int.Parse throws if a stored Qty is not a
+                // whole number.
+                po.txtUPC.Text = rw["UPC"].ToString();
+                po.txtQty.Text = rw["Qty"].ToString();
+                po.AddItem(rw["UPC"].ToString(), int.Parse(rw["Qty"].ToString()));
             }
 
             // Resets the invoice to its default quantity of 1 for the next scan.
@@ -183,11 +185,11 @@ namespace EasyInvoice.POSales
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            var drv = this.dgSavedOrders.SelectedItem as System.Data.DataRowView;
+            var drv = this.dgSavedOrders.SelectedItem as DataRowView;
 
             // drv is null when no row is selected, and nothing is deleted.
             if (drv == null) return;
-            var Ref = drv["Ref"].ToString();
+            var reference = drv["Ref"].ToString();
 
             var msg = new mbx();
             msg.ShowMessage("Delete the selected saved order?\nYou will not be able to undo.", "Saved Orders", mbx.buttons.YesNo);
@@ -196,7 +198,7 @@ namespace EasyInvoice.POSales
             {
                 try
                 {
-                    dbSqlite.ExecuteReader("DELETE FROM tblsavedorders WHERE Ref='" + Quote(Ref) + "';");
+                    dbSqlite.ExecuteReader("DELETE FROM tblsavedorders WHERE Ref='" + Quote(reference) + "';");
                     Window_Loaded(sender, e);
                 }
                 catch (Exception ex)
@@ -208,7 +210,7 @@ namespace EasyInvoice.POSales
             }
         }
 
-        private void dgSavedOrders_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void dgSavedOrders_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             btnRetrieve_Click(sender, e);
         }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Text.RegularExpressions;
 
 namespace EasyInvoice.POSales
@@ -23,7 +24,7 @@ namespace EasyInvoice.POSales
             this.qty = qty;
         }
 
-        private void txtNewQty_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
+        private void txtNewQty_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Blocks any typed text that contains a non-digit, so minus signs and decimals cannot
             // be entered.
@@ -33,29 +34,29 @@ namespace EasyInvoice.POSales
 
         private void btnUpdateQty_Click(object sender, RoutedEventArgs e)
         {
-            var nqty = 1;
+            int qtyChange;
             var regex = new Regex("[^0-9]+");
             // Pasted text bypasses the typing filter, so it is checked again here.
             if (regex.IsMatch(this.txtNewQty.Text))
-	            {
-                    var msg = new mbx();
-                    msg.ShowMessage("Wrong Criteria! Please insert a correct number.","POS", mbx.buttons.Ok);
-                    return;
-	            }
-            
+            {
+                var msg = new mbx();
+                msg.ShowMessage("Wrong Criteria! Please insert a correct number.","POS", mbx.buttons.Ok);
+                return;
+            }
+
             if(string.IsNullOrEmpty(this.txtNewQty.Text))
             {
                 // An empty box passes 0 to AddItem, which adds nothing.
-                nqty = 0;
+                qtyChange = 0;
             }
             else
             {
                 // AddItem adds to the existing quantity, so the delta is passed. Example: old 5,
                 // new 3 gives -2. Values too large for int make int.Parse throw.
-                nqty = int.Parse(this.txtNewQty.Text) - this.qty;
+                qtyChange = int.Parse(this.txtNewQty.Text) - this.qty;
             }
             po.txtUPC.Text = this.txtUPC.Text;
-            po.AddItem(this.txtUPC.Text, nqty);
+            po.AddItem(this.txtUPC.Text, qtyChange);
 
             btnClose_Click(sender, e);
         }
@@ -75,9 +76,9 @@ namespace EasyInvoice.POSales
             this.txtNewQty.SelectAll();
         }
 
-        private void txtNewQty_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void txtNewQty_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == Key.Return)
                 btnUpdateQty_Click(sender, e);
         }
     }
