@@ -244,8 +244,7 @@ namespace EasyInvoice.POSales
             var header = Header();
             Grid.SetRow(header, 0);
 
-            var body = new Grid();
-            body = Body(dataTable);
+            var body = Body(dataTable);
             Grid.SetRow(body, 1);
             // The border shares the body row and is added last, so it draws over the item table as
             // its frame.
@@ -256,13 +255,13 @@ namespace EasyInvoice.POSales
 
             // When the footer is off, an empty grid still fills row 2 so the body keeps its 70%
             // share.
-            var foote = new Grid();
+            var footer = new Grid();
             if (MainWindow.PrintFooter == "1")
             {
-                foote = Footer();
+                footer = Footer();
             }
-            Grid.SetRow(foote, 2);
-            container.Children.Add(foote);
+            Grid.SetRow(footer, 2);
+            container.Children.Add(footer);
 
             container.Children.Add(border);
 
@@ -384,13 +383,13 @@ namespace EasyInvoice.POSales
             {
                 Margin = new Thickness(0, 10, 0, 10)
             };
-            TextBlock textBlock = new TextBlock()
+            TextBlock invNumber = new TextBlock()
             {
                 Margin = new Thickness(150, 0, 0, 0),
                 Text = "\nInv#\t" + InvNo,
                 FontWeight = FontWeights.Bold
             };
-            spInvDetail.Children.Add(textBlock);
+            spInvDetail.Children.Add(invNumber);
             TextBlock invDate = new TextBlock()
             {
                 Margin = new Thickness(150, 0, 0, 0),
@@ -407,7 +406,7 @@ namespace EasyInvoice.POSales
                 VerticalAlignment = VerticalAlignment.Center,
                 HorizontalAlignment = HorizontalAlignment.Center
             };
-            TextBlock textBlock2 = new TextBlock()
+            TextBlock invTitle = new TextBlock()
             {
                 Text = CoInvTitle,
                 FontSize = 20,
@@ -416,7 +415,7 @@ namespace EasyInvoice.POSales
                 TextAlignment = TextAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            spTitle.Children.Add(textBlock2);
+            spTitle.Children.Add(invTitle);
             ContentPresenter barcodePre = new ContentPresenter()
             {
                 Margin = new Thickness(0, 10, 0, 0),
@@ -700,7 +699,7 @@ namespace EasyInvoice.POSales
                     HorizontalContentAlignment = HorizontalAlignment.Center
                 };
                 spCode.Children.Add(tCodeF);
-                TextBox tDescF = new TextBox()
+                TextBox tQtyF = new TextBox()
                 {
                     Background = Brushes.AliceBlue,
                     Height = 35,
@@ -709,17 +708,17 @@ namespace EasyInvoice.POSales
                 };
                 // The blank cells fill the quantity and price columns so the totals row stays
                 // level across every stack.
-                spQty.Children.Add(tDescF);
-                TextBox tQtyF = new TextBox()
+                spQty.Children.Add(tQtyF);
+                TextBox tPriceF = new TextBox()
                 {
                     Height = 35,
                     Background = Brushes.AliceBlue,
                     BorderThickness = new Thickness(0, 1, 0, 1),
                     Margin = new Thickness(0, 4, 0, 0)
                 };
-                spPrice.Children.Add(tQtyF);
+                spPrice.Children.Add(tPriceF);
 
-                TextBox tPriceF = new TextBox()
+                TextBox tFopF = new TextBox()
                 {
                     TextWrapping = TextWrapping.Wrap,
                     Text = mainPOS[0]["InvFOP"].ToString(),
@@ -732,7 +731,7 @@ namespace EasyInvoice.POSales
                     HorizontalContentAlignment = HorizontalAlignment.Left
                 };
                 // The payment method from the invoice header sits under the description column.
-                spDesc.Children.Add(tPriceF);
+                spDesc.Children.Add(tFopF);
 
                 TextBox discountF = new TextBox();
                 TextBox taxF = new TextBox();

@@ -26,7 +26,7 @@ namespace EasyInvoice.POSales
         private static string Customer;
         private static string[] Totals;
 
-        public static void Print(string cusomer, DataGrid grid, string[] totals)
+        public static void Print(string customer, DataGrid grid, string[] totals)
         {
             Window window = new Window();
             DocumentViewer viewer = new DocumentViewer();
@@ -44,7 +44,7 @@ namespace EasyInvoice.POSales
                 pageWidth = 816;
                 pageHeight = 1056;
             }
-            Customer = cusomer;
+            Customer = customer;
             Totals = totals;
 
             int i = 0; currentpage = 1;
@@ -55,7 +55,7 @@ namespace EasyInvoice.POSales
             double rows = Math.Ceiling(gridHeight / 22);
             // The division runs in double because rows is a double, so 47 items at 23 rows give 3
             // pages. With no items this is 0, and no page, header or totals are produced.
-            pagenumbers = (int)Math.Ceiling((double)(grid.Items.Count / rows));
+            pagenumbers = (int)Math.Ceiling(grid.Items.Count / rows);
 
             FixedDocument document = new FixedDocument();
             // Each page gets its own DataGrid because one visual element cannot sit on several
@@ -158,7 +158,7 @@ namespace EasyInvoice.POSales
                 window.WindowState = WindowState.Maximized;
                 window.Show();
             }
-            catch (System.Exception ex) { MessageBox.Show(ex.Message); }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         /// <summary>
@@ -168,16 +168,8 @@ namespace EasyInvoice.POSales
         private static FixedPage fixedPage(DataGrid dataGr)
         {
             FixedPage page = new FixedPage();
-            if (MainWindow.PaperSize == "A4")
-            {
-                page.Width = 793.70;
-                page.Height = 1122.5;
-            }
-            else
-            {
-                page.Width = 816;
-                page.Height = 1056;
-            }
+            page.Width = pageWidth;
+            page.Height = pageHeight;
             TextBlock pageNums = new TextBlock();
             pageNums.Height = 22;
             pageNums.Text = string.Format("{0}/{1}", currentpage, pagenumbers);
@@ -225,8 +217,7 @@ namespace EasyInvoice.POSales
             // Create Company Info Section (Logo + Details + Header)
             StackPanel stackComp = new StackPanel();
             stackComp.Orientation = Orientation.Horizontal;
-            DataTable db = new DataTable();
-            db = dbSqlite.ExecuteReader("SELECT * FROM tblcompany;");
+            DataTable db = dbSqlite.ExecuteReader("SELECT * FROM tblcompany;");
             // The logo always comes from company row 1, while the details below come from the
             // configured branch. If either row is missing, indexing [0] throws.
             DataRow[] dbCompTable = db.Select("CoID = 1");
@@ -247,9 +238,9 @@ namespace EasyInvoice.POSales
             // Company details
             int coID = !string.IsNullOrEmpty(Properties.Settings.Default.DefaultBranch) ? int.Parse(Properties.Settings.Default.DefaultBranch) : 1;
             DataRow[] dbTable = db.Select(string.Format("CoID = {0}", coID));
-            StackPanel stackCompDetailes = new StackPanel();
-            stackCompDetailes.Width = 400;
-            stackCompDetailes.Margin = new Thickness(25, 0, 0, 0);
+            StackPanel stackCompDetails = new StackPanel();
+            stackCompDetails.Width = 400;
+            stackCompDetails.Margin = new Thickness(25, 0, 0, 0);
             TextBlock txtName = new TextBlock();
             TextBlock txtAddress = new TextBlock();
             TextBlock txtTel = new TextBlock();
@@ -264,13 +255,13 @@ namespace EasyInvoice.POSales
             txtCr.Text = "CR\t" + dbTable[0]["CoCr"].ToString();
             txtVAT.Text = "VAT No.\t" + dbTable[0]["CoVAT"].ToString();
             txtEmail.Text = "Email\t" + dbTable[0]["CoEmail"].ToString();
-            stackCompDetailes.Children.Add(txtName);
-            stackCompDetailes.Children.Add(txtAddress);
-            stackCompDetailes.Children.Add(txtTel);
-            stackCompDetailes.Children.Add(txtCr);
-            stackCompDetailes.Children.Add(txtVAT);
-            stackCompDetailes.Children.Add(txtEmail);
-            stackComp.Children.Add(stackCompDetailes);
+            stackCompDetails.Children.Add(txtName);
+            stackCompDetails.Children.Add(txtAddress);
+            stackCompDetails.Children.Add(txtTel);
+            stackCompDetails.Children.Add(txtCr);
+            stackCompDetails.Children.Add(txtVAT);
+            stackCompDetails.Children.Add(txtEmail);
+            stackComp.Children.Add(stackCompDetails);
             TextBlock txtInv = new TextBlock();
             txtInv.Text = "Quotation";
             txtInv.FontSize = 24;
@@ -298,8 +289,8 @@ namespace EasyInvoice.POSales
             {
                 // The customer string holds "name|second line"; any parts after the second are
                 // ignored.
-                string[] customerArry = Customer.Split('|');
-                txtCustomer.Text = customerArry.Length > 1 ? "Bill To:\t\t" + customerArry[0] + "\n\t\t" + customerArry[1] : "Bill To:\t\t" + customerArry[0];
+                string[] customerParts = Customer.Split('|');
+                txtCustomer.Text = customerParts.Length > 1 ? "Bill To:\t\t" + customerParts[0] + "\n\t\t" + customerParts[1] : "Bill To:\t\t" + customerParts[0];
             }
             txtCustomer.Text = txtCustomer.Text + "\nPrinted Date:\t" + DateTime.Now.ToString();
             panel.Children.Add(txtCustomer);

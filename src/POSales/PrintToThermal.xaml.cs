@@ -101,12 +101,12 @@ namespace EasyInvoice.POSales
             // Single quotes are doubled so that the invoice number stays inside the SQL string
             // literal.
             DataTable dbTable = dbSqlite.ExecuteReader("SELECT * FROM tblpos WHERE ItemInv = '" + (this.InvNo ?? "").Replace("'", "''") + "';");
-            double TTLPrice = 0, TTLDiscost = 0, TTLTax = 0, TTLNetPrice = 0;
+            double TTLPrice = 0, TTLDiscount = 0, TTLTax = 0, TTLNetPrice = 0;
             double[] prices = new double[3];
 
             // Must match txtDesc.Width for the roll size set in Window_Loaded so the item rows
             // line up under the header.
-            double lengDisc = MainWindow.ThermalSize == "57" ? 125 : 171;
+            double descWidth = MainWindow.ThermalSize == "57" ? 125 : 171;
 
             if (dbTable.Rows.Count > 0)
             {
@@ -122,21 +122,21 @@ namespace EasyInvoice.POSales
                     num.Text = i.ToString();
                     i++;
                     TextBlock item = new TextBlock();
-                    item.Width = lengDisc;
+                    item.Width = descWidth;
                     item.Text = row["ItemDescription"].ToString() + "\n" + row["ItemAttribute"].ToString()
                                     + " - " + row["ItemSize"].ToString() + "\n Qty " + row["ItemQty"].ToString() 
                                     + " @ " + row["ItemPrice"].ToString();
                     TextBlock total = new TextBlock();
                     total.Width = 40;
                     total.TextAlignment = TextAlignment.Right;
-                    var xx = double.Parse(row["ItemTTLPrice"].ToString());
+                    var itemTotal = double.Parse(row["ItemTTLPrice"].ToString());
                     // The two leading line breaks push the amount down to the "Qty" line of the
                     // three-line description.
-                    total.Text = "\n\n" + xx.ToString("N2");
+                    total.Text = "\n\n" + itemTotal.ToString("N2");
                     // Each of these columns must parse as a double under the current culture,
                     // otherwise the parse throws.
                     TTLPrice += double.Parse(row["ItemTTLPrice"].ToString());
-                    TTLDiscost += double.Parse(row["ItemDiscount"].ToString());
+                    TTLDiscount += double.Parse(row["ItemDiscount"].ToString());
                     TTLTax += double.Parse(row["ItemTax"].ToString());
                     TTLNetPrice += double.Parse(row["ItemNet"].ToString());                    
                     stack.Children.Add(num);
@@ -145,7 +145,7 @@ namespace EasyInvoice.POSales
                     stackBody.Children.Add(stack);
                 }
 
-                prices = new double[] { TTLPrice, TTLDiscost, TTLTax, TTLNetPrice };
+                prices = new double[] { TTLPrice, TTLDiscount, TTLTax, TTLNetPrice };
 
                 string[] label = new string[] { "Total Price", "Discount", "Tax", "Net Price (" + MainWindow.Currency + ")" };
 
@@ -162,7 +162,7 @@ namespace EasyInvoice.POSales
                     lab.FontWeight = FontWeights.Bold;
                     // The label spans the # column and the description column, so the amounts line
                     // up with the item totals.
-                    lab.Width = lengDisc + 15;
+                    lab.Width = descWidth + 15;
                     TextBlock num = new TextBlock();
                     num.Width = 40;
                     num.Text = prices[k].ToString("N2");
