@@ -145,9 +145,9 @@ namespace EasyInvoice.Invoices
             txtDate.Text = invoice[1];
             txtTime.Text = invoice[2];
             txtCustomer.Text = invoice[3];
-            txtTotal.Text = double.Parse(invoice[4].ToString()).ToString("0.00");
-            txtTotalDiscount.Text = double.Parse(invoice[5].ToString()).ToString("0.00");
-            txtTotalTaxes.Text = double.Parse(invoice[6].ToString()).ToString("0.00");
+            txtTotal.Text = double.Parse(invoice[4]).ToString("0.00");
+            txtTotalDiscount.Text = double.Parse(invoice[5]).ToString("0.00");
+            txtTotalTaxes.Text = double.Parse(invoice[6]).ToString("0.00");
             txtSubTotal.Text = (double.Parse(invoice[4]) - double.Parse(invoice[5])).ToString("0.00");
             txtGrandTotal.Text = (double.Parse(invoice[4]) - double.Parse(invoice[5]) + double.Parse(invoice[6])).ToString("0.00");
             txtBalance.Text = txtGrandTotal.Text;
@@ -259,9 +259,9 @@ namespace EasyInvoice.Invoices
             // The stored table has no RefundQty column. The grid's refund box binds to it, and the
             // other handlers parse it, so every row gets 0.
             dtSub.Columns.Add("RefundQty");    // add empty column RefundQty to DataTable
-            foreach (DataRow i in dtSub.Rows)
+            foreach (DataRow row in dtSub.Rows)
             {
-                i["RefundQty"] = 0;
+                row["RefundQty"] = 0;
             }
 
             dgInvoice.ItemsSource = dtSub.DefaultView;
@@ -297,8 +297,8 @@ namespace EasyInvoice.Invoices
                 }
             }
 
-			if (refundItems.Count > 0)
-			{
+            if (refundItems.Count > 0)
+            {
                 string[] invoice = { txtInvNo.Text, txtCustomer.Text };
                 // Order is total, sub total, discount, taxes, grand total. Each value is the
                 // invoice figure minus its refund figure.
@@ -310,8 +310,8 @@ namespace EasyInvoice.Invoices
 
                 NavigationService.Navigate(new PreviewRefund(ApplyRefund, txtTotalToRefund.Text, invoice, refundItems, refund));
             }
-			else
-			{
+            else
+            {
                 MessageBox.Show("No items to refund.", "Invoices", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
@@ -406,12 +406,11 @@ namespace EasyInvoice.Invoices
                 // listToRefund.
                 var row = dgInvoice.Items[selectedRow] as DataRowView;
 
-                var txtBox = new TextBox();
-                txtBox.Text = txtRefundQty;
+                string refundText = txtRefundQty;
                 // check empty field
-                if (string.IsNullOrEmpty(txtBox.Text))
+                if (string.IsNullOrEmpty(refundText))
                 {
-                    txtBox.Text = "0";
+                    refundText = "0";
                 }
 
                 // exclude items after MaxDayToRefund
@@ -420,7 +419,6 @@ namespace EasyInvoice.Invoices
                 if (DateTime.Now > dateinvoice)
                 {
                     MessageBox.Show(string.Format("Max day to refund: {0}", dateinvoice));
-                    txtBox.Text = "0";
                     return;
                 }
 
@@ -429,7 +427,7 @@ namespace EasyInvoice.Invoices
                 // current row quantity
                 var quantity = int.Parse(row["ItemQty"].ToString());
                 // request refund
-                var refundQuantity = int.Parse(txtBox.Text);
+                var refundQuantity = int.Parse(refundText);
 
                 // Earlier entries for this UPC are removed, so entering a line again replaces its
                 // refund instead of adding to it.
@@ -466,7 +464,7 @@ namespace EasyInvoice.Invoices
                             row["RefundQty"] = refundQuantity;
 
                             // update ApplyRefundItem
-                            ApplyRefund.Add(new ApplyRefundItem { UPC = row["ItemUPC"].ToString(), Description = row["ItemDescription"].ToString(), Attribute = row["ItemAttribute"].ToString(), Size = row["ItemSize"].ToString(), RefundQty = refundQuantity.ToString(), NetPrice = (double.Parse(item.NetPrice.ToString()) - double.Parse(row["ItemNet"].ToString())).ToString() });
+                            ApplyRefund.Add(new ApplyRefundItem { UPC = row["ItemUPC"].ToString(), Description = row["ItemDescription"].ToString(), Attribute = row["ItemAttribute"].ToString(), Size = row["ItemSize"].ToString(), RefundQty = refundQuantity.ToString(), NetPrice = (item.NetPrice - double.Parse(row["ItemNet"].ToString())).ToString() });
                         }
                     }
 
@@ -474,13 +472,12 @@ namespace EasyInvoice.Invoices
                     SumRefunds();
                     // Balance is the invoice grand total minus the grand total refund, for example
                     // 99.00 - 33.00 = 66.00.
-                    txtBalance.Text = string.Format("{0:n}", (double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00"));
+                    txtBalance.Text = (double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00");
                 }
                 else // if refund quantity is greater than quantity, refund quantity = 0
                 {
-                    txtBox.Text = "0";
                     SumRefunds();
-                    txtBalance.Text = string.Format("{0:n}", (double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00"));
+                    txtBalance.Text = (double.Parse(txtGrandTotal.Text) - double.Parse(txtGrandTotalRefund.Text)).ToString("0.00");
                 }
             }
             catch (Exception ex)

@@ -36,8 +36,8 @@ namespace EasyInvoice.Invoices
             dtVouchers = dbSqlite.ExecuteReader("SELECT * FROM tblrefundvouchers WHERE InvoiceNo = '" + safeInvoiceNo + "' OR NewInvNo = '" + safeInvoiceNo + "';");
             dgVouchers.ItemsSource = dtVouchers.DefaultView;
 
-            DataRow[] dr2 = dtPOSMain.Select();
-            txtFOP.Text = dr2[0]["InvFOP"].ToString();
+            DataRow[] rows = dtPOSMain.Select();
+            txtFOP.Text = rows[0]["InvFOP"].ToString();
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e) => Close();
@@ -124,16 +124,16 @@ namespace EasyInvoice.Invoices
 
         private string InvMain()
         {
-            string mul = "";
+            string details = "";
 
             DataView dv = dgMainPOS.ItemsSource as DataView;
-            mul += "Issued Date:\t\t" + dv[0]["InvDate"].ToString() + " Time: " + dv[0]["InvTime"].ToString();
-            mul += "\nCustomer Name:\t\t" + dv[0]["InvCustomerName"].ToString();
-            mul += "\nCustomer Contact:\t\t" + dv[0]["InvCustomerContact"].ToString();
-            mul += "\nPrice Details:\t\tDiscounts: " + dv[0]["InvDiscount"].ToString() + "\tTaxes: " + dv[0]["InvTax"].ToString() + "\tNet Price:\t" + dv[0]["InvNet"].ToString() + "\tFOP: " + dv[0]["InvFOP"].ToString();
-            mul += "\nCreated By:\t\t" + dv[0]["InvCreatedBy"].ToString();
+            details += "Issued Date:\t\t" + dv[0]["InvDate"].ToString() + " Time: " + dv[0]["InvTime"].ToString();
+            details += "\nCustomer Name:\t\t" + dv[0]["InvCustomerName"].ToString();
+            details += "\nCustomer Contact:\t\t" + dv[0]["InvCustomerContact"].ToString();
+            details += "\nPrice Details:\t\tDiscounts: " + dv[0]["InvDiscount"].ToString() + "\tTaxes: " + dv[0]["InvTax"].ToString() + "\tNet Price:\t" + dv[0]["InvNet"].ToString() + "\tFOP: " + dv[0]["InvFOP"].ToString();
+            details += "\nCreated By:\t\t" + dv[0]["InvCreatedBy"].ToString();
 
-            return mul;
+            return details;
         }
 
         private BlockUIContainer InvDetails()
@@ -142,7 +142,7 @@ namespace EasyInvoice.Invoices
             GridView lvIssued = new GridView();
 
             string[] columnNames = new string[] { "UPC", "Description", "Qty", "Ref. Qty", "Price", "Discount", "Taxes", "Net Price" };
-            string[] rows = new string[] { "ItemUPC", "ItemDescription", "ItemQty", "ItemRefundedQty", "ItemTTLPrice", "ItemDiscount", "ItemTax", "ItemNet" };
+            string[] fields = new string[] { "ItemUPC", "ItemDescription", "ItemQty", "ItemRefundedQty", "ItemTTLPrice", "ItemDiscount", "ItemTax", "ItemNet" };
             int[] columnWidths = new int[] { 110, 250, 65, 65, 65, 65, 65, 65 };
 
             DataTable dtPOS = dbSqlite.ExecuteReader("SELECT ItemUPC, ItemDescription, ItemQty, ItemRefundedQty, ROUND(ItemTTLPrice, 2) AS ItemTTLPrice, ROUND(ItemDiscount, 2) AS ItemDiscount, ROUND(ItemTax, 2) AS ItemTax, ROUND(ItemNet, 2) AS ItemNet FROM tblpos WHERE ItemInv = '" + InvoiceNo?.Replace("'", "''") + "'");
@@ -152,7 +152,7 @@ namespace EasyInvoice.Invoices
                 GridViewColumn gvc = new GridViewColumn
                 {
                     Header = columnNames[i],
-                    DisplayMemberBinding = new Binding(rows[i]),
+                    DisplayMemberBinding = new Binding(fields[i]),
                     Width = columnWidths[i]
                 };
                 lvIssued.Columns.Add(gvc);
@@ -175,7 +175,7 @@ namespace EasyInvoice.Invoices
             GridView lvVoucher = new GridView();
 
             string[] columnNames = new string[] { "Voucher Date", "Voucher No", "Amount", "Residual", "Invoice No", "Status", "Created By", "Updated By", "New Invoice", "New Date" };
-            string[] rows = new string[] { "VoucherDate", "RefundVoucher", "RefundVoucherAmount", "AvlAmount", "InvoiceNo", "Status", "CreatedBy", "ChangedBy", "NewInvNo", "NewDate" };
+            string[] fields = new string[] { "VoucherDate", "RefundVoucher", "RefundVoucherAmount", "AvlAmount", "InvoiceNo", "Status", "CreatedBy", "ChangedBy", "NewInvNo", "NewDate" };
             int[] columnWidths = new int[] { 75, 110, 50, 55, 110, 40, 65, 65, 110, 75 };
 
             for (int i = 0; i < columnNames.Count(); i++)
@@ -183,7 +183,7 @@ namespace EasyInvoice.Invoices
                 GridViewColumn gvc = new GridViewColumn
                 {
                     Header = columnNames[i],
-                    DisplayMemberBinding = new Binding(rows[i]),
+                    DisplayMemberBinding = new Binding(fields[i]),
                     Width = columnWidths[i]
                 };
                 lvVoucher.Columns.Add(gvc);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -24,14 +25,14 @@ namespace EasyInvoice.Invoices
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            DateTime dt = DateTime.Now;
-            dtFrom.Text = dt.AddDays(-5).ToString("dd-MMM-yyyy");
-            dtTo.Text = dt.ToString("dd-MMM-yyyy");
+            DateTime now = DateTime.Now;
+            dtFrom.Text = now.AddDays(-5).ToString("dd-MMM-yyyy");
+            dtTo.Text = now.ToString("dd-MMM-yyyy");
 
             try
             {
-                DataTable dt2 = dbSqlite.ExecuteReader("SELECT * FROM tblposmain;");
-                dgInvoices.ItemsSource = dt2.DefaultView;
+                DataTable dt = dbSqlite.ExecuteReader("SELECT * FROM tblposmain;");
+                dgInvoices.ItemsSource = dt.DefaultView;
                 btnApply_Click(sender, e);
                 txtFind.Focus();
             }
@@ -46,18 +47,18 @@ namespace EasyInvoice.Invoices
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
             DataView dataView = dgInvoices.ItemsSource as DataView;
-            string selIndex = cmbFindIn.Text;
-            string appTo = selIndex == "Invoice No." ? "InvNo" : selIndex == "Customer Name" ? "InvCustomerName" : "InvCustomerContact";
+            string findIn = cmbFindIn.Text;
+            string column = findIn == "Invoice No." ? "InvNo" : findIn == "Customer Name" ? "InvCustomerName" : "InvCustomerContact";
 
             if (dataView != null)
             {
                 // Wildcards and brackets in the text are bracketed, so they are matched as typed.
-                dataView.RowFilter = appTo + " like '%" + System.Text.RegularExpressions.Regex.Replace(txtFind.Text.Replace("'", "''"), @"[\*%\[\]]", "[$0]") + "%'";
+                dataView.RowFilter = column + " like '%" + Regex.Replace(txtFind.Text.Replace("'", "''"), @"[\*%\[\]]", "[$0]") + "%'";
                 if (string.IsNullOrEmpty(txtFind.Text) && !string.IsNullOrEmpty(dtFrom.Text) && !string.IsNullOrEmpty(dtTo.Text))
                 {
-                    DateTime date = Convert.ToDateTime(dtFrom.Text).AddDays(-1);
-                    DateTime date1 = Convert.ToDateTime(dtTo.Text).AddDays(1);
-                    dataView.RowFilter += " AND InvDate > #" + date.ToString("dd-MMM-yyyy") + "# AND InvDate < #" + date1.ToString("dd-MMM-yyyy") + "#";
+                    DateTime dayBeforeFrom = Convert.ToDateTime(dtFrom.Text).AddDays(-1);
+                    DateTime dayAfterTo = Convert.ToDateTime(dtTo.Text).AddDays(1);
+                    dataView.RowFilter += " AND InvDate > #" + dayBeforeFrom.ToString("dd-MMM-yyyy") + "# AND InvDate < #" + dayAfterTo.ToString("dd-MMM-yyyy") + "#";
                 }
             }
         }
@@ -92,7 +93,7 @@ namespace EasyInvoice.Invoices
                 row["RefundQty"] = 0;
             }
 
-            string[] PSInfo = new string[] {
+            string[] invoiceInfo = new string[] {
                 drInvoice["InvNo"].ToString(),
                 drInvoice["InvDate"].ToString(),
                 drInvoice["InvTime"].ToString(),
@@ -105,23 +106,23 @@ namespace EasyInvoice.Invoices
                 drInvoice["InvFOP"].ToString()
             };
 
-            NavigationService.Navigate(new InvoiceDetails(dtInvDetails, PSInfo));
+            NavigationService.Navigate(new InvoiceDetails(dtInvDetails, invoiceInfo));
         }
 
         private void btnVouchers_Click(object sender, RoutedEventArgs e)
         {
-            Vouchers vch = new Vouchers();
-            vch.Show();
+            Vouchers vouchers = new Vouchers();
+            vouchers.Show();
         }
 
         private void btnInvHistory_Click(object sender, RoutedEventArgs e)
         {
-            DataRowView r = dgInvoices.SelectedItem as DataRowView;
+            DataRowView row = dgInvoices.SelectedItem as DataRowView;
             invno = "";
 
-            if(r != null)
+            if(row != null)
             {
-                invno = r["InvNo"].ToString();
+                invno = row["InvNo"].ToString();
             }
 
             if (invno == "")
@@ -134,8 +135,8 @@ namespace EasyInvoice.Invoices
             }
             else
             {
-                InvoiceHistory PSH = new InvoiceHistory(invno);
-                PSH.Show();
+                InvoiceHistory history = new InvoiceHistory(invno);
+                history.Show();
             }
         }
     }

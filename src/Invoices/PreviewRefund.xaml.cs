@@ -9,6 +9,7 @@ namespace EasyInvoice.Invoices
     using System.Windows.Documents;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
+    using EasyInvoice.POSales;
 
     /// <summary>
     /// Interaction logic for PreviewRefund.xaml
@@ -48,17 +49,17 @@ namespace EasyInvoice.Invoices
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             // Create Stackpanels for Grid Columns
-            StackPanel stckrefundQty = new StackPanel();   // RefundQty
+            StackPanel stckNum = new StackPanel();   // S/N
             StackPanel stckUPC = new StackPanel();   // UPC
             StackPanel stckDesc = new StackPanel();   // description
-            StackPanel stckNQty = new StackPanel();   // new quantity
+            StackPanel stckRefundQty = new StackPanel();   // refund quantity
             StackPanel stckPrice = new StackPanel();  // net price
 
             // Assign columns
-            Grid.SetColumn(stckrefundQty, 0);
+            Grid.SetColumn(stckNum, 0);
             Grid.SetColumn(stckUPC, 1);
             Grid.SetColumn(stckDesc, 2);
-            Grid.SetColumn(stckNQty, 3);
+            Grid.SetColumn(stckRefundQty, 3);
             Grid.SetColumn(stckPrice, 4);
 
             int Num = 1;
@@ -69,7 +70,7 @@ namespace EasyInvoice.Invoices
                 txtNum.Style = (Style)this.FindResource("txtBoxesStyle");
                 txtNum.Margin = new Thickness(5, 0, 0, 0);
                 txtNum.Text = string.Format("{0}.", Num);
-                stckrefundQty.Children.Add(txtNum);
+                stckNum.Children.Add(txtNum);
 
                 // Add UPC as text block
                 TextBlock txtUPC = new TextBlock();
@@ -84,29 +85,29 @@ namespace EasyInvoice.Invoices
                 txtDescription.Text = item.Description + " - " + item.Attribute + " - " + item.Size;
                 stckDesc.Children.Add(txtDescription);
 
-                // Add new Quantity
-                TextBlock txtNewQty = new TextBlock();
-                txtNewQty.Style = (Style)this.FindResource("txtBoxesStyle");
-                txtNewQty.TextAlignment = TextAlignment.Center;
-                txtNewQty.Text = item.RefundQty;
-                stckNQty.Children.Add(txtNewQty);
+                // Add refund quantity
+                TextBlock txtRefundQty = new TextBlock();
+                txtRefundQty.Style = (Style)this.FindResource("txtBoxesStyle");
+                txtRefundQty.TextAlignment = TextAlignment.Center;
+                txtRefundQty.Text = item.RefundQty;
+                stckRefundQty.Children.Add(txtRefundQty);
 
                 // Add Net Price
                 TextBlock txtNetPrice = new TextBlock();
                 txtNetPrice.Style = (Style)this.FindResource("txtBoxesStyle");
                 txtNetPrice.TextAlignment = TextAlignment.Right;
                 txtNetPrice.Margin = new Thickness(0, 0, 5, 0);
-                var tmpNP = double.Parse(item.NetPrice.ToString());
-                txtNetPrice.Text = tmpNP.ToString("0.00");
+                var netPrice = double.Parse(item.NetPrice);
+                txtNetPrice.Text = netPrice.ToString("0.00");
                 stckPrice.Children.Add(txtNetPrice);
 
                 Num++;
             }
 
-            gridItems.Children.Add(stckrefundQty);
+            gridItems.Children.Add(stckNum);
             gridItems.Children.Add(stckUPC);
             gridItems.Children.Add(stckDesc);
-            gridItems.Children.Add(stckNQty);
+            gridItems.Children.Add(stckRefundQty);
             gridItems.Children.Add(stckPrice);
 
             Border border = new Border();
@@ -170,13 +171,11 @@ namespace EasyInvoice.Invoices
             this.txtVoucher.Text = rfdVN;
             this.stackVoucher.Visibility = Visibility.Visible;
 
-            DateTime date1 = DateTime.Now;
-
             String valFields1 = "CustomerName, Tel, VoucherDate, RefundVoucher, RefundVoucherAmount, AvlAmount, InvoiceNo, Status, CreatedBy, ChangedBy, NewInvNo, NewDate";
             // CRefundAmt is written as both the voucher amount and the available amount, so a new
             // voucher starts fully unspent with status 'O'. Text values go through SqlText because
             // the statement is built by concatenation.
-            String valValues1 = string.Format(CultureInfo.InvariantCulture, "'{0}', '', '{1}','{2}', {3}, {4}, '{5}', 'O', '{6}', 'NA', 'NA', 'NA'", SqlText(this.inv[1]), date1.ToString("dd-MMM-yyyy"), rfdVN, CRefundAmt, CRefundAmt, SqlText(this.inv[0]), SqlText(MainWindow.ActiveUser));
+            String valValues1 = string.Format(CultureInfo.InvariantCulture, "'{0}', '', '{1}','{2}', {3}, {4}, '{5}', 'O', '{6}', 'NA', 'NA', 'NA'", SqlText(this.inv[1]), RefundVDate.ToString("dd-MMM-yyyy"), rfdVN, CRefundAmt, CRefundAmt, SqlText(this.inv[0]), SqlText(MainWindow.ActiveUser));
 
             dbSqlite.ExecuteNonQuery("INSERT INTO tblrefundvouchers (" + valFields1 + ") VALUES (" + valValues1 + ");");
 
@@ -300,11 +299,10 @@ namespace EasyInvoice.Invoices
             {
                 try
                 {
-                    DataTable dTable = new DataTable();
-                    dTable = dbSqlite.ExecuteReader("SELECT invFOP, InvDate FROM tblposmain WHERE InvNo = '" + SqlText(this.inv[0]) + "';");
+                    DataTable dTable = dbSqlite.ExecuteReader("SELECT invFOP, InvDate FROM tblposmain WHERE InvNo = '" + SqlText(this.inv[0]) + "';");
                     // This throws when the invoice row is missing. The catch shows the error and
                     // falls through to the standard preview.
-                    EasyInvoice.POSales.PrintToThermal printToThermal = new EasyInvoice.POSales.PrintToThermal(this.inv[0], dTable.Rows[0]["InvDate"].ToString(), dTable.Rows[0]["InvFOP"].ToString());
+                    PrintToThermal printToThermal = new PrintToThermal(this.inv[0], dTable.Rows[0]["InvDate"].ToString(), dTable.Rows[0]["InvFOP"].ToString());
                     printToThermal.Window_Loaded(sender, e);
                     // Returning here keeps a successful thermal print from also opening the
                     // standard preview.
@@ -316,7 +314,7 @@ namespace EasyInvoice.Invoices
                 }
             }
 
-            EasyInvoice.POSales.PreviewInvoice p = new EasyInvoice.POSales.PreviewInvoice(this.inv[0]);
+            PreviewInvoice p = new PreviewInvoice(this.inv[0]);
             p.Main(sender, e);
         }
 
@@ -335,7 +333,7 @@ namespace EasyInvoice.Invoices
                 p.Width = 215.4;
                 p.Margin = new Thickness(0, 15, 0, 15);
 
-                System.Windows.Controls.Image img = new System.Windows.Controls.Image();
+                Image img = new Image();
                 img.Stretch = Stretch.Uniform;
                 img.MaxWidth = 75;
                 img.MaxHeight = 75;
@@ -361,14 +359,14 @@ namespace EasyInvoice.Invoices
                     TextBlock txt1 = new TextBlock();
                     txt1.Height = 24;
                     txt1.Margin = new Thickness(0, 10, 0, 0);
-                    txt1.Text = field.ToString();
+                    txt1.Text = field;
                     txt1.FontWeight = FontWeights.Bold;
                     p.Children.Add(txt1);
 
                     TextBlock txt2 = new TextBlock();
                     txt2.Height = 24;
                     txt2.Margin = new Thickness(0, 0, 0, 0);
-                    txt2.Text = values[counter].ToString();
+                    txt2.Text = values[counter];
                     p.Children.Add(txt2);
                     counter += 1;
                 }
@@ -419,14 +417,14 @@ namespace EasyInvoice.Invoices
                 {
                     p_dialog.PrintVisual(p, "Voucher");
                 }
-                catch (Exception eX)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(eX.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(ex.Message, "Invoices", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             else
             {
-                EasyInvoice.Admin.PrintVoucher p = new EasyInvoice.Admin.PrintVoucher(this.txtVoucher.Text, "Refund Voucher");
+                Admin.PrintVoucher p = new Admin.PrintVoucher(this.txtVoucher.Text, "Refund Voucher");
                 p.Show();
             }
         }

@@ -1,6 +1,7 @@
 namespace EasyInvoice.Invoices
 {
     using System;
+    using System.Data;
     using System.IO;
     using System.Windows;
     using System.Windows.Controls;
@@ -21,7 +22,7 @@ namespace EasyInvoice.Invoices
         {
             StackPanel p = VoucherPanel(voucher, voucherAmount);
 
-            System.Windows.Controls.PrintDialog p_dialog = new System.Windows.Controls.PrintDialog();
+            PrintDialog p_dialog = new PrintDialog();
             // An empty UsePrinter setting leaves the dialog on the default print queue.
             if (!string.IsNullOrEmpty(Properties.Settings.Default.UsePrinter))
             {
@@ -79,14 +80,14 @@ namespace EasyInvoice.Invoices
                 TextBlock txt1 = new TextBlock();
                 txt1.Height = 24;
                 txt1.Margin = new Thickness(0, 10, 0, 0);
-                txt1.Text = field.ToString();
+                txt1.Text = field;
                 txt1.FontWeight = FontWeights.Bold;
                 p.Children.Add(txt1);
 
                 TextBlock txt2 = new TextBlock();
                 txt2.Height = 24;
                 txt2.Margin = new Thickness(0, 0, 0, 0);
-                txt2.Text = voucher[counter].ToString();
+                txt2.Text = voucher[counter];
                 // Status codes: 'R' gets "(Used)" and 'O' gets "(Available)". Any other value is
                 // printed as stored. The check runs on every field, so a name or number equal to
                 // "R" or "O" also gets the suffix.
@@ -150,7 +151,7 @@ namespace EasyInvoice.Invoices
             string sql = "SELECT CoLogo FROM tblcompany WHERE CoID = 1;";
             // Expects company row 1 with a non-null logo blob. Otherwise Rows[0] or the byte[]
             // cast throws.
-            System.Data.DataRow row = dbSqlite.ExecuteReader(sql).Rows[0];
+            DataRow row = dbSqlite.ExecuteReader(sql).Rows[0];
 
             var bitmap = new BitmapImage();
             bitmap.BeginInit();

@@ -38,9 +38,9 @@ namespace EasyInvoice.Invoices
             {
                 return;
             }
-            string selIndex = cmbFindIn.Text;
-            string appTo = selIndex == "Customer Name" ? "CustomerName" : selIndex == "Invoice No." ? "InvoiceNo" : "RefundVoucher";
-            dataView.RowFilter = appTo + " like '%" + txtFind.Text.Replace("'", "''") + "%'";
+            string findIn = cmbFindIn.Text;
+            string column = findIn == "Customer Name" ? "CustomerName" : findIn == "Invoice No." ? "InvoiceNo" : "RefundVoucher";
+            dataView.RowFilter = column + " like '%" + txtFind.Text.Replace("'", "''") + "%'";
         }
 
         private void btnClear_Click(object sender, RoutedEventArgs e)
