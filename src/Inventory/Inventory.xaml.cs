@@ -31,7 +31,7 @@ namespace EasyInvoice.Inventory
                 {
                     loadFor = "New"                   
                 });
-                NavigationService.Navigate(new AddToInventory(this , currentItems));
+                NavigationService.Navigate(new AddToInventory(this, currentItems));
             }
             catch (Exception err)
             {
@@ -69,9 +69,9 @@ namespace EasyInvoice.Inventory
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            string msgX = "Selected record will be deleted. Continue?";
+            string message = "Selected record will be deleted. Continue?";
             mbx msgbx = new mbx { Height = 240 };
-            msgbx.ShowMessage(msgX, "Delete current record", mbx.buttons.YesNo);
+            msgbx.ShowMessage(message, "Delete current record", mbx.buttons.YesNo);
             if (msgbx.result == mbx.results.Yes)
             {
                 // Rows are removed by UPC, so every inventory row sharing this UPC goes, not only
@@ -120,25 +120,24 @@ namespace EasyInvoice.Inventory
 
                 if (e.Key == Key.Return)
                 {
-                    DataView dtv;
-                    dtv = dgInventory.ItemsSource as DataView;
-                    string fldSearch = cmbSearch.Text;
-                    string strSearch;
+                    DataView dtv = dgInventory.ItemsSource as DataView;
+                    string searchIn = cmbSearch.Text;
+                    string column;
                     // Maps the combo label to a column; any other label, "UPC" included, searches
                     // ItemUPC.
-                    switch (fldSearch)
+                    switch (searchIn)
                     {
                         case "Product Name":
-                            strSearch = "ItemDescription";
+                            column = "ItemDescription";
                             break;
                         case "Vendor Name":
-                            strSearch = "ItemVendorName";
+                            column = "ItemVendorName";
                             break;
                         case "Code No.":
-                            strSearch = "ItemCode";
+                            column = "ItemCode";
                             break;
                         default:
-                            strSearch = "ItemUPC";
+                            column = "ItemUPC";
                             break;
                     }
 
@@ -147,7 +146,7 @@ namespace EasyInvoice.Inventory
                         // Filters the view already loaded, without a database query. LIKE '%term%'
                         // matches the term anywhere in the column, and doubled quotes keep the
                         // term inside the string literal.
-                        dtv.RowFilter = strSearch + " like " + "'%" + txtSearch.Text.Replace("'", "''") + "%'";
+                        dtv.RowFilter = column + " like " + "'%" + txtSearch.Text.Replace("'", "''") + "%'";
                     }
 
                     // The cancel button appears only while a non-empty term is applied.
@@ -244,9 +243,9 @@ namespace EasyInvoice.Inventory
             try
             {
                 // Msg Confirmation
-                string msgX = "If yes, please be sure to match all columns without the headers starting from codes column.";
+                string message = "If yes, please be sure to match all columns without the headers starting from codes column.";
                 mbx msgbx = new mbx { Height = 260 };
-                msgbx.ShowMessage(msgX, "Add copied records to the inventory?", mbx.buttons.YesNo);
+                msgbx.ShowMessage(message, "Add copied records to the inventory?", mbx.buttons.YesNo);
                 if (msgbx.result == mbx.results.No)
                 {
                     return;
@@ -264,45 +263,45 @@ namespace EasyInvoice.Inventory
                 // there. Lines split on '\n' keep their '\r', which the per-cell Trim removes.
                 string excelText = Clipboard.GetText().Trim() + "\t.";
                 string[] lines = excelText.Split('\n');
-                foreach (var l in lines)
+                foreach (var line in lines)
                 {
-                    string[] items = l.Split('\t');
+                    string[] items = line.Split('\t');
                     // One short line, a blank one included, ends the whole paste before anything
                     // is inserted.
                     if (items.Length < 14)
                     {
-                        mbx msgboxx = new mbx { Height = 260 };
-                        msgboxx.ShowMessage($"Columns don't match with the required inventory fields. Required columns: {items.Length}.", "Paste from MS Excel", mbx.buttons.Ok);
+                        mbx msgColumns = new mbx { Height = 260 };
+                        msgColumns.ShowMessage($"Columns don't match with the required inventory fields. Required columns: {items.Length}.", "Paste from MS Excel", mbx.buttons.Ok);
                         return;
                     }
 
-                    // Check if UPC is already exists in the invenotry
-                    bool check = false;
+                    // Check if UPC is already exists in the inventory
+                    bool exists = false;
                     // Compares only against the rows the grid currently shows. Row[1] is ItemUPC
                     // because of the SELECT column order. Lines repeated within the pasted text
                     // are not compared with each other.
                     foreach (var item in dgInventory.Items)
                     {
-                        if ((item as DataRowView).Row[1].ToString() == items[1].Trim().ToString())
+                        if ((item as DataRowView).Row[1].ToString() == items[1].Trim())
                         {
-                            check = true;
+                            exists = true;
                         }
                     }
-                    if (check) duplicated++;
+                    if (exists) duplicated++;
                     // Append records to the inventory only if UPC isn't there already
-                    if (!check)
+                    if (!exists)
                     {
                         try
                         {                            
                             // Quantity is parsed as a number and truncated toward zero, so "12.7"
                             // gives 12. Parsing follows the current culture.
-                            int qty = (int)double.Parse(items[5].Trim().ToString());
-                            double cost = double.Parse(items[7].Trim().ToString());
-                            double price = double.Parse(items[8].Trim().ToString());
+                            int qty = (int)double.Parse(items[5].Trim());
+                            double cost = double.Parse(items[7].Trim());
+                            double price = double.Parse(items[8].Trim());
                             // A percent sign is optional: "15%" and "15" both store 0.15. Tax
                             // below works the same way.
-                            double discount = double.Parse(items[9].Trim().ToString().Replace("%", "")) / 100;
-                            string tCode = items[10].Trim().ToString();
+                            double discount = double.Parse(items[9].Trim().Replace("%", "")) / 100;
+                            string tCode = items[10].Trim();
                             int taxCode;
                             // Only these exact spellings count as taxable; anything else,
                             // lowercase "true" included, stores 0.
@@ -310,8 +309,8 @@ namespace EasyInvoice.Inventory
                                 taxCode = 1;
                             else
                                 taxCode = 0;
-                            double tax = double.Parse(items[11].Trim().ToString().Replace("%", "")) / 100;
-                            double netsales = double.Parse(items[12].Trim().ToString());
+                            double tax = double.Parse(items[11].Trim().Replace("%", "")) / 100;
+                            double netsales = double.Parse(items[12].Trim());
                             // Values must stay in the same order as Columns, numbers in the invariant
                             // form SQL reads. Each row ends with a comma that is cut before the insert.
                             rows += FormattableString.Invariant($"('{items[0].Trim().Replace("'", "''")}', '{items[1].Trim().Replace("'", "''")}', '{items[2].Trim().Replace("'", "''")}', '{items[3].Trim().Replace("'", "''")}', '{items[4].Trim().Replace("'", "''")}', {qty}, {cost}, {price}") +
@@ -319,8 +318,8 @@ namespace EasyInvoice.Inventory
                         }
                         catch (Exception err)
                         {
-                            mbx msgboxx = new mbx { Height = 240 };
-                            msgboxx.ShowMessage(err.Message + "\nYou may need to convert text-formatted numbers first.", "Inventory", mbx.buttons.Ok);
+                            mbx msgError = new mbx { Height = 240 };
+                            msgError.ShowMessage(err.Message + "\nYou may need to convert text-formatted numbers first.", "Inventory", mbx.buttons.Ok);
                         }                        
                     }
                 }
@@ -353,9 +352,9 @@ namespace EasyInvoice.Inventory
 
         private void btnDeleteAll_Click(object sender, RoutedEventArgs e)
         {
-            string textx = "Warning: Delete all items from the inventory?\nYou will not be able to undo this action!";
+            string message = "Warning: Delete all items from the inventory?\nYou will not be able to undo this action!";
             mbx msgbx = new mbx();
-            msgbx.ShowMessage(textx, "Inventory", mbx.buttons.YesNo);
+            msgbx.ShowMessage(message, "Inventory", mbx.buttons.YesNo);
             if (msgbx.result == mbx.results.Yes)
             {
                 dbSqlite.ExecuteNonQuery("DELETE FROM tblinventory;");
