@@ -59,7 +59,7 @@ namespace EasyInvoice.Revenue
             }
 
 
-            List<Revenue> x = new List<Revenue>();
+            List<Revenue> pageRows = new List<Revenue>();
             // Rounds up so a partial last page still gets printed, e.g. 71 rows gives 71 / 35.0 =
             // 2.03, so 3 pages.
             var pages = (int)Math.Ceiling(q.Count / 35.0);
@@ -69,7 +69,7 @@ namespace EasyInvoice.Revenue
             {
                 // The same list is reused for each page; fPage copies the rows out before the next
                 // Clear, so earlier pages keep their data.
-                x.Clear();
+                pageRows.Clear();
                 //Filling of List
                 for (int i = 0; i < 35; i++)
                 {
@@ -77,12 +77,12 @@ namespace EasyInvoice.Revenue
                     // table is shorter.
                     if (q.Count > 0)
                     {
-                        x.Add(q.Dequeue());
+                        pageRows.Add(q.Dequeue());
                     }
                 }
 
                 PageContent pageContent = new PageContent();
-                ((System.Windows.Markup.IAddChild)pageContent).AddChild(fPage(x, pageNo, pages));
+                ((System.Windows.Markup.IAddChild)pageContent).AddChild(fPage(pageRows, pageNo, pages));
                 doc.Pages.Add(pageContent);
                 pageNo = pageNo + 1;
             }

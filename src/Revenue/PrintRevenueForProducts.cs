@@ -62,7 +62,7 @@ namespace EasyInvoice.Revenue
             }
 
 
-            List<DgRevenueHeaders> x = new List<DgRevenueHeaders>();
+            List<DgRevenueHeaders> pageRows = new List<DgRevenueHeaders>();
             // Rounds up so a partial last page still prints, e.g. 41 rows gives 41 / 20.0 = 2.05,
             // so 3 pages.
             var pages = (int)Math.Ceiling(q.Count / 20.0);
@@ -72,18 +72,18 @@ namespace EasyInvoice.Revenue
             {
                 // The same list is reused for each page; fPage copies the rows out before the next
                 // Clear.
-                x.Clear();
+                pageRows.Clear();
                 //Filling of List
                 for (int i = 0; i < 20; i++)
                 {
                     if (q.Count > 0)
                     {
-                        x.Add(q.Dequeue());
+                        pageRows.Add(q.Dequeue());
                     }
                 }
 
                 PageContent pageContent = new PageContent();
-                ((System.Windows.Markup.IAddChild)pageContent).AddChild(fPage(x, pageNo, pages));
+                ((System.Windows.Markup.IAddChild)pageContent).AddChild(fPage(pageRows, pageNo, pages));
                 doc.Pages.Add(pageContent);
                 pageNo = pageNo + 1;
             }

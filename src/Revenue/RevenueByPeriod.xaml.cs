@@ -46,7 +46,7 @@ namespace EasyInvoice.Revenue
                 // PYear is set before SqlByMonth runs because LoadMonthlyDataGrid reads it to
                 // fetch last year's months. Double-clicking the "Grand Total" row fails in
                 // int.Parse and is swallowed here, so nothing changes.
-                PYear = (int.Parse(period.ToString()) - 1).ToString();
+                PYear = (int.Parse(period) - 1).ToString();
                 // Summary of sales by month
                 SqlByMonth(period);
             }
@@ -186,13 +186,12 @@ namespace EasyInvoice.Revenue
                 // The grid is cleared first so a failed or empty query leaves it blank rather than
                 // showing the previous view.
                 dgRevenue.ItemsSource = null;
-                DataTable dt = new DataTable();
-                dt = dbSqlite.ExecuteReader(sql);
+                DataTable dt = dbSqlite.ExecuteReader(sql);
 
                 if (dt == null)
                     return;
 
-                List<Revenue> rv = new List<Revenue>();
+                List<Revenue> rows = new List<Revenue>();
 
                 double totalSales = 0, totalCost = 0, totalDiscounts = 0, totalTaxes = 0, totalRevenue = 0;
                 double totalPYPeriod = 0, totalDifferences = 0;
@@ -201,44 +200,44 @@ namespace EasyInvoice.Revenue
                 {
                     // Revenue is net minus cost minus twice the tax, e.g. net 1000, cost 300, tax
                     // 50 gives 1000 - 300 - 100 = 600.
-                    var rv1 = double.Parse(r["INet"].ToString()) - double.Parse(r["ICost"].ToString()) - (double.Parse(r["ITax"].ToString()) * 2);
+                    var revenue = double.Parse(r["INet"].ToString()) - double.Parse(r["ICost"].ToString()) - (double.Parse(r["ITax"].ToString()) * 2);
                     // The prior-year figure comes from the same result set, so it is 0 when the
                     // previous year is outside the filter range, e.g. filter 2016-2020 gives 2016
                     // no comparison value.
                     var period = (int.Parse(r["IDate"].ToString()) - 1).ToString();
-                    var latest = dt.Select("IDate = '" + period + "'");
+                    var pyRows = dt.Select("IDate = '" + period + "'");
 
-                    double rv2 = 0;
+                    double pyRevenue = 0;
 
-                    if (latest.Length > 0)
-                        rv2 = double.Parse(latest[0]["INet"].ToString()) - double.Parse(latest[0]["ICost"].ToString()) - (double.Parse(latest[0]["ITax"].ToString()) * 2);
+                    if (pyRows.Length > 0)
+                        pyRevenue = double.Parse(pyRows[0]["INet"].ToString()) - double.Parse(pyRows[0]["ICost"].ToString()) - (double.Parse(pyRows[0]["ITax"].ToString()) * 2);
 
-                    var totalD = rv1 - rv2;
-                    double totalV = 0;
+                    var difference = revenue - pyRevenue;
+                    double variance = 0;
 
                     // Variance is (current - prior) / current, e.g. 600 and 450 give 150 / 600 =
                     // 0.25; it stays 0 when current revenue is 0 to avoid dividing by zero.
-                    if (rv1 != 0)
-                        totalV = totalD / rv1;
+                    if (revenue != 0)
+                        variance = difference / revenue;
                     
 
-                    rv.Add(new Revenue()
+                    rows.Add(new Revenue()
                     {
                         Period = r["IDate"].ToString(),
                         TotalSales = double.Parse(r["IPrice"].ToString()),
                         TotalCost = double.Parse(r["ICost"].ToString()),
                         TotalDiscounts = double.Parse(r["IDiscount"].ToString()),
                         TotalTaxes = double.Parse(r["ITax"].ToString()),
-                        TotalRevenue = rv1,
-                        TotalPYRevenue = rv2,
-                        TotalDifferences = totalD,
-                        TotalVariance = totalV
+                        TotalRevenue = revenue,
+                        TotalPYRevenue = pyRevenue,
+                        TotalDifferences = difference,
+                        TotalVariance = variance
                     });
                 }
 
                 // Totals are summed from the built rows before "Grand Total" is appended, so the
                 // total row never counts itself.
-                foreach (var r in rv)
+                foreach (var r in rows)
                 {
                     totalSales += r.TotalSales;
                     totalCost += r.TotalCost;
@@ -251,10 +250,10 @@ namespace EasyInvoice.Revenue
 
                 // A zero overall revenue is replaced by 1 so the grand-total variance becomes the
                 // plain difference instead of a division by zero.
-                var totalRev1 = totalRevenue != 0 ? totalRevenue : 1;
-                var totalVariance = totalDifferences / totalRev1;
+                var divisor = totalRevenue != 0 ? totalRevenue : 1;
+                var totalVariance = totalDifferences / divisor;
 
-                rv.Add(new Revenue()
+                rows.Add(new Revenue()
                 {
                     Period = "Grand Total",
                     TotalSales = totalSales,
@@ -266,7 +265,7 @@ namespace EasyInvoice.Revenue
                     TotalDifferences = totalDifferences,
                     TotalVariance = totalVariance
                 });
-                dgRevenue.ItemsSource = rv;
+                dgRevenue.ItemsSource = rows;
             }
             catch (Exception ex)
             {
@@ -279,62 +278,61 @@ namespace EasyInvoice.Revenue
             try
             {
                 dgRevenue.ItemsSource = null;
-                DataTable dt = new DataTable();
-                dt = dbSqlite.ExecuteReader(sql);
+                DataTable dt = dbSqlite.ExecuteReader(sql);
 
                 if (dt == null)
                     return;
 
-                List<Revenue> rv = new List<Revenue>();
+                List<Revenue> rows = new List<Revenue>();
 
                 // The prior year's months are loaded once here, then matched per month in the loop
                 // below.
-                var latestyear = dbSqlite.ExecuteReader(SqlByPreviousMonth(PYear).ToString());
-                var latest = latestyear.Select($"IDate Like '%{PYear}'");
+                var previousYear = dbSqlite.ExecuteReader(SqlByPreviousMonth(PYear));
+                var pyRows = previousYear.Select($"IDate Like '%{PYear}'");
 
                 double totalSales = 0, totalCost = 0, totalDiscounts = 0, totalTaxes = 0, totalRevenue = 0;
                 double totalPYPeriod = 0, totalDifferences = 0;
 
                 foreach (DataRow r in dt.Rows)
                 {
-                    var rv1 = double.Parse(r["INet"].ToString()) - double.Parse(r["ICost"].ToString()) - (double.Parse(r["ITax"].ToString()) * 2);
+                    var revenue = double.Parse(r["INet"].ToString()) - double.Parse(r["ICost"].ToString()) - (double.Parse(r["ITax"].ToString()) * 2);
                     // The first three characters of the month key are used to match the same month
                     // in the prior year, e.g. the key's leading month part against each prior-year
                     // row's first column.
                     string period = r["IDate"].ToString().Substring(0,3);
-                    double rv2 = 0;
-                    if (latest.Length > 0)
+                    double pyRevenue = 0;
+                    if (pyRows.Length > 0)
                     {
                         // All rows are scanned and the last match wins; when no prior-year month
-                        // matches, rv2 stays 0.
-                        for (int i = 0; i < latest.Length; i++)
+                        // matches, pyRevenue stays 0.
+                        for (int i = 0; i < pyRows.Length; i++)
                         {
-                            if (latest[i][0].ToString().Substring(0, 3) == period)
-                                rv2 = double.Parse(latest[i]["INet"].ToString()) - double.Parse(latest[i]["ICost"].ToString()) - (double.Parse(latest[i]["ITax"].ToString()) * 2);
+                            if (pyRows[i][0].ToString().Substring(0, 3) == period)
+                                pyRevenue = double.Parse(pyRows[i]["INet"].ToString()) - double.Parse(pyRows[i]["ICost"].ToString()) - (double.Parse(pyRows[i]["ITax"].ToString()) * 2);
                         }
                     }                        
 
-                    var totalD = rv1 - rv2;
-                    double totalV = 0;
+                    var difference = revenue - pyRevenue;
+                    double variance = 0;
 
-                    if (rv1 != 0)
-                        totalV = totalD / rv1;
+                    if (revenue != 0)
+                        variance = difference / revenue;
 
-                    rv.Add(new Revenue()
+                    rows.Add(new Revenue()
                     {
                         Period = r["IDate"].ToString(),
                         TotalSales = double.Parse(r["IPrice"].ToString()),
                         TotalCost = double.Parse(r["ICost"].ToString()),
                         TotalDiscounts = double.Parse(r["IDiscount"].ToString()),
                         TotalTaxes = double.Parse(r["ITax"].ToString()),
-                        TotalRevenue = rv1,
-                        TotalPYRevenue = rv2,
-                        TotalDifferences = totalD,
-                        TotalVariance = totalV
+                        TotalRevenue = revenue,
+                        TotalPYRevenue = pyRevenue,
+                        TotalDifferences = difference,
+                        TotalVariance = variance
                     });
                 }
 
-                foreach (var r in rv)
+                foreach (var r in rows)
                 {
                     totalSales += r.TotalSales;
                     totalCost += r.TotalCost;
@@ -346,10 +344,10 @@ namespace EasyInvoice.Revenue
                 }
 
                 // Same guard as the yearly view: a zero total revenue divides by 1.
-                var totalRev1 = totalRevenue != 0 ? totalRevenue : 1;
-                var totalVariance = totalDifferences / totalRev1;
+                var divisor = totalRevenue != 0 ? totalRevenue : 1;
+                var totalVariance = totalDifferences / divisor;
 
-                rv.Add(new Revenue()
+                rows.Add(new Revenue()
                 {
                     Period = "Grand Total",
                     TotalSales = totalSales,
@@ -362,7 +360,7 @@ namespace EasyInvoice.Revenue
                     TotalVariance = totalVariance
                 });
 
-                dgRevenue.ItemsSource = rv;
+                dgRevenue.ItemsSource = rows;
             }
             catch (Exception ex)
             {
@@ -419,12 +417,12 @@ namespace EasyInvoice.Revenue
         {
             // The printout takes the grid as currently shown, yearly or monthly, including the
             // "Grand Total" row.
-            var ret = new PrintRevenue
+            var print = new PrintRevenue
             {
                 header = "Sales and Revenue",
                 dg = dgRevenue
             };
-            ret.Main(sender, e);
+            print.Main(sender, e);
         }
 
         #endregion

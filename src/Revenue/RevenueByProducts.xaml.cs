@@ -5,6 +5,7 @@ using System.Printing;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace EasyInvoice.Revenue
@@ -38,12 +39,11 @@ namespace EasyInvoice.Revenue
             if (year.IsMatch(txtYear.Text))
             {
                 List<string> monthSel = new List<string>();
-                monthSel.Clear();
                 foreach (CheckBox ci in cmbMonths.Items)
                 {
                     // The "Select All" box is skipped so that its caption never becomes a month
                     // value in the query.
-                    if (ci.IsChecked == true && ci.Name != "cbAllFeatures")
+                    if (ci.IsChecked == true && ci.Name != "cbAllMonths")
                         monthSel.Add(ci.Content.ToString());
                 }
 
@@ -284,13 +284,13 @@ namespace EasyInvoice.Revenue
             if (dgCol == "All")
             {
                 List<DataGridTextColumn> col = new List<DataGridTextColumn>();
-                col.Add(new DataGridTextColumn { Header = "UPC", Binding = new System.Windows.Data.Binding("UPC"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-                col.Add(new DataGridTextColumn { Header = "Description", Binding = new System.Windows.Data.Binding("Description"), Width = new DataGridLength(2, DataGridLengthUnitType.Star) });
-                col.Add(new DataGridTextColumn { Header = "Total Qty", Binding = new System.Windows.Data.Binding("TTLQty"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-                col.Add(new DataGridTextColumn { Header = "Total Price", Binding = new System.Windows.Data.Binding("TTLPrice") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-                col.Add(new DataGridTextColumn { Header = "Total Discount", Binding = new System.Windows.Data.Binding("TTLDiscounts") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-                col.Add(new DataGridTextColumn { Header = "Total Tax", Binding = new System.Windows.Data.Binding("TTLTaxes") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-                col.Add(new DataGridTextColumn { Header = "Total Income", Binding = new System.Windows.Data.Binding("TTLNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+                col.Add(new DataGridTextColumn { Header = "UPC", Binding = new Binding("UPC"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+                col.Add(new DataGridTextColumn { Header = "Description", Binding = new Binding("Description"), Width = new DataGridLength(2, DataGridLengthUnitType.Star) });
+                col.Add(new DataGridTextColumn { Header = "Total Qty", Binding = new Binding("TTLQty"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+                col.Add(new DataGridTextColumn { Header = "Total Price", Binding = new Binding("TTLPrice") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+                col.Add(new DataGridTextColumn { Header = "Total Discount", Binding = new Binding("TTLDiscounts") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+                col.Add(new DataGridTextColumn { Header = "Total Tax", Binding = new Binding("TTLTaxes") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+                col.Add(new DataGridTextColumn { Header = "Total Income", Binding = new Binding("TTLNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
 
                 for (int i = 0; i < col.Count; i++)
                 {
@@ -360,17 +360,17 @@ namespace EasyInvoice.Revenue
             DataTable dtPOS = dbSqlite.ExecuteReader(sql);
 
             List<DataGridTextColumn> col = new List<DataGridTextColumn>();
-            col.Add(new DataGridTextColumn { Header = "UPC", Binding = new System.Windows.Data.Binding("UPC"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Description", Binding = new System.Windows.Data.Binding("Description"), Width = new DataGridLength(2, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Qty", Binding = new System.Windows.Data.Binding("TTLQty"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Price", Binding = new System.Windows.Data.Binding("TTLPrice") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Discount", Binding = new System.Windows.Data.Binding("TTLDiscounts") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Tax", Binding = new System.Windows.Data.Binding("TTLTaxes") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Income", Binding = new System.Windows.Data.Binding("TTLNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total PY Income", Binding = new System.Windows.Data.Binding("TTLPYNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Difference", Binding = new System.Windows.Data.Binding("TTLDiff") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "%", Binding = new System.Windows.Data.Binding("TTLPer") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Item Share", Binding = new System.Windows.Data.Binding("TTLShare") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "UPC", Binding = new Binding("UPC"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Description", Binding = new Binding("Description"), Width = new DataGridLength(2, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Qty", Binding = new Binding("TTLQty"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Price", Binding = new Binding("TTLPrice") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Discount", Binding = new Binding("TTLDiscounts") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Tax", Binding = new Binding("TTLTaxes") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Income", Binding = new Binding("TTLNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total PY Income", Binding = new Binding("TTLPYNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Difference", Binding = new Binding("TTLDiff") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "%", Binding = new Binding("TTLPer") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Item Share", Binding = new Binding("TTLShare") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
 
             for (int i = 0; i < col.Count; i++)
             {
@@ -488,20 +488,19 @@ namespace EasyInvoice.Revenue
             DataTable dtPOS = dbSqlite.ExecuteReader(sql);
 
             List<DataGridTextColumn> col = new List<DataGridTextColumn>();
-            col.Clear();
 
-            col.Add(new DataGridTextColumn { Header = "Month", Binding = new System.Windows.Data.Binding("Month"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "UPC", Binding = new System.Windows.Data.Binding("UPC"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Description", Binding = new System.Windows.Data.Binding("Description"), Width = new DataGridLength(2, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Qty", Binding = new System.Windows.Data.Binding("TTLQty"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Price", Binding = new System.Windows.Data.Binding("TTLPrice") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Discount", Binding = new System.Windows.Data.Binding("TTLDiscounts") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Tax", Binding = new System.Windows.Data.Binding("TTLTaxes") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total Income", Binding = new System.Windows.Data.Binding("TTLNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Total PY Income", Binding = new System.Windows.Data.Binding("TTLPYNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Difference", Binding = new System.Windows.Data.Binding("TTLDiff") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "%", Binding = new System.Windows.Data.Binding("TTLPer") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
-            col.Add(new DataGridTextColumn { Header = "Item Share", Binding = new System.Windows.Data.Binding("TTLShare") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Month", Binding = new Binding("Month"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "UPC", Binding = new Binding("UPC"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Description", Binding = new Binding("Description"), Width = new DataGridLength(2, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Qty", Binding = new Binding("TTLQty"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Price", Binding = new Binding("TTLPrice") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Discount", Binding = new Binding("TTLDiscounts") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Tax", Binding = new Binding("TTLTaxes") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total Income", Binding = new Binding("TTLNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Total PY Income", Binding = new Binding("TTLPYNet") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Difference", Binding = new Binding("TTLDiff") { StringFormat = "N2" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "%", Binding = new Binding("TTLPer") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
+            col.Add(new DataGridTextColumn { Header = "Item Share", Binding = new Binding("TTLShare") { StringFormat = "P" }, Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
 
             for (int i = 0; i < col.Count; i++)
             {
@@ -636,12 +635,12 @@ namespace EasyInvoice.Revenue
         /// "Select All" sets every month box to its own state, read once before the loop, since
         /// each month's change updates it.
         /// </summary>
-        private void cbAllFeatures_CheckedChanged(object sender, RoutedEventArgs e)
+        private void cbAllMonths_CheckedChanged(object sender, RoutedEventArgs e)
         {
-            bool? state = cbAllFeatures.IsChecked;
+            bool? state = cbAllMonths.IsChecked;
             foreach (CheckBox month in cmbMonths.Items)
             {
-                if (month != cbAllFeatures)
+                if (month != cbAllMonths)
                 {
                     month.IsChecked = state;
                 }
@@ -652,21 +651,21 @@ namespace EasyInvoice.Revenue
         /// Any change first puts "Select All" into the indeterminate state. It then becomes checked
         /// only if all twelve months are checked, and unchecked only if none are.
         /// </summary>
-        private void cbFeature_CheckedChanged(object sender, RoutedEventArgs e)
+        private void cbMonth_CheckedChanged(object sender, RoutedEventArgs e)
         {
-            cbAllFeatures.IsThreeState = true;
-            cbAllFeatures.IsChecked = null;
+            cbAllMonths.IsThreeState = true;
+            cbAllMonths.IsChecked = null;
 
             if (cbJan.IsChecked == true && cbFeb.IsChecked == true && cbMar.IsChecked == true && cbApr.IsChecked == true
                 && cbMay.IsChecked == true && cbJun.IsChecked == true && cbJul.IsChecked == true && cbAug.IsChecked == true
                 && cbSep.IsChecked == true && cbOct.IsChecked == true && cbNov.IsChecked == true && cbDec.IsChecked == true)
-                cbAllFeatures.IsChecked = true;
+                cbAllMonths.IsChecked = true;
 
 
             if (cbJan.IsChecked == false && cbFeb.IsChecked == false && cbMar.IsChecked == false && cbApr.IsChecked == false
                 && cbMay.IsChecked == false && cbJun.IsChecked == false && cbJul.IsChecked == false && cbAug.IsChecked == false
                 && cbSep.IsChecked == false && cbOct.IsChecked == false && cbNov.IsChecked == false && cbDec.IsChecked == false)
-                cbAllFeatures.IsChecked = false;
+                cbAllMonths.IsChecked = false;
 
             // Resets the combo to its first item, the "Select All" box, as the shown selection.
             cmbMonths.SelectedIndex = 0;

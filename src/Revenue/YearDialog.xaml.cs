@@ -22,15 +22,14 @@ namespace EasyInvoice.Revenue
             {
                 // Exactly four digits; MaxLength stops longer text, so this rejects shorter or
                 // non-digit input.
-                Regex noRegex = new Regex(@"^\d{4}$");
-                if (noRegex.IsMatch(txtYear.Text) == false)
+                Regex yearRegex = new Regex(@"^\d{4}$");
+                if (yearRegex.IsMatch(txtYear.Text) == false)
                 {
                     MessageBox.Show("Wrong year.\nPlease select a valid year.", "Hint", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
                 }
 
                 year = int.Parse(txtYear.Text);
-                SelectedYear();
                 Close();
             }
         }
@@ -50,9 +49,9 @@ namespace EasyInvoice.Revenue
 
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
-            Regex noRegex = new Regex(@"^\d{4}$");
+            Regex yearRegex = new Regex(@"^\d{4}$");
 
-            if (noRegex.IsMatch(txtYear.Text) == false)
+            if (yearRegex.IsMatch(txtYear.Text) == false)
             {
                 MessageBox.Show("Wrong year.\nPlease select a valid year.", "Hint", MessageBoxButton.OK, MessageBoxImage.Hand);
                 // Refocus so the year can be retyped at once.
@@ -61,7 +60,6 @@ namespace EasyInvoice.Revenue
             }
 
             year = int.Parse(txtYear.Text);
-            SelectedYear();
             Close();
         }
 
