@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO.Packaging;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -31,7 +32,7 @@ namespace EasyInvoice.Orders
         /// Holds the UPCs currently on the order list. LoadInventory uses it to label each
         /// inventory row "Added" or "Add".
         /// </summary>
-        List<string> list = new List<string>();
+        List<string> orderedUPCs = new List<string>();
 
         private void btnAddAll_Click(object sender, RoutedEventArgs e)
         {
@@ -46,9 +47,9 @@ namespace EasyInvoice.Orders
                 // The order list is wiped before the quantity is asked for, so cancelling or
                 // entering zero leaves the list empty.
                 dbSqlite.ExecuteNonQuery("DELETE FROM tblorders;");
-                list.Clear();
+                orderedUPCs.Clear();
 
-                string sValueBuilder = "";
+                string values = "";
 
                 InputBoxWindow inputBoxWindow = new InputBoxWindow("Inventory", "Quantity:");
                 inputBoxWindow.ShowDialog();
@@ -61,20 +62,20 @@ namespace EasyInvoice.Orders
 
                     foreach (DataRowView row in dgInv.Items) //enumerate rows
                     {
-                        sValueBuilder += $"('{row["ItemCode"].ToString().Replace("'", "''")}', '{row["ItemUPC"].ToString().Replace("'", "''")}', " +
+                        values += $"('{row["ItemCode"].ToString().Replace("'", "''")}', '{row["ItemUPC"].ToString().Replace("'", "''")}', " +
                             $"'{row["ItemDescription"].ToString().Replace("'", "''")}'," +
                             $"'{row["ItemAttribute"].ToString().Replace("'", "''")}'," +
                             $"'{row["ItemSize"].ToString().Replace("'", "''")}', {OrderQty}),";
                     }
                 }
-                if (sValueBuilder != "")
+                if (values != "")
                 {
                     // Drops the trailing comma left by the last "(...)," group so the multi-row
                     // VALUES list is valid SQL.
-                    sValueBuilder = sValueBuilder.Substring(0, sValueBuilder.Length - 1);
+                    values = values.Substring(0, values.Length - 1);
 
                     dbSqlite.ExecuteNonQuery("INSERT INTO tblorders (ItemCode, ItemUPC, ItemDescription, ItemAttribute, ItemSize, ItemQty) " +
-                        "VALUES " + sValueBuilder + ";");
+                        "VALUES " + values + ";");
                 }
 
                 LoadOrdersList();
@@ -115,13 +116,13 @@ namespace EasyInvoice.Orders
             if (OrderQty == 0)
                 return;
 
-            string Values = $"'{row["ItemCode"].ToString().Replace("'", "''")}', '{row["ItemUPC"].ToString().Replace("'", "''")}', '{row["ItemDescription"].ToString().Replace("'", "''")}','{row["ItemAttribute"].ToString().Replace("'", "''")}','{row["ItemSize"].ToString().Replace("'", "''")}', {OrderQty}";
+            string values = $"'{row["ItemCode"].ToString().Replace("'", "''")}', '{row["ItemUPC"].ToString().Replace("'", "''")}', '{row["ItemDescription"].ToString().Replace("'", "''")}','{row["ItemAttribute"].ToString().Replace("'", "''")}','{row["ItemSize"].ToString().Replace("'", "''")}', {OrderQty}";
 
-            dbSqlite.ExecuteNonQuery("INSERT INTO tblorders (ItemCode, ItemUPC, ItemDescription, ItemAttribute, ItemSize, ItemQty) VALUES (" + Values + ");");
+            dbSqlite.ExecuteNonQuery("INSERT INTO tblorders (ItemCode, ItemUPC, ItemDescription, ItemAttribute, ItemSize, ItemQty) VALUES (" + values + ");");
             button.Content = "Added";
 
             // Records the UPC so the "Added" label survives the next inventory reload.
-            list.Add(row["ItemUPC"].ToString());
+            orderedUPCs.Add(row["ItemUPC"].ToString());
             LoadOrdersList();
         }
 
@@ -142,15 +143,15 @@ namespace EasyInvoice.Orders
 
             try
             {
-                DataView dv = (dgOrders.ItemsSource as DataView);
+                DataView dv = dgOrders.ItemsSource as DataView;
                 if (dv != null)
                     dv.RowFilter = column + " like '%" + txtSearchOrders.Text.Replace("'", "''") + "%' AND ItemQty " + sExpr;
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
                 // An invalid expression makes RowFilter throw. The filter is then left as it was
                 // and examples are shown.
-                MessageBox.Show(x.Message + "\nWritten Expression examples: Example 1: > 20. Example 2: >20 and <100",
+                MessageBox.Show(ex.Message + "\nWritten Expression examples: Example 1: > 20. Example 2: >20 and <100",
                     "Orders", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
@@ -171,7 +172,7 @@ namespace EasyInvoice.Orders
             // Deletes by UPC, so every order row carrying that UPC is removed.
             dbSqlite.ExecuteNonQuery(string.Format("DELETE FROM tblorders WHERE ItemUPC = '{0}';", row["ItemUPC"].ToString().Replace("'", "''")));
 
-            list.Remove(row["ItemUPC"].ToString());
+            orderedUPCs.Remove(row["ItemUPC"].ToString());
 
             LoadOrdersList();
             LoadInventory();
@@ -188,14 +189,14 @@ namespace EasyInvoice.Orders
                 dbSqlite.ExecuteNonQuery("DELETE FROM tblorders;");
                 // Clears the grid directly instead of reloading the now-empty table.
                 dgOrders.ItemsSource = null;
-                list.Clear();
+                orderedUPCs.Clear();
                 LoadInventory();
             }
         }
 
         private void btnApplyQt_Click(object sender, RoutedEventArgs e)
         {
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("[^0-9]+");
+            Regex regex = new Regex("[^0-9]+");
             // Accepts only a non-empty string of digits, so int.Parse below gets a non-negative
             // number. A very long digit string can still overflow int and throw.
             if (txtApplyQty.Text == "" || regex.IsMatch(txtApplyQty.Text))
@@ -222,8 +223,8 @@ namespace EasyInvoice.Orders
 
             foreach (DataRow row in dt.Rows)
             {
-                if (!list.Contains(row["ItemUPC"].ToString()))
-                    list.Add(row["ItemUPC"].ToString());
+                if (!orderedUPCs.Contains(row["ItemUPC"].ToString()))
+                    orderedUPCs.Add(row["ItemUPC"].ToString());
             }
         }
 
@@ -255,14 +256,14 @@ namespace EasyInvoice.Orders
                 );
 
             // Extra column that only carries the "Add"/"Added" label for the button column.
-            dt.Columns.Add("ItemAdd", typeof(System.String));
+            dt.Columns.Add("ItemAdd", typeof(string));
 
-            foreach (DataRow dr1 in dt.Rows)
+            foreach (DataRow row in dt.Rows)
             {
-                dr1["ItemAdd"] = list.Contains<object>(dr1["ItemUPC"]) ? "Added" : "Add";
+                row["ItemAdd"] = orderedUPCs.Contains<object>(row["ItemUPC"]) ? "Added" : "Add";
             }
 
-            DataView dataView1 = dt.DefaultView;
+            DataView dataView = dt.DefaultView;
             string selectedItem = cmbSearch.Text;
             string column = (selectedItem == "Product Name") ? "ItemDescription" :
                 (selectedItem == "Vendor Name") ? "ItemVendorName" :
@@ -276,8 +277,8 @@ namespace EasyInvoice.Orders
 
             try
             {
-                if (dataView1 != null)
-                    dataView1.RowFilter = column + " like '%" + txtSearch.Text.Replace("'", "''") + "%' AND ItemAvlQty " + sExpr;
+                if (dataView != null)
+                    dataView.RowFilter = column + " like '%" + txtSearch.Text.Replace("'", "''") + "%' AND ItemAvlQty " + sExpr;
 
                 dgInv.ItemsSource = dt.DefaultView;
 
@@ -285,9 +286,9 @@ namespace EasyInvoice.Orders
                 // throws.
                 Mouse.OverrideCursor = null;
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                MessageBox.Show(x.Message + "\nWritten Expression examples: Example 1: > 20. Example 2: >20 and <100",
+                MessageBox.Show(ex.Message + "\nWritten Expression examples: Example 1: > 20. Example 2: >20 and <100",
                     "Inventory", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             finally { Mouse.OverrideCursor = null; }
@@ -404,27 +405,27 @@ namespace EasyInvoice.Orders
                 // the empty catch. A trailing '\r' is accepted as trailing whitespace by
                 // int.Parse.
                 string[] lines = Clipboard.GetText().Split(new[] { '\n' });
-                List<string> dataGrid = new List<string>();
+                List<string> existingUPCs = new List<string>();
 
                 // Duplicates are judged only against orders present before the paste starts.
                 foreach (DataRowView row in dgOrders.Items)
                 {
-                    dataGrid.Add(row["ItemUPC"].ToString());
+                    existingUPCs.Add(row["ItemUPC"].ToString());
                 }
 
                 int countDuplicate = 0;
 
                 foreach (string line in lines)
                 {
-                    String[] theObject = line.Split(new[] { '\t' });
+                    String[] cells = line.Split(new[] { '\t' });
                     try
                     {
                         // Short lines throw on indexing and are skipped silently like malformed
                         // quantities.
-                        if (!dataGrid.Contains(theObject[1].ToString().Trim()))
+                        if (!existingUPCs.Contains(cells[1].Trim()))
                         {
-                            string raw = "'" + theObject[0].Replace("'", "''") + "','" + theObject[1].Replace("'", "''") + "','" + theObject[2].Replace("'", "''") + "','" + theObject[3].Replace("'", "''") + "','" + theObject[4].Replace("'", "''") + "'," + int.Parse(theObject[5]);
-                            dbSqlite.ExecuteNonQuery("INSERT INTO tblorders (ItemCode, ItemUPC, ItemDescription, ItemAttribute, ItemSize, ItemQty) VALUES (" + raw + ");");
+                            string values = "'" + cells[0].Replace("'", "''") + "','" + cells[1].Replace("'", "''") + "','" + cells[2].Replace("'", "''") + "','" + cells[3].Replace("'", "''") + "','" + cells[4].Replace("'", "''") + "'," + int.Parse(cells[5]);
+                            dbSqlite.ExecuteNonQuery("INSERT INTO tblorders (ItemCode, ItemUPC, ItemDescription, ItemAttribute, ItemSize, ItemQty) VALUES (" + values + ");");
                         }
                         else
                         {
@@ -455,7 +456,7 @@ namespace EasyInvoice.Orders
         /// </summary>
         private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
         {
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("[^0-9]+");
+            Regex regex = new Regex("[^0-9]+");
             // Rejects any typed text containing a non-digit, so the box only receives digits from
             // the keyboard.
             e.Handled = regex.IsMatch(e.Text);
@@ -468,9 +469,9 @@ namespace EasyInvoice.Orders
                 return;
             }
 
-            int ItemCount = dgOrders.Items.Count;
+            int itemCount = dgOrders.Items.Count;
             int countInv = 0;
-            List<string> TempList = new List<string>();
+            List<string> appendedUPCs = new List<string>();
 
             //Check the sure with the user
             if (MessageBox.Show("Append all to the inventory and remove items from list?", "Orders", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -479,19 +480,19 @@ namespace EasyInvoice.Orders
 
                 // Inventory updates happen while enumerating the grid. Deletions wait for the loop
                 // below so the enumerated view is not changed mid-loop.
-                foreach (DataRowView dr2 in dgOrders.Items)
+                foreach (DataRowView order in dgOrders.Items)
                 {
-                    DataTable dt2 = dbSqlite.ExecuteReader(
-                   String.Format("SELECT ItemUPC, ItemQty FROM tblinventory WHERE ItemUPC='{0}';", dr2["ItemUPC"].ToString().Replace("'", "''")));
+                    DataTable dt = dbSqlite.ExecuteReader(
+                   String.Format("SELECT ItemUPC, ItemQty FROM tblinventory WHERE ItemUPC='{0}';", order["ItemUPC"].ToString().Replace("'", "''")));
                     //Check if UPC exist in inventory
-                    if (dt2.Rows.Count > 0)
+                    if (dt.Rows.Count > 0)
                     {
                         // Same sum as a single append, applied per order row.
-                        int ItemQty = int.Parse(dt2.Rows[0]["ItemQty"].ToString()) + int.Parse(dr2["ItemQty"].ToString());
+                        int ItemQty = int.Parse(dt.Rows[0]["ItemQty"].ToString()) + int.Parse(order["ItemQty"].ToString());
                         dbSqlite.ExecuteNonQuery(String.Format(
-                            "UPDATE tblinventory SET ItemQty = {0} WHERE ItemUPC='{1}'", ItemQty, dr2["ItemUPC"].ToString().Replace("'", "''")));
+                            "UPDATE tblinventory SET ItemQty = {0} WHERE ItemUPC='{1}'", ItemQty, order["ItemUPC"].ToString().Replace("'", "''")));
 
-                        TempList.Add(dr2["ItemUPC"].ToString());
+                        appendedUPCs.Add(order["ItemUPC"].ToString());
                     }
                     else
                     {
@@ -500,7 +501,7 @@ namespace EasyInvoice.Orders
                 }
 
                 // Delete updated data from order list
-                foreach (string upc in TempList)
+                foreach (string upc in appendedUPCs)
                 {
                     dbSqlite.ExecuteNonQuery(
                         "DELETE FROM tblorders WHERE ItemUPC='" + upc.Replace("'", "''") + "'");
@@ -508,12 +509,12 @@ namespace EasyInvoice.Orders
 
                 // Number of rows appended, for example 10 rows with 3 UPCs missing from inventory
                 // gives 7.
-                int x = ItemCount - countInv;
+                int appended = itemCount - countInv;
 
                 // If there is item not updated delete all added and get DataGrid data again
                 if (countInv > 0)
                 {
-                    if (MessageBox.Show(string.Format("{0} out of {1} have been appended.\nDo you wish to clear the un-appended orders list?", x, ItemCount), "Order list", MessageBoxButton.YesNo,
+                    if (MessageBox.Show(string.Format("{0} out of {1} have been appended.\nDo you wish to clear the un-appended orders list?", appended, itemCount), "Order list", MessageBoxButton.YesNo,
                         MessageBoxImage.Question) ==
                         MessageBoxResult.Yes)
                         dbSqlite.ExecuteNonQuery("DELETE FROM tblorders;");
@@ -524,7 +525,7 @@ namespace EasyInvoice.Orders
 
                 // Cleared after the reload, so remaining unappended orders show "Add" in the
                 // inventory grid.
-                list.Clear();
+                orderedUPCs.Clear();
                 LoadInventory();
             }
             Mouse.OverrideCursor = null;

@@ -19,10 +19,10 @@ namespace EasyInvoice.Orders
         public void Main(object sender , EventArgs e)
         {
             //Window
-            Window mwin = new Window();
+            Window window = new Window();
             DocumentViewer dv = new DocumentViewer();
             dv.FitToHeight();
-            mwin.Content = dv;
+            window.Content = dv;
 
             // The window is built but never shown when the grid is empty, so no blank document
             // opens.
@@ -32,70 +32,70 @@ namespace EasyInvoice.Orders
             //Datagrid to Queue
             FixedDocument fd = new FixedDocument();
 
-            Queue<Orders> qu = new Queue<Orders>();
-            foreach (DataRowView rw in dg.Items)
-                qu.Enqueue(new Orders { OrderCode = rw.Row["ItemCode"].ToString(),
-                    OrderUPC = rw.Row["ItemUPC"].ToString()
-                    , OrderDescription = rw.Row["ItemDescription"].ToString(),
-                    OrderAttribute = rw.Row["ItemAttribute"].ToString(),
-                    OrderSize = rw.Row["ItemSize"].ToString(),
-                    OrderQty = int.Parse(rw.Row["ItemQty"].ToString())});
-            List<Orders> lo = new List<Orders>();
+            Queue<Orders> queue = new Queue<Orders>();
+            foreach (DataRowView row in dg.Items)
+                queue.Enqueue(new Orders { OrderCode = row.Row["ItemCode"].ToString(),
+                    OrderUPC = row.Row["ItemUPC"].ToString()
+                    , OrderDescription = row.Row["ItemDescription"].ToString(),
+                    OrderAttribute = row.Row["ItemAttribute"].ToString(),
+                    OrderSize = row.Row["ItemSize"].ToString(),
+                    OrderQty = int.Parse(row.Row["ItemQty"].ToString())});
+            List<Orders> pageRows = new List<Orders>();
             // Page count rounds up so a partial last page is kept: 70 rows gives 2 pages, 71 gives
             // 3. Dividing by 35.0 forces floating division; integer division would drop the
             // remainder.
-            int p = (int)Math.Ceiling(qu.Count / 35.0);
-            int k = 1;
-            for (int i = 0; i < p; i++)
+            int pages = (int)Math.Ceiling(queue.Count / 35.0);
+            int pageNo = 1;
+            for (int i = 0; i < pages; i++)
             {
                 // The one list is reused for every page; fPage copies each row into new Orders
                 // objects, so clearing it here leaves earlier pages intact.
-                lo.Clear();
+                pageRows.Clear();
                 for (int j = 0; j < 35; j++)
                 {
                     // The last page may hold fewer than 35 rows, so dequeue only while rows remain
                     // instead of throwing on an empty queue.
-                    if (qu.Count > 0)
-                        lo.Add(qu.Dequeue());
+                    if (queue.Count > 0)
+                        pageRows.Add(queue.Dequeue());
                 }
-                PageContent pc = new PageContent();
-                (pc as IAddChild).AddChild(fPage(lo, k , p));
-                fd.Pages.Add(pc);
+                PageContent pageContent = new PageContent();
+                (pageContent as IAddChild).AddChild(fPage(pageRows, pageNo, pages));
+                fd.Pages.Add(pageContent);
 
-                k++;
+                pageNo++;
             }
             dv.Document = fd;
             dv.ApplyTemplate();
             (dv.Template.FindName("PART_FindToolBarHost", dv) as ContentControl).Visibility = Visibility.Collapsed;
-            mwin.WindowState = WindowState.Maximized;
-            mwin.Show();
+            window.WindowState = WindowState.Maximized;
+            window.Show();
         }
 
         private FixedPage fPage(List<Orders> q, int pageNo , int ttlPages)
         {
-            FixedPage pg = new FixedPage();
+            FixedPage page = new FixedPage();
 
             if (MainWindow.PaperSize == "A4")
             {
                 // A4 (210 x 297 mm) in WPF device-independent units of 1/96 inch: 210 / 25.4 * 96
                 // is about 793.7.
-                pg.Width = 793.7;
-                pg.Height = 1122.5;
+                page.Width = 793.7;
+                page.Height = 1122.5;
             }
             else
             {
                 // Any value other than "A4" falls back to Letter, 8.5 x 11 inches at 96 units per
                 // inch, giving 816 x 1056.
-                pg.Width = 8.5 * 96d;
-                pg.Height = 11 * 96d;
+                page.Width = 8.5 * 96d;
+                page.Height = 11 * 96d;
             }
 
             Grid mainGrid = new Grid();
             mainGrid.Margin = new Thickness(25);
             mainGrid.HorizontalAlignment = HorizontalAlignment.Center;
             // Subtracts the 25-unit margin on both sides so the grid fits inside the page.
-            mainGrid.Width = pg.Width - 50;
-            mainGrid.Height = pg.Height - 50;
+            mainGrid.Width = page.Width - 50;
+            mainGrid.Height = page.Height - 50;
             mainGrid.Background = Brushes.Transparent;
 
             //Rows-------------------------------
@@ -117,7 +117,7 @@ namespace EasyInvoice.Orders
 
             //Print Header and Date
             StackPanel sp = new StackPanel();
-            List<TextBlock> tlist = new List<TextBlock>
+            List<TextBlock> titles = new List<TextBlock>
             {
                 new TextBlock
                 {
@@ -133,7 +133,7 @@ namespace EasyInvoice.Orders
                     TextAlignment = TextAlignment.Center
                 }
             };
-            foreach (TextBlock tb in tlist)
+            foreach (TextBlock tb in titles)
             {
                 sp.Children.Add(tb);
             }
@@ -141,17 +141,17 @@ namespace EasyInvoice.Orders
             mainGrid.Children.Add(sp);
 
             //Datagrid----------------------------------------
-            DataGrid pdg = new DataGrid();
-            pdg.AutoGenerateColumns = false;
-            pdg.IsReadOnly = true;
+            DataGrid grid = new DataGrid();
+            grid.AutoGenerateColumns = false;
+            grid.IsReadOnly = true;
 
             //Styles
-            Style sty = new Style();
+            Style qtyStyle = new Style();
             // Centers only the quantity column; this style targets TextBlock alignment inside the
             // cells.
-            sty.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
+            qtyStyle.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
 
-            List<DataGridTextColumn> l2 = new List<DataGridTextColumn>
+            List<DataGridTextColumn> columns = new List<DataGridTextColumn>
             {
                 new DataGridTextColumn
                 {
@@ -183,17 +183,17 @@ namespace EasyInvoice.Orders
                     Header = "Qty", Binding = new Binding("OrderQty"),
                     
                     Width = new DataGridLength(90),
-                    CellStyle = sty
+                    CellStyle = qtyStyle
                 }
             };
 
-            for (int x = 0; x < l2.Count; x++)
+            for (int x = 0; x < columns.Count; x++)
             {
-                pdg.Columns.Add(l2[x]);
+                grid.Columns.Add(columns[x]);
             }
 
             foreach (Orders o in q)
-                pdg.Items.Add(new Orders
+                grid.Items.Add(new Orders
                 {
                     OrderCode = o.OrderCode,
                     OrderUPC = o.OrderUPC,
@@ -202,8 +202,8 @@ namespace EasyInvoice.Orders
                     OrderSize = o.OrderSize,
                     OrderQty = o.OrderQty
                 });
-            Grid.SetRow(pdg, 1);
-            mainGrid.Children.Add(pdg);
+            Grid.SetRow(grid, 1);
+            mainGrid.Children.Add(grid);
 
             //Page Number
             TextBlock pageNumber = new TextBlock();
@@ -217,9 +217,9 @@ namespace EasyInvoice.Orders
             //---------------------------------------------------------
 
             //Add main grid to the page
-            pg.Children.Add(mainGrid);
+            page.Children.Add(mainGrid);
 
-            return pg;
+            return page;
         }
     }
 
