@@ -57,18 +57,18 @@ namespace EasyInvoice.Expenses
             {
                 try
                 {
-                    string DB = Properties.Settings.Default.DBFile;
+                    string dbFile = Properties.Settings.Default.DBFile;
                     // The whole file is stored in the database as a blob. SafeFileName is the name
                     // without its folder.
-                    byte[] EXpDocBinary = File.ReadAllBytes(openFileDialog.FileName);
-                    using SQLiteConnection cn = new SQLiteConnection($"Data Source={DB};Version=3");
-                    using SQLiteCommand cmd = new SQLiteCommand(DB, cn);
+                    byte[] document = File.ReadAllBytes(openFileDialog.FileName);
+                    using SQLiteConnection cn = new SQLiteConnection($"Data Source={dbFile};Version=3");
+                    using SQLiteCommand cmd = new SQLiteCommand(cn);
                     // The code and the file bytes go in as parameters; only the file name is
                     // inlined, with its quotes doubled.
                     cmd.CommandText = "INSERT INTO tblexpenseattachements (ExpenseCode, ExpenseAttachment, FileName) VALUES (@code, @photo, '" 
                         + openFileDialog.SafeFileName.Replace("'", "''") + "')";
                     cmd.Parameters.Add("@code", DbType.String).Value = ExpCode;
-                    cmd.Parameters.Add("@photo", DbType.Binary).Value = EXpDocBinary;
+                    cmd.Parameters.Add("@photo", DbType.Binary).Value = document;
                     if (cn.State != ConnectionState.Open)
                     {
                         cn.Open();
@@ -91,23 +91,23 @@ namespace EasyInvoice.Expenses
         {
             try
             {
-                string Path = Environment.ExpandEnvironmentVariables(@"%AppData%\EasyInvoice\Attachments");
-                if (!Directory.Exists(Path))
+                string folder = Environment.ExpandEnvironmentVariables(@"%AppData%\EasyInvoice\Attachments");
+                if (!Directory.Exists(folder))
                 {
-                    Directory.CreateDirectory(Path);
+                    Directory.CreateDirectory(folder);
                 }
-                Path += @"\";
+                folder += @"\";
                 // Rows[0] throws when nothing matches, for example with no selection; the catch
                 // below shows the message.
                 byte[] attachment = (byte[])dbSqlite.ExecuteReader($"SELECT * FROM tblexpenseattachements WHERE ExpenseCode='{ExpCode?.Replace("'", "''")}' AND ID={id};").Rows[0]["ExpenseAttachment"];
                 // FileMode.Create overwrites an existing file, so attachments with the same name
                 // share one file on disk and each Open rewrites it.
-                using (FileStream stream = new FileStream(Path + fileName, FileMode.Create, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(folder + fileName, FileMode.Create, FileAccess.ReadWrite))
                 {
                     stream.Write(attachment, 0, attachment.Length);
                 }
                 // Opens the copy with the program Windows associates with its extension.
-                Process.Start(Path + fileName);
+                Process.Start(folder + fileName);
             }
             catch (Exception err)
             {

@@ -54,9 +54,8 @@ namespace EasyInvoice.Expenses
             {
                 // if its the first row means, there is no items in the datagrid
                 expDetails.isFirstRun = false;
-                int SN;
                 // The serial number is one past the current row count, so 3 rows give 4.
-                SN = expDetails.dgItems.Items.Count + 1;
+                int SN = expDetails.dgItems.Items.Count + 1;
 
                 ExpenseRecords record = new ExpenseRecords();
                 record.ExpSN = SN;
@@ -66,7 +65,6 @@ namespace EasyInvoice.Expenses
                 record.ExpDate = Convert.ToDateTime(txtDate.Text).ToString("dd-MMM-yyyy");
                 record.ExpTitle = txtTitle.Text;
                 record.ExpCategory = cmbCategory.Text;
-                record.ExpCost = double.Parse(txtCost.Text);
                 // Input allows four decimals, so the cost is rounded to two; 12.3456 becomes
                 // 12.35.
                 record.ExpCost = Math.Round(double.Parse(txtCost.Text), 2);
@@ -96,7 +94,7 @@ namespace EasyInvoice.Expenses
 
                 // update calculations
                 expDetails.calculateItems();
-                expDetails.calcuateCost();
+                expDetails.calculateCost();
 
                 this.NavigationService.GoBack();
             }

@@ -47,12 +47,12 @@ namespace EasyInvoice.Expenses
                 txtID.Text = "(New)";
                 DateTime date = DateTime.Now;
                 txtReportDate.Text = date.ToString();
-                Random r = new Random();
-                int _randomNumber = r.Next(100, 999);
+                Random random = new Random();
+                int randomNumber = random.Next(100, 999);
                 // The code has the form "Exp-" + ddMMyy + mmss + "-" + suffix. For example, "Exp-"
                 // then ten digits, a dash, and a number from 100 to 998, because the upper bound
                 // of Next is exclusive.
-                expCode = string.Format("Exp-{0}-{1}", date.ToString("ddMMyy") + date.ToString("mmss"), _randomNumber);
+                expCode = string.Format("Exp-{0}-{1}", date.ToString("ddMMyy") + date.ToString("mmss"), randomNumber);
                 txtCode.Text = expCode;
                 txtBusinessPurpose.Clear();
                 txtDescription.Clear();
@@ -82,7 +82,7 @@ namespace EasyInvoice.Expenses
                 if (isFirstRun)
                 {
                     readData(expCode);
-                    calcuateCost();
+                    calculateCost();
                     calculateItems();
                 }
                 // The attachment count is re-read on every load, so it reflects changes made on
@@ -94,10 +94,10 @@ namespace EasyInvoice.Expenses
         void btnAttach_Click(object sender, RoutedEventArgs e)
         {
             // Attachement
-            int dateCount = dbSqlite.ExecuteScalar<int>("SELECT COUNT(*) FROM tblexpenses WHERE ExpenseCode='" + txtCode.Text.Replace("'", "''") + "';");
+            int reportCount = dbSqlite.ExecuteScalar<int>("SELECT COUNT(*) FROM tblexpenses WHERE ExpenseCode='" + txtCode.Text.Replace("'", "''") + "';");
             // Attachments are keyed by ExpenseCode, so the report row has to exist in tblexpenses
             // before any can be added.
-            if (dateCount < 1)
+            if (reportCount < 1)
             {
                 MessageBox.Show("Please create and save the expense record before adding attachements.", "Expenses", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
@@ -140,8 +140,8 @@ namespace EasyInvoice.Expenses
                     DateTime date = Convert.ToDateTime(txtReportDate.Text);
                     // Single quotes are doubled inside each text literal, and the amount is
                     // written unquoted as a number in the invariant form SQL reads.
-                    string exp = (string.Format(CultureInfo.InvariantCulture, "'{0}','{1}','{2}','{3}','{4}',{5}", txtCode.Text.Replace("'", "''"), date.ToString("dd-MMM-yyyy"), txtBusinessPurpose.Text.Replace("'", "''"), txtDescription.Text.Replace("'", "''"), cmbStatus.Text.Replace("'", "''"), amt));
-                    _ = dbSqlite.ExecuteNonQuery("INSERT INTO tblexpenses (ExpenseCode, ReportDate, BusinessPurpose, BusinessDescription, Status, TotalCost) VALUES (" + exp + ");");
+                    string exp = string.Format(CultureInfo.InvariantCulture, "'{0}','{1}','{2}','{3}','{4}',{5}", txtCode.Text.Replace("'", "''"), date.ToString("dd-MMM-yyyy"), txtBusinessPurpose.Text.Replace("'", "''"), txtDescription.Text.Replace("'", "''"), cmbStatus.Text.Replace("'", "''"), amt);
+                    dbSqlite.ExecuteNonQuery("INSERT INTO tblexpenses (ExpenseCode, ReportDate, BusinessPurpose, BusinessDescription, Status, TotalCost) VALUES (" + exp + ");");
                     string expenses = "";
                     // On a first save every grid item is inserted, whatever listAdd holds.
                     foreach (ExpenseRecords er in dgItems.Items)
@@ -154,7 +154,7 @@ namespace EasyInvoice.Expenses
                         // Drops the trailing comma after the last tuple, e.g. "(a),(b)," becomes
                         // "(a),(b)".
                         expenses = expenses.Substring(0, expenses.Length - 1);
-                        _ = dbSqlite.ExecuteNonQuery("INSERT INTO tblexpenseitems (ExpenseCode, ExpenseDate, ExpenseTitle, Category, ExpenseCost) VALUES " + expenses + ";");
+                        dbSqlite.ExecuteNonQuery("INSERT INTO tblexpenseitems (ExpenseCode, ExpenseDate, ExpenseTitle, Category, ExpenseCost) VALUES " + expenses + ";");
                     }
                     // Reloading gives txtID its ReportID and gives each grid item its database ID,
                     // which later removals and updates need.
@@ -184,7 +184,7 @@ namespace EasyInvoice.Expenses
         {
             double amt = double.Parse(txtTotalCost.Text.Replace(MainWindow.Currency, "").Trim());
             DateTime date = Convert.ToDateTime(txtReportDate.Text);
-            _ = dbSqlite.ExecuteNonQuery("UPDATE tblexpenses SET ReportDate = '" + date.ToString("dd-MMM-yyyy") + "', BusinessPurpose='" + txtBusinessPurpose.Text.Replace("'", "''") + "', " +
+            dbSqlite.ExecuteNonQuery("UPDATE tblexpenses SET ReportDate = '" + date.ToString("dd-MMM-yyyy") + "', BusinessPurpose='" + txtBusinessPurpose.Text.Replace("'", "''") + "', " +
                 string.Format(CultureInfo.InvariantCulture, "BusinessDescription='{0}', Status = '{1}', TotalCost={2} WHERE ExpenseCode='{3}';", txtDescription.Text.Replace("'", "''"), cmbStatus.Text.Replace("'", "''"), amt, txtCode.Text.Replace("'", "''")));
             // Remove old items
             if (listRemove.Count > 0)
@@ -195,7 +195,7 @@ namespace EasyInvoice.Expenses
                     // is nothing to delete for them.
                     if (er.ExpID != null)
                     {
-                        _ = dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenseitems WHERE ExpenseCode= '" + (er.ExpCode ?? "").Replace("'", "''") + "' AND ID=" + er.ExpID + ";");
+                        dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenseitems WHERE ExpenseCode= '" + (er.ExpCode ?? "").Replace("'", "''") + "' AND ID=" + er.ExpID + ";");
                     }
                 }
                 listRemove.Clear();
@@ -212,7 +212,7 @@ namespace EasyInvoice.Expenses
                 // listAdd is non-empty here, so at least one tuple exists and trimming the last
                 // character is sound.
                 expenses = expenses.Substring(0, expenses.Length - 1);
-                _ = dbSqlite.ExecuteNonQuery("INSERT INTO tblexpenseitems (ExpenseCode, ExpenseDate, ExpenseTitle, Category, ExpenseCost) VALUES " + expenses + ";");
+                dbSqlite.ExecuteNonQuery("INSERT INTO tblexpenseitems (ExpenseCode, ExpenseDate, ExpenseTitle, Category, ExpenseCost) VALUES " + expenses + ";");
                 listAdd.Clear();
             }
             // Update list
@@ -225,7 +225,7 @@ namespace EasyInvoice.Expenses
                     if (er.ExpID == null) continue;
                     DateTime expdate = Convert.ToDateTime(er.ExpDate);
                     // Each row is matched by both the expense code and the item ID.
-                    _ = dbSqlite.ExecuteNonQuery(string.Format(CultureInfo.InvariantCulture, "UPDATE tblexpenseitems SET ExpenseDate='{0}', ExpenseTitle='{1}', Category='{2}', ExpenseCost={3} ", expdate.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), (er.ExpCategory ?? "").Replace("'", "''"), er.ExpCost) + "WHERE ExpenseCode= '" + (er.ExpCode ?? "").Replace("'", "''") + "' AND ID=" + er.ExpID + ";"); ;
+                    dbSqlite.ExecuteNonQuery(string.Format(CultureInfo.InvariantCulture, "UPDATE tblexpenseitems SET ExpenseDate='{0}', ExpenseTitle='{1}', Category='{2}', ExpenseCost={3} ", expdate.ToString("dd-MMM-yyyy"), er.ExpTitle.Replace("'", "''"), (er.ExpCategory ?? "").Replace("'", "''"), er.ExpCost) + "WHERE ExpenseCode= '" + (er.ExpCode ?? "").Replace("'", "''") + "' AND ID=" + er.ExpID + ";");
                 }
                 listUpdate.Clear();
             }
@@ -251,30 +251,29 @@ namespace EasyInvoice.Expenses
             }
             // These run before the grid is refilled below, so they see the previous items.
             // Page_Loaded calls them again after readData.
-            calcuateCost();
+            calculateCost();
             calculateItems();
             // fill saved expense items
             dgItems.Items.Clear();
-            DataTable dt = new DataTable();
             // Items are selected by the expCode field, not by the code parameter.
-            dt = dbSqlite.ExecuteReader("SELECT * FROM tblexpenseitems WHERE ExpenseCode = '" + expCode.Replace("'", "''") + "';");
+            DataTable dt = dbSqlite.ExecuteReader("SELECT * FROM tblexpenseitems WHERE ExpenseCode = '" + expCode.Replace("'", "''") + "';");
             if (dt.Rows.Count > 0)
             {
-                int _exp = 1;
+                int serial = 1;
                 foreach (DataRow row in dt.Rows)
                 {
                     ExpenseRecords er = new ExpenseRecords();
                     // ExpSN is a 1-based display number in read order, separate from the database
                     // ID.
-                    er.ExpSN = _exp;
+                    er.ExpSN = serial;
                     er.ExpID = row["ID"].ToString();
                     er.ExpCode = row["ExpenseCode"].ToString();
-                    er.ExpDate = Convert.ToDateTime(row["ExpenseDate"]).ToString("dd-MMM-yyyy").ToString();
+                    er.ExpDate = Convert.ToDateTime(row["ExpenseDate"]).ToString("dd-MMM-yyyy");
                     er.ExpTitle = row["ExpenseTitle"].ToString();
                     er.ExpCategory = row["Category"].ToString();
                     er.ExpCost = double.Parse(row["ExpenseCost"].ToString());
                     addItemToDG(er);
-                    _exp++;
+                    serial++;
                 }
             }
             int count = dbSqlite.ExecuteScalar<int>("SELECT COUNT(ID) FROM tblexpenseattachements WHERE ExpenseCode = '" + txtCode.Text.Replace("'", "''") + "';");
@@ -299,14 +298,14 @@ namespace EasyInvoice.Expenses
                     dgItems.Items.Remove(er);
                 }
                 calculateItems();
-                calcuateCost();
+                calculateCost();
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error: " + ex.Message, "Expense Report", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
-        public void calcuateCost()
+        public void calculateCost()
         {
             double cost = 0;
             foreach (ExpenseRecords er in dgItems.Items)
@@ -347,13 +346,13 @@ namespace EasyInvoice.Expenses
         {
             try
             {
-                PrintExpenseDetails pXRP = new PrintExpenseDetails();
-                pXRP.header = "Expense Report Details";
-                pXRP.txtBlocks = new string[] { "ID", "Expense Code", "Report Date", "Status", "Business Purpose", "Description" };
-                pXRP.txtBoxes = new string[] { txtID.Text, txtCode.Text, txtReportDate.Text, cmbStatus.Text, txtBusinessPurpose.Text, txtDescription.Text };
-                pXRP.dg = dgItems;
-                pXRP.Totals = new string[] { txtTotalItems.Text, txtTotalCost.Text };
-                pXRP.Main(sender, e);
+                PrintExpenseDetails print = new PrintExpenseDetails();
+                print.header = "Expense Report Details";
+                print.txtBlocks = new string[] { "ID", "Expense Code", "Report Date", "Status", "Business Purpose", "Description" };
+                print.txtBoxes = new string[] { txtID.Text, txtCode.Text, txtReportDate.Text, cmbStatus.Text, txtBusinessPurpose.Text, txtDescription.Text };
+                print.dg = dgItems;
+                print.Totals = new string[] { txtTotalItems.Text, txtTotalCost.Text };
+                print.Main(sender, e);
             }
             catch (Exception ex)
             {

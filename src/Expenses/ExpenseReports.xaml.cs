@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -44,7 +45,7 @@ namespace EasyInvoice.Expenses
             // leaves To as it is.
             if (string.IsNullOrEmpty(dateFrom.Text)) return;
             DateTime firstDayOfMonth = Convert.ToDateTime(dateFrom.Text);
-            DateTime first = Convert.ToDateTime(new DateTime(firstDayOfMonth.Year, firstDayOfMonth.Month, 1));
+            DateTime first = new DateTime(firstDayOfMonth.Year, firstDayOfMonth.Month, 1);
             DateTime lastDayOfMonth = first.AddMonths(1).AddDays(-1);
             dateTo.Text = lastDayOfMonth.ToString();
         }
@@ -65,23 +66,23 @@ namespace EasyInvoice.Expenses
         {
             DataView dv = dgExpenses.ItemsSource as DataView;
             int selectedIndex = cmbReport.SelectedIndex;
-            string RSeek;
+            string statusFilter;
             switch (selectedIndex)
             {
                 case 0:
-                    RSeek = "= 'New' OR Status='Pending' OR Status='Paid'";
+                    statusFilter = "= 'New' OR Status='Pending' OR Status='Paid'";
                     break;
                 case 1:
-                    RSeek = "= 'New'";
+                    statusFilter = "= 'New'";
                     break;
                 case 2:
-                    RSeek = "= 'Pending'";
+                    statusFilter = "= 'Pending'";
                     break;
                 case 3:
-                    RSeek = "= 'Paid'";
+                    statusFilter = "= 'Paid'";
                     break;
                 default:
-                    RSeek = "= 'New' OR Status='Pending' OR Status='Paid'";
+                    statusFilter = "= 'New' OR Status='Pending' OR Status='Paid'";
                     break;
             }
             if (dv != null && !string.IsNullOrEmpty(dateFrom.Text) && !string.IsNullOrEmpty(dateTo.Text))
@@ -92,25 +93,25 @@ namespace EasyInvoice.Expenses
                 DateTime startDate = Convert.ToDateTime(dateFrom.Text).AddDays(-1);
                 DateTime endDate = Convert.ToDateTime(dateTo.Text).AddDays(1);
                 // This replaces any status or find filter already applied to the view.
-                dv.RowFilter = "(Status " + RSeek + ") AND (ReportDate > #" + startDate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "# AND ReportDate < #" + endDate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "#)";
+                dv.RowFilter = "(Status " + statusFilter + ") AND (ReportDate > #" + startDate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "# AND ReportDate < #" + endDate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "#)";
                 CalculateItems(dv);
             }
         }
         void CalculateItems(DataView dv)
         {
-            int iCount = 0;
-            double iCost = 0;
+            int count = 0;
+            double cost = 0;
             if (dv != null)
             {
                 foreach (DataRowView row in dv)
                 {
-                    iCount++;
+                    count++;
                     // Only rows that pass the current RowFilter are counted and summed.
-                    iCost = iCost + double.Parse(row.Row["TotalCost"].ToString());
+                    cost = cost + double.Parse(row.Row["TotalCost"].ToString());
                 }
             }
-            txtTotalItems.Text = iCount.ToString();
-            txtTotalCost.Text = MainWindow.Currency + " " + string.Format("{0:#,##0.00}", iCost);
+            txtTotalItems.Text = count.ToString();
+            txtTotalCost.Text = MainWindow.Currency + " " + string.Format("{0:#,##0.00}", cost);
         }
         void txtFind_KeyDown(object sender, KeyEventArgs e)
         {
@@ -119,11 +120,11 @@ namespace EasyInvoice.Expenses
                 DataView dv = dgExpenses.ItemsSource as DataView;
                 if (dv != null)
                 {
-                    string iKey = System.Text.RegularExpressions.Regex.Replace(txtFind.Text.Replace("'", "''"), @"[\*%\[\]]", "[$0]");
+                    string find = Regex.Replace(txtFind.Text.Replace("'", "''"), @"[\*%\[\]]", "[$0]");
                     // Matches the text anywhere in the code or the purpose, and an empty box
                     // matches every row; wildcards and brackets are matched as typed. This
                     // replaces any status or date filter.
-                    dv.RowFilter = "ExpenseCode LIKE '%" + iKey + "%' OR BusinessPurpose LIKE '%" + iKey + "%'";
+                    dv.RowFilter = "ExpenseCode LIKE '%" + find + "%' OR BusinessPurpose LIKE '%" + find + "%'";
                     CalculateItems(dv);
                 }
             }
@@ -142,11 +143,11 @@ namespace EasyInvoice.Expenses
             {
                 return;
             }
-            string sCode = drv["ExpenseCode"].ToString().Replace("'", "''");
+            string code = drv["ExpenseCode"].ToString().Replace("'", "''");
             // Removes the header, its items and its attachment rows, all matched by expense code.
-            _ = dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenses WHERE ExpenseCode = '" + sCode + "';");
-            _ = dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenseitems WHERE ExpenseCode = '" + sCode + "';");
-            _ = dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenseattachements WHERE ExpenseCode = '" + sCode + "';");
+            dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenses WHERE ExpenseCode = '" + code + "';");
+            dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenseitems WHERE ExpenseCode = '" + code + "';");
+            dbSqlite.ExecuteNonQuery("DELETE FROM tblexpenseattachements WHERE ExpenseCode = '" + code + "';");
             // The grid is detached before the refill. If no reports remain, ItemsSource stays
             // null.
             dgExpenses.ItemsSource = null;
@@ -165,29 +166,29 @@ namespace EasyInvoice.Expenses
             {
                 DataView dv = dgExpenses.ItemsSource as DataView;
                 int selectedIndex = cmbReport.SelectedIndex;
-                string RSeek;
+                string statusFilter;
                 switch (selectedIndex)
                 {
                     case 0:
-                        RSeek = "= 'New' OR Status='Pending' OR Status='Paid'";
+                        statusFilter = "= 'New' OR Status='Pending' OR Status='Paid'";
                         break;
                     case 1:
-                        RSeek = "= 'New'";
+                        statusFilter = "= 'New'";
                         break;
                     case 2:
-                        RSeek = "= 'Pending'";
+                        statusFilter = "= 'Pending'";
                         break;
                     case 3:
-                        RSeek = "= 'Paid'";
+                        statusFilter = "= 'Paid'";
                         break;
                     default:
-                        RSeek = "= 'New' OR Status='Pending' OR Status='Paid'";
+                        statusFilter = "= 'New' OR Status='Pending' OR Status='Paid'";
                         break;
                 }
                 if (dv != null)
                 {
                     // This replaces the whole RowFilter, so any date or find filter is dropped.
-                    dv.RowFilter = "Status " + RSeek;
+                    dv.RowFilter = "Status " + statusFilter;
                     CalculateItems(dv);
                 }
             }
@@ -202,16 +203,16 @@ namespace EasyInvoice.Expenses
             {
                 return;
             }
-            string sCode = drv["ExpenseCode"].ToString();
-            NavigationService.Navigate(new ExpenseReportDetails(sCode));
+            string code = drv["ExpenseCode"].ToString();
+            NavigationService.Navigate(new ExpenseReportDetails(code));
         }
         void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            PrintExpenses pXR = new PrintExpenses();
-            pXR.header = "Expense Report";
-            pXR.dg = dgExpenses;
-            pXR.Totals = new string[] { txtTotalItems.Text, txtTotalCost.Text };
-            pXR.Main(sender, e);
+            PrintExpenses print = new PrintExpenses();
+            print.header = "Expense Report";
+            print.dg = dgExpenses;
+            print.Totals = new string[] { txtTotalItems.Text, txtTotalCost.Text };
+            print.Main(sender, e);
         }
     }
 }
